@@ -1,0 +1,24 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CYRORIX_Test : MonoBehaviour
+{
+    public List<TestStep> steps = new List<TestStep>();
+    
+    /// <summary>
+    /// Steps run in list order: wait, wait until ready, invoke, wait again.
+    /// </summary>
+    public IEnumerator Test()
+    {
+        foreach(TestStep ts in steps)
+        {
+            yield return new WaitForSeconds(ts.waitBefore);
+            yield return ts.IsReady();
+            ts.Invoke();
+            yield return new WaitForSeconds(ts.waitAfter);
+        }
+        Debug.Log("After");
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class DropdownListElement : MonoBehaviour
+{ }

@@ -1,0 +1,225 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Polls the server for messages from other users. receivedMessages maps a sender id to the highest
+/// message id seen from them and is saved to disk; newMessages maps a sender to their latest unseen
+/// id.
+/// </summary>
+public class MessangerService : MonoBehaviour
+{
+    public static Dictionary<string, string> receivedMessages = new Dictionary<string, string>();
+
+    public static Dictionary<string, string> newMessages = new Dictionary<string, string>();
+
+    public GameObject newMessageButton;
+
+    private static MessangerService instance;
+
+    public static MessangerService Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                // FindObjectsOfTypeAll also finds inactive objects; indexing [0] throws if no
+                // MessangerService is loaded.
+                instance = Resources.FindObjectsOfTypeAll(typeof(MessangerService))[0] as MessangerService;
+            }
+
+            return instance;
+        }
+    }
+
+    public void Enable()
+    {
+        // Unseen entries are dropped and saved state reloaded before polling starts, so the first
+        // request sends the stored last id.
+        newMessages.Clear();
+        LoadReceivedState();
+        StartCoroutine("Asking");
+    }
+
+    public void NewMessageAction()
+    {
+        newMessageButton.SetActive(false);
+
+        if (View_LeftMenu.Instance.GetCurrentView() != null)
+        {
+            View_LeftMenu.Instance.GetCurrentView().Disable();
+        }
+
+        View_Resources.Instance.EnableMailerImmidiately();
+    }
+
+    public IEnumerator Asking()
+    {
+        // Every poll, including the first, waits 10 seconds before asking.
+        yield return new WaitForSeconds(10f);
+        // Uses the same tag that is passed to SendForm below.
+        PELVIREX.ServerManager.DisposeCollection("messangerService");
+
+        WWWForm form = new WWWForm();
+        UserConfig.USER_ID.Log("UID: ");
+        form.AddField("user", UserConfig.USER_ID);
+        // A single id is sent: the highest one seen from any sender.
+        form.AddField("last_message", GetLastID());
+        PELVIREX.ServerManager.SendForm(form, UserConfig.serverURL + "api/get?method=CheckForNewMessage", false, (bool success, object data) =>
+        {
+            if (success == true)
+            {
+                ServerAnswer sa = new ServerAnswer(data.ToString());
+
+                if (sa.data.IsArray == true)
+                {
+                    bool newM = false;
+
+                    foreach (JSONObject ob in sa.data.list)
+                    {
+                        // The user's own messages never count as new.
+                        if (int.Parse(ob["from_user"].str) != UserConfig.USER_ID)
+                        {
+                            if (receivedMessages.ContainsKey(ob["from_user"].str) == true)
+                            {
+                                // Ids are compared as numbers, so "9" is lower than "10".
+                                if (int.Parse(receivedMessages[ob["from_user"].str]) < int.Parse(ob["id"].str))
+                                {
+                                    newM = true;
+
+                                    if (newMessages.ContainsKey(ob["from_user"].str) == true)
+                                    {
+                                        // A later item from the same sender overwrites an earlier
+                                        // one, so the last one in the list wins.
+                                        newMessages[ob["from_user"].str] = ob["id"].str;
+                                    }
+                                    else
+                                    {
+                                        newMessages.Add(ob["from_user"].str, ob["id"].str);
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                newM = true;
+
+                                if (newMessages.ContainsKey(ob["from_user"].str) == true)
+                                {
+                                    newMessages[ob["from_user"].str] = ob["id"].str;
+                                }
+                                else
+                                {
+                                    newMessages.Add(ob["from_user"].str, ob["id"].str);
+                                }
+                            }
+                        }
+                    }
+
+                    if (newM == true)
+                    {
+                        // An open mailer is told directly; otherwise the new-message button is
+                        // shown.
+                        if (View_Resources.Instance.mailer.IsActive() == true)
+                        {
+                            "Active".Log();
+                            View_Resources.Instance.mailer.GetComponent<Sub_Mailer>().RaiseNewReceived();
+                        }
+                        else
+                        {
+                            newMessageButton.SetActive(true);
+                        }
+                    }
+                }
+            }
+
+            // Restarted inside the callback, whether or not the request succeeded, so the next
+            // poll waits for this answer.
+            StartCoroutine("Asking");
+        }, "messangerService");
+    }
+
+    /// <summary>
+    /// Keeps only the highest id per friend. The unseen entry is cleared only when key matches it
+    /// exactly, and state is saved on every call.
+    /// </summary>
+    public void AddState(string friend, string key)
+    {
+        if (receivedMessages.ContainsKey(friend) == false)
+        {
+            receivedMessages.Add(friend, key);
+        }
+        else
+        {
+            if (int.Parse(key) > int.Parse(receivedMessages[friend]))
+            {
+                receivedMessages[friend] = key;
+            }
+        }
+
+        if (newMessages.ContainsKey(friend) == true)
+        {
+            if (newMessages[friend] == key)
+            {
+                newMessages.Remove(friend);
+            }
+        }
+
+        SaveReceivedState();
+    }
+
+    public void LoadReceivedState()
+    {
+        receivedMessages.Clear();
+        JSONObject ob = new JSONObject(PELVIREX.IO.ReadFromFile(UserConfig.receivedMessagesPath).ToString(), -2, false, false);
+
+        // Any file content that is not a JSON array leaves receivedMessages empty.
+        if (ob.IsArray == true)
+        {
+            foreach (JSONObject o in ob.list)
+            {
+                receivedMessages.Add(o["client"].str, o["value"].str);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Returns the largest stored id, or 0 when nothing is stored. For values "7", "42" and "15"
+    /// the sort puts "42" first, so 42 is returned.
+    /// </summary>
+    public int GetLastID()
+    {
+        if (receivedMessages.Count > 0)
+        {
+            List<string> values = new List<string>(receivedMessages.Values);
+            values.Sort(delegate (string x, string y)
+            {
+                int tmp = int.Parse(x);
+                return int.Parse(y).CompareTo(tmp);
+            });
+
+            return int.Parse(values[0]);
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// Written as an array of {client, value} objects, the format LoadReceivedState reads back.
+    /// </summary>
+    public void SaveReceivedState()
+    {
+        JSONObject ob = new JSONObject();
+
+        foreach (string key in receivedMessages.Keys)
+        {
+            JSONObject ob2 = new JSONObject();
+            ob2.AddField("client", key);
+            ob2.AddField("value", receivedMessages[key]);
+            ob.Add(ob2);
+        }
+
+        PELVIREX.IO.SaveToFile(UserConfig.receivedMessagesPath, ob.ToString());
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine.UI;
+
+
+namespace PELVIREX
+{
+    public class MonoBehaviourPELVIREX : UnityEngine.MonoBehaviour
+    {
+        public virtual void OnAppStart() { }
+        public virtual void OnLateAppStart() { }
+    }
+}

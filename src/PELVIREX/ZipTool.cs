@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using UnityEngine;
+using System.IO.Compression;
+
+namespace PELVIREX {
+    public class ZipTool : MonoBehaviour {
+
+        public static void Zip(string exportZipPath, string filePartsPath, string[] fileParts, ObjectMethod fun = null, StringMethod progressFun = null) {
+            try {
+                ZipTool.Compress(filePartsPath, fileParts, exportZipPath, progressFun, fun);
+            } catch(Exception e) {
+                Debug.Log(e.ToString());
+                if(fun != null) fun(e.ToString());
+            }
+        }
+
+        public static void Unzip(string zipfilePath, string exportLocation, ObjectMethod fun = null, StringMethod progressFun = null) {
+        }
+
+        /// <summary>
+        /// Reads one record written by CompressFile: a 4-byte name length in chars, two bytes per
+        /// char, a 4-byte data length, then the data. Returns false only when the length prefix is
+        /// short, which marks the end of the stream.
+        /// </summary>
+        private static bool DecompressFile(string sourceDirectory, GZipStream zipStream, StringMethod progress) {
+            byte[] bytes = new byte[4];
+            int Readed = zipStream.Read(bytes, 0, 4);
+            if(Readed < 4) return false;
+
+            int NameLength = BitConverter.ToInt32(bytes, 0);
+
+            bytes = new byte[2];
+            var FileNames = new System.Text.StringBuilder();
+
+            int x;
+            for(x = 0; x < NameLength; x++) {
+                // Each char takes two bytes, so a name of 5 chars consumes 10 bytes here.
+                zipStream.Read(bytes, 0, 2);
+                char Char = BitConverter.ToChar(bytes, 0);
+                FileNames.Append(Char);
+            }
+
+            string FileName = FileNames.ToString();
+
+            if(progress != null) progress(FileName);
+
+            bytes = new byte[4];
+            zipStream.Read(bytes, 0, 4);
+
+            int FileLength = BitConverter.ToInt32(bytes, 0);
+
+            bytes = new byte[FileLength];
+            // A single Read may return fewer bytes than requested from a GZipStream; the return
+            // value is not checked, so the buffer is assumed full.
+            zipStream.Read(bytes, 0, bytes.Length);
+
+            // The stored name is relative, so it may hold subfolders, and the parent directory is
+            // created before writing.
+            string ExportPath = Path.Combine(sourceDirectory, FileName);
+            string ExportPath2 = Path.GetDirectoryName(ExportPath);
+            if(!Directory.Exists(ExportPath2)) Directory.CreateDirectory(ExportPath2);
+
+            using(FileStream fileStream = new FileStream(ExportPath, FileMode.Create, FileAccess.Write, FileShare.None)) {
+                fileStream.Write(bytes, 0, FileLength);
+            }
+
+            return true;
+        }
+
+        public static void Compress(string filePartsDirectory, string[] fileParts, string sOutFile, StringMethod progress, ObjectMethod callback) {
+            // Runs on the Async helper; the callback receives true when every part was written and
+            // false on any exception, which is swallowed here rather than reaching Zip's catch.
+            Async.OperationToDo(delegate (object o) {
+                try {
+                    using(FileStream outFile = new FileStream(sOutFile, FileMode.Create, FileAccess.Write, FileShare.None)) {
+                        using(GZipStream zipStream = new GZipStream(outFile, CompressionMode.Compress)) {
+                            foreach(var filePath in fileParts) {
+                                string path = Path.Combine(filePartsDirectory, filePath);
+
+                                // Parts that are neither an existing file nor a directory are
+                                // skipped silently, and no progress is reported for them.
+                                if(File.Exists(path)) {
+                                    ZipTool.CompressFile(filePartsDirectory, filePath, zipStream);
+                                    if(progress != null) progress(filePath);
+                                } else if(Directory.Exists(path)) {
+                                    ZipTool.CompressDirectory(path, zipStream, progress);
+                                }
+                            }
+                        }
+                    }
+                    return true;
+                }
+                catch(Exception) {
+                    return false;
+                }
+            }, null, callback, null);
+        }
+
+        private static void CompressDirectory(string directory, GZipStream zipStream, StringMethod progress) {
+            DirectoryInfo folder = new DirectoryInfo(directory);
+            // GetFiles returns only files, so the directory branch below is not reached and
+            // subfolders are not included.
+            FileInfo[] folders = folder.GetFiles();
+
+            foreach(FileInfo sFolder in folders) {
+                if(File.Exists(sFolder.FullName)) {
+                    // Entries from a folder are stored by bare file name, without the folder path,
+                    // so same-named files in different folders produce duplicate names.
+                    ZipTool.CompressFile(directory, sFolder.Name, zipStream);
+                    if(progress != null) progress(sFolder.Name);
+                    continue;
+                }
+                if(Directory.Exists(sFolder.FullName)) {
+                    ZipTool.CompressDirectory(sFolder.FullName, zipStream, progress);
+                    continue;
+                }
+            }
+        }
+
+        private static void CompressFile(string sourceDirectory, string fileName, GZipStream zipStream) {
+            char[] chars = fileName.ToCharArray();
+            // Record layout: name length (4 bytes, in chars), then each char as 2 bytes, then data
+            // length (4 bytes), then the raw bytes. DecompressFile must read in exactly this
+            // order.
+            zipStream.Write(BitConverter.GetBytes(chars.Length), 0, 4);
+
+            foreach(char c in chars) {
+                zipStream.Write(BitConverter.GetBytes(c), 0, 2);
+            }
+
+            {
+                // The whole file is loaded into memory, and its length is stored as an int, so
+                // files must stay under 2 GB.
+                byte[] bytes = File.ReadAllBytes(Path.Combine(sourceDirectory, fileName));
+
+                zipStream.Write(BitConverter.GetBytes(bytes.Length), 0, 4);
+                zipStream.Write(bytes, 0, bytes.Length);
+            }
+        }
+    }
+}

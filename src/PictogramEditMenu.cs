@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PictogramEditMenu : MonoBehaviour
+{
+    public Text title;
+
+    /// <summary>
+    /// Set(true) and Set(false) do the same as Enable and Disable.
+    /// </summary>
+    public void Set(bool b)
+    {
+        gameObject.SetActive(b);
+    }
+
+    public void Enable()
+    {
+        gameObject.SetActive(true);
+    }
+
+    public void Disable()
+    {
+        gameObject.SetActive(false);
+    }
+
+    public void SetText(string t)
+    {
+        title.text = t;
+    }
+}
