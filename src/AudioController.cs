@@ -28,7 +28,7 @@ public class AudioController : MonoBehaviour
     /// </summary>
     public void ClickSound()
     {
-        Settings.CheckVariantYesNo("clickSound", delegate {
+        Settings.CheckVariantYesNo("clickSound", delegate () {
             click.Play();
         });
     }

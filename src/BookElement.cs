@@ -168,9 +168,7 @@ public class BookElement : GridElement, IGridElement, IMovable, IPointerDownHand
             foreach(var item in container.Elements)
             {
                 BookElement element = item.GetComponent<BookElement>();
-                // The test uses the dragged pictogram, not each element, so either all others dim
-                // to 0.1 or none do.
-                if (element != null && !pictogram.IsCustom())
+                if (element != null && !element.pictogram.IsCustom())
                 {
                     element.cGroup.alpha = 0.1f;
                 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CYRORIX;
 
 /// <summary>
 /// Sample component; Start does nothing, so attaching it has no effect.

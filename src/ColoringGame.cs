@@ -127,9 +127,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
             {
                 break;
             }
-            // Random.Range with ints excludes the upper bound, so the last id in the list is never
-            // drawn here.
-            int id = UnityEngine.Random.Range(0, ids.Count - 1);
+            int id = UnityEngine.Random.Range(0, ids.Count);
             Pictogram piktogram = Data.pictograms[ids[id]];
             // Removing the drawn id prevents the same pictogram from appearing twice in one game.
             ids.RemoveAt(id);
@@ -453,7 +451,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
             {                
                 // On a clash the index moves forward and wraps around; this ends because there are
                 // no more palette entries than buttons.
-                int col = UnityEngine.Random.Range(0, colorsToUse.Count - 1);
+                int col = UnityEngine.Random.Range(0, colorsToUse.Count);
                 while (meaning.Contains(col))
                 {
                     col++;
@@ -501,7 +499,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
                     {
                         if(possibleColors.Count > 0)
                         {
-                            int randomPos = UnityEngine.Random.Range(0, possibleColors.Count - 1);
+                            int randomPos = UnityEngine.Random.Range(0, possibleColors.Count);
                             colorsToUse[i].color = possibleColors[randomPos];
                             possibleColors.RemoveAt(randomPos);
                         }
@@ -586,9 +584,10 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
     /// </summary>
     public void Close()
     {
+        float score = points;
         Clear();
         gameObject.SetActive(false);
-        EndCallback((float)points, true);
+        EndCallback(score, true);
     }
 
     public void Clear()

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PELVIREX;
-using PELVIREX.Lang;
 using PELVIREX.UI.Dialogs;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PELVIREX;
-using PELVIREX.UI;
+using Dialogs = PELVIREX.UI.Dialogs;
 using UnityEngine;
 
 public class ImageEditor : MonoBehaviour
@@ -434,6 +434,7 @@ public class ImageEditor : MonoBehaviour
 	{
 		Dialogs.Information.Create(MyExtensions.LangGet("information", Lang.CaseType.original), MyExtensions.LangGet("pickImgFailed", Lang.CaseType.original), null, Dialogs.Information.InfoType.Info);
 		LoadBar.Stop();
+		DismissImage();
 	}
 
 	/// <summary>

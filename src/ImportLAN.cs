@@ -56,12 +56,12 @@ public class ImportLAN : MonoBehaviour {
         if (data.args.Length > 1 && data.args[0] == "Ask") {
             PopUpYesNo.Create("Czy pozwolić na import?", () => {
                 permission = false;
-                network.Send(args:"no");
+                network.Send(null, "no");
             }, () => {
                 permission = true;
                 counter = 0;
                 picsNumber = int.Parse(data.args[1]);
-                network.Send(args:"yes");
+                network.Send(null, "yes");
             });
         }else if (permission && data.args.Length > 0 && data.args[0] == "data") {
             LoadBar.Run(MyExtensions.LangGet("loading"));

@@ -400,8 +400,8 @@ public class Resources_Mine : SubView
 	public void NotificationOpenedNewFriend(OSNotification notification)
 	{
 		
-		((View_Resources.Instance.mailer.gameObject.GetComponent<ChatController>())
-			.NotificationOpened(notification));
+		(View_Resources.Instance.mailer.gameObject.GetComponent<ChatController>())
+			.NotificationOpened(notification);
 	}
 
 	public void NotificationReceivedNewFriend(OSNotification notification)

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using PELVIREX;
 using PELVIREX.UI.Dialogs;
-using PELVIREX.Native;
 using UnityEngine.Events;
 
 public class ShareSentence : DropArea {

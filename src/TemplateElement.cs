@@ -34,7 +34,7 @@ public class TemplateElement : TaskUnit, IClear, IScrollNested
 
     void OnClick(object o)
     {
-        UI.Dialogs.PopUpYesNo.Create("Usunąć piktogram z zadania?", null, () =>
+        PELVIREX.UI.Dialogs.PopUpYesNo.Create("Usunąć piktogram z zadania?", null, () =>
         {
             ContainerElement e = o.Convert<ContainerElement>();
             // The icon list and myTask.pictograms share indices, so removing at the same index
@@ -51,7 +51,7 @@ public class TemplateElement : TaskUnit, IClear, IScrollNested
 
     public void DeleteElement()
     {
-        UI.Dialogs.PopUpYesNo.Create("Usunąć zadanie?", null, () =>
+        PELVIREX.UI.Dialogs.PopUpYesNo.Create("Usunąć zadanie?", null, () =>
         {
             View_TaskManager.Instance.templates.Remove(this.myTask);
             // Also dropped from the manager's list, so its Disable does not try to destroy this
@@ -70,11 +70,11 @@ public class TemplateElement : TaskUnit, IClear, IScrollNested
             Task t = new Task(this.myTask);
             View_TaskManager.Instance.tasks.Add(t);
             View_TaskManager.Instance.SaveToFile();
-            UI.Dialogs.Information.Create("Sukces!", "Dodano tymczasowe zadanie.");
+            PELVIREX.UI.Dialogs.Information.Create("Sukces!", "Dodano tymczasowe zadanie.");
         }
         else
         {
-            UI.Dialogs.Information.Create("Uwaga!", "Najpierw dodaj piktogramy do zadania.");
+            PELVIREX.UI.Dialogs.Information.Create("Uwaga!", "Najpierw dodaj piktogramy do zadania.");
         }
     }
     public void AddElement()

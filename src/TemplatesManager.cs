@@ -35,7 +35,7 @@ public class TemplatesManager : SubView
 
     public void AddTask()
     {
-        UI.Dialogs.PopUpText.Create("Podaj nazwę dla zadania:", "...", null, text =>
+        PELVIREX.UI.Dialogs.PopUpText.Create("Podaj nazwę dla zadania:", "...", null, text =>
         {
             Task t = new Task();
             t.name = text;

@@ -6,12 +6,8 @@ using UnityEngine.UI;
 using PELVIREX;
 using System.Linq;
 using UnityEngine.EventSystems;
-using Zip;
 using Random = UnityEngine.Random;
 using UnityEngine.SceneManagement;
-using AdvancedInputFieldPlugin;
-using Facebook.Unity;
-using Doozy.Engine.UI;
 
 [Serializable]
 public class TestStep

@@ -3,7 +3,6 @@ using System;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using PELVIREX;
-using Zip;
 using UnityEngine.UI;
 
 /// <summary>

@@ -7,9 +7,7 @@ using System;
 using UnityEngine.Video;
 using UnityEngine.SceneManagement;
 using PELVIREX.UI;
-using FullSerializer;
 using UnityEngine.EventSystems;
-using Doozy.Engine.UI;
 using UnityEngine.Networking;
 
 public class Tutorial_PopUp : SubView

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using LitJson;
 public class UniversalElements : MonoBehaviour
 {
     private static UniversalElements instance;

@@ -40,7 +40,7 @@ public class VersionNotification : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the popup only until the key is stored in PlayerPrefs. Only noMethod stores it, so
+    /// Shows the popup only until the key is stored in PlayerPrefs. Only accepting stores it, so
     /// that answer stops the popup from coming back. The other answer quits, and the popup returns
     /// on the next run. title is not used.
     /// </summary>
@@ -48,9 +48,9 @@ public class VersionNotification : MonoBehaviour
     {
         if (!PlayerPrefs.HasKey(key))
             PopUpYesNo.Create(
-                question: message,
-                yesMethod: () => Application.Quit(),
-                noMethod: () => PlayerPrefs.SetInt(key, 1)
+                _title: message,
+                _acceptCallback: () => PlayerPrefs.SetInt(key, 1),
+                _backCallback: () => Application.Quit()
             );
     }
 }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using PELVIREX;
-using PELVIREX.API;
 using UnityEngine;
-using PELVIREX.Localization;
 using PELVIREX.UI.Dialogs;
 using UnityEngine.UI;
 public class View : MonoBehaviourPELVIREX

@@ -45,7 +45,7 @@ public class ViewContainer : View
                 }
                 else
                 {
-                    Toast.Create("Kontener w trybie przewijania - switch nieaktywny");
+                    PELVIREX.UI.Dialogs.Toast.Create("Kontener w trybie przewijania - switch nieaktywny");
                 }
                 
             }

@@ -218,7 +218,7 @@ public class View_Book : ViewContainer
 			container.paginStyleNoEditable = false;
 			container.forceStyle = false;
 		}
-		container.Init("bookGrid", MyReturnList, 0, 3, 6, new Vector2(15f, 15f), OnElementClick, 0, dragable: true, null, pagination, new_page: true, bottombuttons: true, 8);
+		container.Init("bookGrid", MyReturnList, 0, 3, 6, new Vector2(15f, 15f), OnElementClick, 0, true, null, pagination, true, true, 8);
 		// Clearing listeners first keeps repeated Initialize calls from stacking back handlers.
 		// OnContainerChange is not cleared, so its listener is added again on each call.
 		container.OnBackEvent.RemoveAllListeners();
@@ -389,7 +389,7 @@ public class View_Book : ViewContainer
 				o.Convert<ListVerticalTextElement>().listController.Clear();
 			}, 1);
 			list.Add(gameObject);
-			ListController.Create("Szybki przybornik", list, null, closeWhenTouchedOutside: false, overlay_enable: false, null, is_horizontal: false, 6f);
+			ListController.Create("Szybki przybornik", list, null, false, false, null, false, 6f);
 		}
 	}
 
@@ -463,7 +463,7 @@ public class View_Book : ViewContainer
 						{
 							// The parent link is removed from the container currently shown, so a
 							// pictogram filed under several categories keeps its other parents.
-							Data.pictograms[selectedUnit.GetPictogramID()].RemoveParent(container.GetCurrentID(), autosave: false);
+							Data.pictograms[selectedUnit.GetPictogramID()].RemoveParent(container.GetCurrentID());
 							Data.pictograms[selectedUnit.GetPictogramID()].AddParent(id);
 						}
 						else

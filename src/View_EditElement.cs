@@ -167,13 +167,13 @@ public class View_EditElement : View
 			cID = parentContainer.GetCurrentID();
 		}
 		// Only a pictogram with children asks whether to copy with contents; the first answer
-		// passes no flag, the second passes true.
+		// (no) passes false, the second (yes) passes true.
 		if (currentPictogram.Children.Count > 0)
 		{
 			PopUpYesNo.Create("Skopiować z zawartością?",
 				delegate
 				{
-					newPictogramInt = this.currentPictogram.DuplicatePictogram(cID);
+					newPictogramInt = this.currentPictogram.DuplicatePictogram(cID, false);
 					CommonManager.Coroutine(
 						delegate
 						{
@@ -250,7 +250,7 @@ public class View_EditElement : View
 		foreach (var p in currentPictogram.Parents)
 		{
 			GameObject lvseGO = Instantiate(listVerticalPrefab);
-			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(Data.pictograms[p].GetName(), null);
+			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(Data.pictograms[p].GetName());
 			list.Add(lvseGO);
 		}
 		ListController.Create("Rodzice", list, null, true, false, null, false, 6f);
@@ -264,7 +264,7 @@ public class View_EditElement : View
 		{
 			GameObject lvseGO = Instantiate(listVerticalPrefab);
 			// Child rows get the synonym delete callback.
-			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(Data.pictograms[p].GetName(), DeleteSynimCallback);
+			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(Data.pictograms[p].GetName(), DeleteSynimCallback, null);
 			list.Add(lvseGO);
 		}
 		ListController.Create("Dzieci", list, null, true, false, null, false, 6f);
@@ -276,7 +276,7 @@ public class View_EditElement : View
 		foreach (var s in currentPictogram.GetSynonyms())
 		{
 			GameObject lvseGO = Instantiate(listVerticalPrefab);
-			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(s, DeleteSynimCallback);
+			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(s, DeleteSynimCallback, null);
 			list.Add(lvseGO);
 		}
 		ListController.Create("Synonimy", list, AddSynonimCallback, true, false, null, false, 6f);
@@ -309,7 +309,7 @@ public class View_EditElement : View
 				// appended there.
 				ListController lc = o as ListController;
 				GameObject lvseGO = Instantiate(listVerticalPrefab);
-				lvseGO.GetComponent<ListVerticalTextElement>().Initialize(text, DeleteSynimCallback);
+				lvseGO.GetComponent<ListVerticalTextElement>().Initialize(text, DeleteSynimCallback, null);
 				lc.AddElement(lvseGO);
 				synonimsText.text = currentPictogram.GetSynonyms().Count + " Synonimy";
 			});

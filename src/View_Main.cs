@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using PELVIREX.IO;
+using static PELVIREX.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -11,10 +11,7 @@ using UnityEngine.Events;
 using PELVIREX;
 using PELVIREX.UI;
 using PELVIREX.UI.Dialogs;
-using PELVIREX.Native;
-using PELVIREX.Native.Gallery;
-using PELVIREX.SpeechSynthesis;
-using DataModel;
+using static PELVIREX.Native;
 
 /// <summary>
 /// Main board view. It holds the edit-mode selection, the sentence bar and the text-to-pictogram
@@ -232,8 +229,6 @@ public class View_Main : ViewContainer
                         foreach (int id in pictograms)
                         {
                             int parent = this.container.GetCurrentID();
-                            // The extra false argument is the choice made under "with contents".
-                            // The default overload is used for "without".
                             Data.GetCurrentView().AddChild(parent, Data.pictograms[id], false);
                         }
                         this.RefreshContainer();
@@ -243,7 +238,7 @@ public class View_Main : ViewContainer
                         foreach (int id in pictograms)
                         {
                             int parent = this.container.GetCurrentID();
-                            Data.GetCurrentView().AddChild(parent, Data.pictograms[id]);
+                            Data.GetCurrentView().AddChild(parent, Data.pictograms[id], true);
                         }
                         this.RefreshContainer();
                     }, 0);

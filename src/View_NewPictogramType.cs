@@ -73,10 +73,8 @@ public class View_NewPictogramType: SubView {
         // Only the first picked ID is duplicated; an empty selection just closes the view.
         if(l.Count > 0){
           if(Data.pictograms[l[0]].Children.Count > 0){
-            // The yes branch passes no flag and the no branch passes true, so true means copy
-            // without children.
             PopUpYesNo.Create("Skopiować z zawartością?", ()=>{
-              Data.pictograms[l[0]].DuplicatePictogram(cID);
+              Data.pictograms[l[0]].DuplicatePictogram(cID, false);
               InvokeAndDisable();
             }, ()=>{
               Data.pictograms[l[0]].DuplicatePictogram(cID, true);

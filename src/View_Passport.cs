@@ -5,7 +5,7 @@ using System.Linq;
 using System.IO;
 
 using PELVIREX;
-using PELVIREX.Native;
+using static PELVIREX.Native;
 using PELVIREX.UI;
 using PELVIREX.UI.Dialogs;
 
@@ -87,14 +87,13 @@ public class View_Passport : View {
   //------------------------------------------------------------------------
 
   public void ReadTitle(){
-    SpeakerController.Read(TextTranslationModule.GetWord("Witaj, nazywam się") + UserConfig.USER_NAME);
+    SpeakerController.Read(TextTranslationModule.GetWord("Witaj, nazywam się") + " " + UserConfig.USER_NAME);
   }
 
   public void ReadTopBar(){
     string textToRead = "";
     foreach(int p in actualListLike){
-      // Names are joined with no separator between them.
-      textToRead += Data.pictograms[p].GetName();
+      textToRead += " " + Data.pictograms[p].GetName();
     }
     if(actualListLike.Count > 0){
       SpeakerController.Read(TextTranslationModule.GetWord("Lubię") + textToRead);
@@ -105,7 +104,7 @@ public class View_Passport : View {
   public void ReadBottomBar(){
     string textToRead = "";
     foreach(int p in actualListNotLike){
-      textToRead += Data.pictograms[p].GetName();
+      textToRead += " " + Data.pictograms[p].GetName();
     }
     if(actualListNotLike.Count > 0){
       SpeakerController.Read(TextTranslationModule.GetWord("Nie lubię") + textToRead);
@@ -372,7 +371,7 @@ public class View_Passport : View {
     ListController.Create("Dodaj zdjęcie", list, null, false, true);
   }
   private void AddAvatarFromFile(){
-    LoadImage.FromCamera(AddAvatarCallback);
+    LoadImage.FromGallery(AddAvatarCallback);
   }
   private void AddAvatarFromCam(){
     LoadImage.FromCamera(AddAvatarCallback);

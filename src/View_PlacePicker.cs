@@ -38,13 +38,13 @@ public class View_PlacePicker : ViewContainer {
         container.Init("pickGrid", (o) =>
         {
             return objects;
-        }, eachElementClick: (o) =>
+        }, 0, onClick: (o) =>
         {
             // Uses the callback parameter, not the field, and hands back the clicked object itself
             // rather than an id.
             callback(o);
             Disable();
-        }, paginationStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), defaultElement: 0, columns: 4, rows: 5, customPrefab : prefab);
+        }, paginStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), rootID: 0, collsNumber: 4, rowsNumber: 5, elementPrefab : prefab);
     }
 
     public void Enable(string title, ObjectMethod callback, bool pictogramsType = true, int startID = 0, bool elementChoice = false)
@@ -78,7 +78,7 @@ public class View_PlacePicker : ViewContainer {
                 }
             }
             return result;
-        }, startID, eachElementClick: OnElementClick, paginationStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), defaultElement: 0, columns: 4, rows: 5);
+        }, startID, onClick: OnElementClick, paginStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), rootID: 0, collsNumber: 4, rowsNumber: 5);
     }
 
     private void OnElementClick(object o)

@@ -1,5 +1,4 @@
 using PELVIREX.UI.Dialogs;
-using SA.Common.Data;
 using UnityEngine;
 
 namespace PELVIREX

@@ -102,10 +102,11 @@ namespace PELVIREX
         }
 
         /// <summary>
-        /// Restores the entry value in the UI and the setting but leaves currentValue unchanged.
+        /// Restores the entry value in the UI and the setting.
         /// </summary>
         public void Cancel()
         {
+            currentValue = entryValue;
             buttonText.text = variantsNames[entryValue];
             Callback(entryValue);
             settings.ValueChanged(key);

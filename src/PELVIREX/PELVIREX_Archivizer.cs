@@ -187,6 +187,10 @@ namespace PELVIREX
         private static object Unpack(string writingPath, Stream stream, HeaderCondMeth headerConditions)
         {
             object result = GetHeader(stream, headerConditions);
+            if (result == null && headerConditions != null)
+            {
+                return null;
+            }
 
             while (true)
             {

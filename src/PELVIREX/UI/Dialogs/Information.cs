@@ -51,8 +51,7 @@ namespace PELVIREX.UI.Dialogs
 
         public void ReadMessage()
         {
-            // Title and message are read with no separator between them.
-            SpeakerController.Read(title.text + message.text);
+            SpeakerController.Read(title.text + " " + message.text);
         }
 
         public void AcceptAction()

@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using PELVIREX;
+using PELVIREX.UI;
+using PELVIREX.UI.Dialogs;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Start
+{
+    /// <summary>The buttons wired in the inspector to a component's public method, in the scene and in prefabs.</summary>
+    public static partial class Scenes
+    {
+        /// <summary>
+        /// (component type, where the Button is, method): where = "" for the component's own object, the name of a
+        /// field of the component for the object it references, otherwise the name of a new child.
+        /// </summary>
+        static readonly (Type type, string at, string method)[] InspectorButtons =
+        {
+            (typeof(Information), "Accept", "AcceptAction"), (typeof(Information), "Read", "ReadMessage"),
+            (typeof(PopUpYesNo), "Yes", "AcceptAction"), (typeof(PopUpYesNo), "No", "BackAction"), (typeof(PopUpYesNo), "Read", "ReadMessage"),
+            (typeof(PopUpText), "Accept", "AcceptAction"), (typeof(PopUpText), "Back", "BackAction"),
+            (typeof(YesNoImage), "Yes", "AcceptAction"), (typeof(YesNoImage), "No", "BackAction"), (typeof(YesNoImage), "Read", "ReadMessage"),
+            (typeof(ListController), "addButton", "AddButton"), (typeof(ListController), "searchButton", "SearchButton"),
+            (typeof(ListController), "Close", "Disable"),
+            (typeof(TimePicker), "Accept", "Disable"),
+            (typeof(Cyrorix.KeyboardCyrorix), "Apply", "Apply"), (typeof(Cyrorix.KeyboardCyrorix), "Cancel", "Cancel"),
+            (typeof(Cyrorix.KeyboardCyrorix), "Read", "Read"),
+            (typeof(EntertaimentLvlBtn), "btn", "OnClick"), (typeof(EntertaimentElement), "", "OnClick"),
+            (typeof(NumButton), "", "Click"), (typeof(Key), "", "Click"), (typeof(HierarchyContainerRow), "button", "Action"),
+            (typeof(CandyElement), "", "OnClick"), (typeof(ListVerticalTextElement), "", "OnClick"),
+            (typeof(ListVerticalImage), "", "OnClick"), (typeof(ListVerticalImage), "deleteButton", "Delete"),
+            (typeof(RegisterSerial), "Accept", "Accept"), (typeof(UserForm), "Accept", "Accept"), (typeof(UserForm), "closeButton", "Close"),
+            (typeof(View_Login), "loginBtn", "LoginButton"),
+            (typeof(View_LeftMenu), "editIcon", "EditButton"), (typeof(View_LeftMenu), "menuIcon", "EnableWideMenu"),
+            (typeof(View_LeftMenu), "changeViewBtn", "ChangeViewLayoyut"), (typeof(View_LeftMenu), "infoIcon", "InfoButton"),
+            (typeof(View_LeftMenu), "newVersionButton", "NewVersionButton"), (typeof(View_LeftMenu), "GoHome", "GoHome"),
+            (typeof(View_Menu), "SentenceMaker", "SentenceMaker"), (typeof(View_Menu), "ShowBook", "ShowBook"),
+            (typeof(View_Menu), "Communicator", "Communicator"), (typeof(View_Menu), "ShowTasks", "ShowTasks"),
+            (typeof(View_Menu), "GoToPassport", "GoToPassport"), (typeof(View_Menu), "GoToResources", "GoToResources"),
+            (typeof(View_Menu), "GoToEnterteinment", "GoToEnterteinment"), (typeof(View_Menu), "GoToSettings", "GoToSettings"),
+            (typeof(View_Menu), "keyboardButton", "ShowKeyboard"), (typeof(View_Menu), "Help", "Help"), (typeof(View_Menu), "Exit", "Exit"),
+            (typeof(View_Entertaiment), "CloseInfo", "CloseInfo"),
+            (typeof(View_Book), "addNew", "GoToNewPictogram"), (typeof(View_Book), "editButton", "EditSelected"),
+            (typeof(View_Book), "deleteButton", "DeleteSelected"), (typeof(View_Book), "moveButton", "MoveSelected"),
+            (typeof(View_Book), "categoryButton", "ShowCategories"), (typeof(View_Book), "allButton", "ShowAll"),
+            (typeof(View_Book), "SelectAll", "SelectAll"), (typeof(View_Book), "Back", "Back"),
+            (typeof(View_Communicate), "addNewSentenceButton", "AddNew"), (typeof(View_Communicate), "editButton", "EditSelected"),
+            (typeof(View_Communicate), "deleteButton", "DeleteSelected"), (typeof(View_Communicate), "moveButton", "ReplaceSelected"),
+            (typeof(View_Communicate), "SwitchView", "SwitchView"), (typeof(View_Communicate), "AddNewTable", "AddNewTable"),
+            (typeof(View_Communicate), "ReadStory", "ReadStory"), (typeof(View_Communicate), "Back", "Back"),
+            (typeof(View_Main), "addButton", "AddNewReference"), (typeof(View_Main), "referenceOrderButton", "ReferencesReplace"),
+            (typeof(View_Main), "referenceMoveButton", "ReferencesMove"), (typeof(View_Main), "referenceDeleteButton", "ReferencesDelete"),
+            (typeof(View_Main), "ChooseViewCategory", "ChooseViewCategory"), (typeof(View_Main), "Back", "Back"),
+            (typeof(View_PickElements), "fromGalleryButton", "AddFromGallery"), (typeof(View_PickElements), "fromCameraButton", "AddFromCamera"),
+            (typeof(View_PickElements), "editButton", "Edit"), (typeof(View_PickElements), "deleteButton", "Delete"),
+            (typeof(View_PickElements), "showSelectedBtton", "ShowSelected"), (typeof(View_PickElements), "Complete", "Complete"),
+            (typeof(View_PickElements), "Decline", "Decline"),
+            (typeof(View_NewPictogramType), "AddMyPictogram", "AddMyPictogram"), (typeof(View_NewPictogramType), "AddFromGallery", "AddFromGallery"),
+            (typeof(View_NewPictogramType), "AddFromCamera", "AddFromCamera"), (typeof(View_NewPictogramType), "AddFromPC", "AddFromPC"),
+            (typeof(View_NewPictogramType), "Duplicate", "Duplicate"), (typeof(View_NewPictogramType), "Close", "Disable"),
+            (typeof(CatBtn), "", "Click"), (typeof(DropdownSet), "OpenList", "OpenList"),
+            (typeof(SentenceController), "RemoveLast", "RemoveLast"), (typeof(SentenceController), "Clear", "Clear"),
+        };
+
+        /// <summary>Adds the inspector buttons of the components under root (after SceneWiring filled the fields).</summary>
+        static void WireButtons(GameObject root)
+        {
+            foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToList())
+                foreach (var (type, at, method) in InspectorButtons)
+                    if (type.IsInstanceOfType(c))
+                        OnClick(Holder(c, at), c, method);
+        }
+
+        /// <summary>The inspector wiring Button.onClick -> target.method() (adds the Button when the object has none).</summary>
+        static void OnClick(GameObject holder, Component target, string method)
+        {
+            if (holder.GetComponent<Button>() == null) holder.AddComponent<Button>();
+            if (holder.GetComponent<Image>() == null) holder.AddComponent<Image>();
+            SceneWiring.Graphic(holder);
+            var call = holder.AddComponent<InspectorCall>();
+            call.target = target;
+            call.method = method;
+        }
+
+        static GameObject Holder(Component c, string at)
+        {
+            if (at == "") return c.gameObject;
+            var field = c.GetType().GetField(at);
+            var value = field == null ? null : field.GetValue(c) as UnityEngine.Object;
+            if (value is GameObject) return (GameObject)value;
+            if (value is Component) return ((Component)value).gameObject;
+            var child = c.transform.Find(at);
+            return child != null ? child.gameObject : Node(c.transform, at);
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The engine stand-in is one process-wide world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace App.Tests
+{
+    /// <summary>Starts the program once, as the README's start command does, on a fresh data folder.</summary>
+    public static class AppFixture
+    {
+        static readonly object gate = new object();
+        static bool started;
+        public static readonly string DataDir = Path.Combine(Path.GetTempPath(), "aac-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly StringWriter Output = new StringWriter();
+
+        public static Start.CommandConsole Console { get; private set; }
+
+        public static void EnsureStarted()
+        {
+            lock (gate)
+            {
+                if (started) return;
+                Environment.SetEnvironmentVariable("AAC_DATA_DIR", DataDir);
+                Console = new Start.CommandConsole(Output);
+                Start.Program.Boot();
+                started = true;
+            }
+        }
+
+        /// <summary>Runs commands and returns what they printed.</summary>
+        public static string Run(params string[] lines)
+        {
+            EnsureStarted();
+            var before = Output.ToString().Length;
+            foreach (var line in lines) Console.Run(line);
+            return Output.ToString().Substring(before);
+        }
+    }
+}
