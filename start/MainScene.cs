@@ -53,7 +53,7 @@ namespace Start
             Node(null, "EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             Node(null, "Main Camera", typeof(Camera)).tag = "MainCamera";
             Node(null, "CommonManager", typeof(CommonManager));
-            var canvas = NewCanvasOnly().transform;
+            var canvas = NewCanvas().transform;
             foreach (var t in Managers) Node(null, t.Name, t);
             foreach (var t in InactiveManagers) Node(null, t.Name, t).SetActive(false);
             foreach (var (type, active) in Screens) Node(canvas, type.Name, type).SetActive(active);
@@ -63,6 +63,10 @@ namespace Start
             var roots = StandIn.RootObjects();
             foreach (var root in roots) SceneWiring.Fill(root, roots);
             foreach (var root in roots) WireButtons(root);
+            var painter = One<Painter>();   // the painter's sheet and tools belong to its editor (root), shown once open
+            foreach (var child in Enumerable.Range(0, painter.transform.childCount).Select(painter.transform.GetChild).ToList())
+                if (child != painter.root.transform)
+                    child.SetParent(painter.root.transform, false);
             WireEvents();
         }
 
@@ -124,11 +128,39 @@ namespace Start
                 editor.sheet = Node(Node(editor.transform, "workspace").transform, "sheet", typeof(RawImage));
                 editor.img = editor.sheet.GetComponent<RawImage>();
             }
+            // the composer's templates (inactive, copied next to themselves): a layer on the sheet, a row of the layer list
+            var composer = One<PictogramComposer>();
+            composer.layerPrefab = Inactive(composer.sheet.transform, "layerPrefab", typeof(Image));
+            Node(composer.layerPrefab.transform, "frame", typeof(Image));
+            composer.layerListContent = Node(composer.transform, "layerListContent", typeof(VerticalLayoutGroup)).transform;
+            composer.layerListElementPrefab = Inactive(composer.layerListContent, "layerListElementPrefab", typeof(ImageLayerListElement), typeof(Image));
+
+            // the painter: its gesture control (PS, next to the sheet's parent, which it takes under itself while
+            // pinching) starts disabled, the sheet turns it on when touched
             var painter = One<Painter>();
+            painter.root = Inactive(painter.transform, "root");
+            painter.ps = Child<PS>(painter.transform, "ps");
+            painter.ps.enabled = false;
             painter.painterSheet = painter.sheet.AddComponent<PainterSheet>();
             painter.painterSheet.painter = painter;
+            painter.painterSheet.ps = painter.ps;
+            painter.btns = new Image[Enum.GetValues(typeof(Painter.Tool)).Length];   // the tool buttons -> SetTool(tool)
+            for (int i = 0; i < painter.btns.Length; i++)
+            {
+                int tool = i;
+                painter.btns[i] = Button(painter.root.transform, ((Painter.Tool)i).ToString(), () => painter.SetTool(tool)).image;
+            }
+            painter.choosenToolColor = new Color(1f, 0.8f, 0.3f);
+            painter.layerAcceptBtn = Inactive(painter.root.transform, "layerAcceptBtn");
+            painter.layerCancelBtn = Inactive(painter.root.transform, "layerCancelBtn");
+            Node(painter.layerAcceptBtn.transform, "animation", typeof(Animation));
+            Node(painter.layerCancelBtn.transform, "animation", typeof(Animation));
 
             foreach (var view in new View[] { One<View_Main>(), One<View_Book>(), One<View_Communicate>() }) view.editable = true;
+
+            var editElement = One<View_EditElement>();
+            editElement.editorGO = Inactive(editElement.transform, "editorGO");
+            editElement.editor = Child<EditData>(editElement.editorGO.transform, "editor");
 
             var tasks = One<View_TaskManager>();
             tasks.categoriesButton = new Button[3];

@@ -24,6 +24,7 @@ namespace Start
         {
             Node(null, "Async", typeof(PELVIREX.Async));
             var canvas = NewCanvas();
+            Node(null, "EventSystem", typeof(EventSystem));
             var go = Node(canvas.transform, "Preload", typeof(PermissionsAN), typeof(global::Preload));
             var permissions = go.GetComponent<PermissionsAN>();
             permissions.phrases = new List<PermissionsAN.LanguagePhrase>();
@@ -31,14 +32,8 @@ namespace Start
             permissions.popup.SetActive(false);
         }
 
+        /// <summary>The screen's root canvas (a scene root).</summary>
         static GameObject NewCanvas()
-        {
-            var canvas = Node(null, "Canvas", typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
-            Node(null, "EventSystem", typeof(EventSystem));
-            return canvas;
-        }
-
-        static GameObject NewCanvasOnly()
         {
             return Node(null, "Canvas", typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
         }

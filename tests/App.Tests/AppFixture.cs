@@ -26,7 +26,25 @@ namespace App.Tests
                 Console = new Start.CommandConsole(Output);
                 Start.Program.Boot();
                 started = true;
+                Run("wait 2");
             }
+        }
+
+        /// <summary>
+        /// Puts the session behind the serial registration, as a registered device with a user has it:
+        /// the test's own call stores a serial, a name and a user id, then the scene reloads and the menu opens.
+        /// </summary>
+        public static void EnterApp(string name = "Ola", int userId = 7)
+        {
+            EnsureStarted();
+            PELVIREX.Settings.AddInputFieldObj(new PELVIREX.InputFieldObj("serial", "TEST-SERIAL", PELVIREX.InputFieldObj.InputFieldType.Password), "hidden", true);
+            PELVIREX.Settings.AddInputFieldObj(new PELVIREX.InputFieldObj("name", name), "hidden", true);
+            PELVIREX.Settings.Save();
+            UnityEngine.PlayerPrefs.SetString("USER_ID", userId.ToString());
+            UnityEngine.PlayerPrefs.SetInt("DemoImported", 0);
+            Run("wait 1");
+            Config_CYRORIX.ReloadScene();
+            Run("wait 3");
         }
 
         /// <summary>Runs commands and returns what they printed.</summary>

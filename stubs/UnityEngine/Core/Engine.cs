@@ -613,8 +613,9 @@ namespace UnityEngine
 			{
 				Time.Advance();
 				Input.BeginFrame();
+				// only what was queued before this frame: a Post made now runs at the next frame
 				Action posted;
-				while (s_Posted.TryDequeue(out posted))
+				for (int n = s_Posted.Count; n > 0 && s_Posted.TryDequeue(out posted); n--)
 				{
 					try { posted(); } catch (Exception e) { Debug.LogException(e); }
 				}
