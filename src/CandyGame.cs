@@ -425,6 +425,7 @@ public class CandyGame : View, IEntertiment {
                 if (!elements[new Vector2(ve[rand].x, i)].duringClear) {
                     elements[new Vector2(ve[rand].x, i)].Vanish(points);
                     elements[new Vector2(ve[rand].x, i)].Sign(cross4);
+                    this.points += points;
                 }          
             }
         }
@@ -433,6 +434,7 @@ public class CandyGame : View, IEntertiment {
                 if (!elements[new Vector2(i, ve[rand].y)].duringClear) {
                     elements[new Vector2(i, ve[rand].y)].Vanish(points);
                     elements[new Vector2(i, ve[rand].y)].Sign(cross4);
+                    this.points += points;
                 } 
             }
         }

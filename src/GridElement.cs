@@ -54,6 +54,8 @@ public class GridElement : MonoBehaviour
     public void Init(object ob, GridContainer container = null, ObjectMethod onClick = null, ObjectMethod delete = null)
     {
         deleteCallback = delete;
+        // As ContainerElement.Init: no Update (its long-press timer) until a press starts.
+        enabled = false;
         Initialize(ob, container, onClick);
     }
 

@@ -97,6 +97,7 @@ public class Network : MonoBehaviour {
             myClient.Shutdown();
             myClient = null;
         }
+        discovery.Stop();
         // Stopping also drops every listener and the message handler, so callers must re-subscribe
         // after restarting.
         Clear();

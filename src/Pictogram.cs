@@ -26,7 +26,7 @@ using System.Linq;
      public int oryginalID;
      public string author;
      public string version;
-     private List<string> Synonyms = new List<string>();
+     [SerializeField] private List<string> Synonyms = new List<string>();
      public Dictionary<int,int> Suggestions = new Dictionary<int, int>();
 
      public List<int> Parents = new List<int>();
@@ -41,8 +41,8 @@ using System.Linq;
      public Pictogram(JSONObject json)
      {
          // JsonUtility overwrites only fields it can serialize. Dictionary fields such as
-         // Suggestions are not handled by it, and the private Synonyms list and altImagePic are
-         // not public fields, so those keep their initial values here.
+         // Suggestions are not handled by it, and the private altImagePic is not serialized, so
+         // those keep their initial values here.
          JsonUtility.FromJsonOverwrite(json.ToString(), this);
      }
 
@@ -80,8 +80,8 @@ using System.Linq;
     /// <returns></returns>
     public JSONObject GetJson(bool noChildren = false, bool noParents = false)
      {
-         // JsonUtility serializes public fields only, so this export carries no synonyms and no
-         // alt image link. The flags strip the tree links so the result can be attached somewhere
+         // JsonUtility serializes public and [SerializeField] fields only, so this export carries
+         // no alt image link. The flags strip the tree links so the result can be attached somewhere
          // else.
          JSONObject json = new JSONObject(JsonUtility.ToJson(this));
          if (noChildren) json.RemoveField("Children");

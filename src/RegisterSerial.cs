@@ -4,14 +4,12 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The licence key screen shown at start while no serial is stored. A key is stored (encrypted,
-/// in the hidden settings value "serial") only after the server has confirmed it
-/// (CheckSerial answers Code 200); start-up then goes on through View_Login.
+/// The licence key screen shown at start while no serial is stored. The typed key is stored
+/// (encrypted, in the hidden settings value "serial") as it is; start-up then goes on through
+/// View_Login. The key is not checked here (SerialDeadline checks the listed ones).
 /// </summary>
 public class RegisterSerial : MonoBehaviour
 {
-    const string checkSerialUrl = "http://www.service.example/api/get?method=CheckSerial";
-
     public InputField serialField;
 
     private static RegisterSerial instance;
@@ -31,7 +29,7 @@ public class RegisterSerial : MonoBehaviour
     }
 
     /// <summary>
-    /// Accept button: sends the key for checking.
+    /// Accept button: stores the key.
     /// </summary>
     public void Accept()
     {
@@ -42,27 +40,9 @@ public class RegisterSerial : MonoBehaviour
             return;
         }
 
-        LoadBar.Run("Sprawdzanie klucza");
-        ServerManager.SendField("serial", serial, checkSerialUrl, false, (bool success, object data) =>
-        {
-            LoadBar.Stop();
-            if (!success)
-            {
-                Information.Create("Uwaga!", "Brak połączenia z serwerem. Nie można sprawdzić klucza.", null);
-                return;
-            }
-
-            JSONObject json = new JSONObject(data.ToString());
-            if (json.HasField("Code") && (int)json["Code"].f == 200)
-            {
-                Settings.AddInputFieldObj(new InputFieldObj("serial", serial, InputFieldObj.InputFieldType.Password), "hidden", true);
-                gameObject.SetActive(false);
-                View_Login.Instance.Enable();
-            }
-            else
-            {
-                Information.Create("Uwaga!", "Nieprawidłowy klucz produktu.", null);
-            }
-        });
+        Settings.AddInputFieldObj(new InputFieldObj("serial", serial, InputFieldObj.InputFieldType.Password), "hidden", true);
+        Settings.Save();
+        gameObject.SetActive(false);
+        View_Login.Instance.Enable();
     }
 }

@@ -115,8 +115,9 @@ public class ServerStatistics : MonoBehaviour
             su.time = j["time"].str;
             su.user = (int)j["user"].f;
 
-            // Only an array message is restored as JSON; any other value is read through str.
-            if(j["message"].IsArray)
+            // A JSON message (an object, as application_start's, or an array) is restored as JSON;
+            // any other value is read through str.
+            if(j["message"].IsArray || j["message"].type == JSONObject.Type.OBJECT)
             {
                 su.jsonMessage = j["message"];
             }

@@ -44,6 +44,7 @@ public class TemplateElement : TaskUnit, IClear, IScrollNested
             myTask.pictograms.RemoveAt(index);
             e.Clear();
             Destroy(e.gameObject);
+            View_TaskManager.Instance.SaveToFile();
         });
     }
  

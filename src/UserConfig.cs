@@ -309,16 +309,65 @@ public class UserConfig : MonoBehaviour
         return ID;
     }
 
-    public static void AddStatistic(int pictogramID, int source)
+    /// <summary>
+    /// Source codes of a use, as View_Statistics reads them: 1 phrase building, 2 boards, 3 games.
+    /// </summary>
+    public static class StatisticType
     {
+        public const int fromPictograms = 2;
     }
 
+    /// <summary>
+    /// Records one use of the pictogram and saves at once, so the count survives a restart.
+    /// </summary>
+    public static void AddStatistic(int pictogramID, int source)
+    {
+        if (!statistics.ContainsKey(pictogramID))
+            statistics.Add(pictogramID, new List<PictogramStatistic>());
+        statistics[pictogramID].Add(new PictogramStatistic(System.DateTime.Now, source));
+        SaveStatistics();
+    }
+
+    /// <summary>
+    /// Reads the file SaveStatistics writes: [{ID, Array:[{T: "yyyy-MM-dd HH:mm:ss", S: source}]}].
+    /// </summary>
     public static void LoadStatistics()
     {
+        using (TextReader tr = new StreamReader(statisticsPath))
+        {
+            JSONObject file = new JSONObject(tr.ReadToEnd());
+            if (file.list == null) return;
+
+            foreach (JSONObject element in file.list)
+            {
+                List<PictogramStatistic> uses = new List<PictogramStatistic>();
+                foreach (JSONObject use in element["Array"].list)
+                    uses.Add(new PictogramStatistic(System.DateTime.ParseExact(use["T"].str, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), (int)use["S"].f));
+                statistics[(int)element["ID"].f] = uses;
+            }
+        }
     }
 
     public static void SaveStatistics()
     {
+        JSONObject file = new JSONObject();
+        foreach (int key in statistics.Keys)
+        {
+            JSONObject element = new JSONObject();
+            element.AddField("ID", key);
+            JSONObject array = new JSONObject();
+            foreach (PictogramStatistic use in statistics[key])
+            {
+                JSONObject data = new JSONObject();
+                data.AddField("T", use.time.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+                data.AddField("S", use.source);
+                array.Add(data);
+            }
+            element.AddField("Array", array);
+            file.Add(element);
+        }
+
+        File.WriteAllText(statisticsPath, file.ToString());
     }
 
     /// <summary>

@@ -4,16 +4,13 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The user form shown at start while no user name is stored: the user's login is looked up on
-/// the server (GetMyInfo, as View_Login's login does) and the user's id, friend key (PlayerPrefs
-/// "USER_ID", "USER_FK") and name (hidden settings value "name") are stored; start-up then goes
-/// on through View_Login.
+/// The user form shown at start while no user name is stored: the typed name is stored (hidden
+/// settings value "name"); start-up then goes on through View_Login, which reads the id of
+/// PlayerPrefs "USER_ID" (0 until one is stored).
 /// </summary>
 public class UserForm : MonoBehaviour
 {
-    const string myInfoUrl = "http://www.service.example/api/get?method=GetMyInfo";
-
-    public InputField loginField;
+    public InputField nameField;
     public GameObject closeButton;
 
     private static UserForm instance;
@@ -31,7 +28,7 @@ public class UserForm : MonoBehaviour
     /// </summary>
     public void Open(bool closable)
     {
-        loginField.text = string.Empty;
+        nameField.text = string.Empty;
         if (closeButton != null)
             closeButton.SetActive(closable);
         gameObject.SetActive(true);
@@ -47,37 +44,18 @@ public class UserForm : MonoBehaviour
     /// </summary>
     public void Accept()
     {
-        string login = loginField.text.Trim();
-        if (string.IsNullOrEmpty(login))
+        string name = nameField.text.Trim();
+        if (string.IsNullOrEmpty(name))
         {
-            Information.Create("Uwaga!", "Podaj login.", null);
+            Information.Create("Uwaga!", "Podaj imię.", null);
             return;
         }
 
-        LoadBar.Run("Pobieranie danych użytkownika");
-        ServerManager.SendField("login", login, myInfoUrl, false, (bool success, object data) =>
-        {
-            LoadBar.Stop();
-            if (!success)
-            {
-                Information.Create("Uwaga!", "Brak połączenia z internetem.", null);
-                return;
-            }
-
-            JSONObject json = new JSONObject(data.ToString());
-            if (json.HasField("Code") && (int)json["Code"].f == 200)
-            {
-                JSONObject user = json["Data"];
-                PlayerPrefs.SetString("USER_ID", user["id"].str);
-                PlayerPrefs.SetString("USER_FK", user["friend_key"].str);
-                Settings.AddInputFieldObj(new InputFieldObj("name", user["name"].str, InputFieldObj.InputFieldType.Name), "hidden", true);
-                Close();
-                View_Login.Instance.Enable();
-            }
-            else
-            {
-                Information.Create("Błąd bazy!", json.HasField("Message") ? json["Message"].str : string.Empty);
-            }
-        });
+        if (!PlayerPrefs.HasKey("USER_ID"))
+            PlayerPrefs.SetString("USER_ID", "0");
+        Settings.AddInputFieldObj(new InputFieldObj("name", name, InputFieldObj.InputFieldType.Name), "hidden", true);
+        Settings.Save();
+        Close();
+        View_Login.Instance.Enable();
     }
 }

@@ -201,7 +201,7 @@ public class View_Communicate : ViewContainer
 		CommandPictogram cp = (CommandPictogram)gridElement.myObject;
 
 		gridElement.PulseAnimation();
-		UserConfig.AddStatistic(cp.GetPictogramID(), 2);
+		UserConfig.AddStatistic(cp.GetPictogramID(), UserConfig.StatisticType.fromPictograms);
 
 		ReadElement(cp);
 	}

@@ -174,6 +174,7 @@ public class View_Passport : View {
         UserConfig.USER_NAME = nameObj.value = s;
         this.title.text = TextTranslationModule.GetWord("Witaj, nazywam się") + " " + UserConfig.USER_NAME;
         Settings.AddInputFieldObj(nameObj, "hidden");
+        Settings.Save();
 
         if(!CyrorixDemo.IsDemo()){
           WWWForm form = new WWWForm();

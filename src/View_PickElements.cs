@@ -323,7 +323,7 @@ public class View_PickElements : ViewContainer
                 }
             }
             return result;
-        }, 0, 5, 4, paginStyle: GridContainer.PaginationStyle.scrollWithBar, onClick: OnElementClick, spacing: new Vector2(15, 15));
+        }, 0, 5, 4, paginStyle: GridContainer.PaginationStyle.scrollWithBar, onClick: OnElementClick, spacing: new Vector2(15, 15), forceInit: true);
     }
 
     public void SwitchCategory(int i)

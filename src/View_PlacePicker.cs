@@ -44,7 +44,7 @@ public class View_PlacePicker : ViewContainer {
             // rather than an id.
             callback(o);
             Disable();
-        }, paginStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), rootID: 0, collsNumber: 4, rowsNumber: 5, elementPrefab : prefab);
+        }, paginStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), rootID: 0, collsNumber: 4, rowsNumber: 5, elementPrefab : prefab, forceInit: true);
     }
 
     public void Enable(string title, ObjectMethod callback, bool pictogramsType = true, int startID = 0, bool elementChoice = false)
@@ -78,7 +78,7 @@ public class View_PlacePicker : ViewContainer {
                 }
             }
             return result;
-        }, startID, onClick: OnElementClick, paginStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), rootID: 0, collsNumber: 4, rowsNumber: 5);
+        }, startID, onClick: OnElementClick, paginStyle: GridContainer.PaginationStyle.scrollWithBar, spacing: new Vector2(15f, 15f), rootID: 0, collsNumber: 4, rowsNumber: 5, forceInit: true);
     }
 
     private void OnElementClick(object o)

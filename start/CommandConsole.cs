@@ -62,10 +62,16 @@ namespace Start
             string[] names = path.Split('/');
             var level = StandIn.RootObjects().Select(g => g.transform);
             Transform found = null;
-            foreach (string name in names)
+            foreach (string segment in names)
             {
-                var matches = level.Where(t => t.name == name).ToList();
-                found = matches.FirstOrDefault(t => t.gameObject.activeInHierarchy) ?? matches.FirstOrDefault();
+                // "name[n]" picks the n-th (0-based) of same-named objects, active ones first.
+                string name = segment;
+                int nth = 0;
+                int open = segment.LastIndexOf('[');
+                if (open > 0 && segment.EndsWith("]") && int.TryParse(segment.Substring(open + 1, segment.Length - open - 2), out nth))
+                    name = segment.Substring(0, open);
+                var matches = level.Where(t => t.name == name).OrderBy(t => t.gameObject.activeInHierarchy ? 0 : 1).ToList();
+                found = nth < matches.Count ? matches[nth] : null;
                 if (found == null) throw new ArgumentException("no object at " + path);
                 level = Children(found);
             }
@@ -128,9 +134,12 @@ namespace Start
         public static void Click(GameObject go)
         {
             var data = Pointer(go);
+            data.position = RectTransformUtility.WorldToScreenPoint(null, go.transform.position);
+            StandIn.SetMouse(data.position, true);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+            StandIn.SetMouse(data.position, false);
         }
 
         /// <summary>What an inspector-wired button does: a public method of a component on the object.</summary>
@@ -188,6 +197,7 @@ namespace Start
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.beginDragHandler);
             StandIn.Frame();
             data.pointerEnter = target;
+            Canvas.ForceUpdateCanvases();   // the layout without the dragged object, as the engine's canvas shows it by now
             Vector2 over = RectTransformUtility.WorldToScreenPoint(null, target.transform.position);
             data.delta = over - data.position;
             data.position = over;

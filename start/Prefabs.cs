@@ -4,6 +4,7 @@ using System.Linq;
 using PELVIREX;
 using PELVIREX.UI.Dialogs;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Start
@@ -30,25 +31,26 @@ namespace Start
             { "Settings.sliderSetPrefab", () => Prefab("SliderSet", typeof(SliderSet)) },
             { "Settings.dropdownSetPrefab", () => Prefab("DropdownSet", typeof(DropdownSet)) },
             { "Settings.switchSetPrefab", () => Prefab("SwitchSet", typeof(DropdownSet)) },
-            { "Settings.inputFieldSetPrefab", () => Prefab("InputFieldSet", typeof(InputFieldSet)) },
+            { "Settings.inputFieldSetPrefab", InputFieldSetPrefab },
             { "Settings.categoryPrefab", () => Prefab("CatPanel", typeof(CatPanel)) },
             { "Settings.categoryBtn", () => Prefab("CatBtn", typeof(CatBtn), typeof(Image)) },
             { "SpeakerController.adnroidButtonPrefab", () => Prefab("VoicesButton", typeof(Image), typeof(Button)) },
             { "ScheduleManager.dayPrefab", () => Prefab("DayController", typeof(DayController)) },
             { "DayController.prefab", () => Prefab("ScheduleTask", typeof(ScheduleTask)) },
-            { "TasksManager.taskElement", () => Prefab("TaskElement", typeof(TaskElement)) },
-            { "TemplatesManager.templateElement", () => Prefab("TemplateElement", typeof(TemplateElement)) },
+            { "TasksManager.taskElement", TaskElementPrefab },
+            { "TemplatesManager.templateElement", TemplateElementPrefab },
             { "View_Entertaiment.levelButtonPrefab", () => Prefab("EntertaimentLvlBtn", typeof(EntertaimentLvlBtn)) },
             { "View_Entertaiment.rankingPositionPrefab", () => Prefab("EntertaimentPosition", typeof(EntertaimentPosition)) },
             { "Tutorial_PopUp.chapterPrefab", () => Prefab("TutorialChapter", typeof(TutorialChapter), typeof(Image)) },
             { "MailComposer.universalPrefab", () => Prefab("UniversalBreak", typeof(UniversalBreak), typeof(LayoutElement)) },
-            { "MailComposer.resourcePrefab", () => Prefab("UniversalResource", typeof(UniversalResource), typeof(LayoutElement)) },
+            { "MailComposer.resourcePrefab", UniversalResourcePrefab },
             { "Sub_Mailer.resPrefab", () => Prefab("MessangerClient_Prefab", typeof(MessangerClient_Prefab), typeof(Image), typeof(LayoutElement)) },
-            { "ChatController.prefab", () => Prefab("ChatUnitExpendable", typeof(ChatUnitExpendable), typeof(VerticalLayoutGroup), typeof(LayoutElement)) },
-            { "Resources_Mine.resPrefab", () => Prefab("UniversalResource", typeof(UniversalResource), typeof(LayoutElement)) },
+            { "ChatController.prefab", ChatUnitPrefab },
+            { "Resources_Mine.resPrefab", UniversalResourcePrefab },
+            { "Resources_Mine.resourceToShareAccept", () => UniversalResourcePrefab(typeof(UniversalYesNo)) },
             { "Resources_Mine.breakPrefab", () => Prefab("UniversalBreak", typeof(UniversalBreak), typeof(LayoutElement)) },
             { "Resources_Mine.contactPrefab", () => Prefab("ContactUnit", typeof(ContactUnit), typeof(Image)) },
-            { "Resources_Global.categoryPrefab", () => Prefab("ResourcesCategory", typeof(ResourcesCategory)) },
+            { "Resources_Global.categoryPrefab", ResourcesCategoryPrefab },
             { "Resources_Global.elementPrefab", () => Prefab("ResourceUnit", typeof(ResourceUnit)) },
             { "ResourcesCategory.elementPrefab", () => Prefab("ResourceUnit", typeof(ResourceUnit)) },
             { "View_Backups.backupPrefab", () => Prefab("BackupElement", typeof(BackupElement)) },
@@ -56,17 +58,21 @@ namespace Start
             { "Keyboard.keyPrefab", () => Prefab("Key", typeof(Key), typeof(Image), typeof(Button)) },
             { "HierarchyContainer.rowPrefab", () => Prefab("HierarchyContainerRow", typeof(HierarchyContainerRow)) },
             { "HierarchyContainer.textpanelPrefab", () => Prefab("TextPanel", typeof(Text)) },
-            { "TimePicker.unit", () => Prefab("TimePickerUnitPrefab", typeof(TimePickerUnitPrefab)) },
-            { "Painter.pickerPrefab", () => Prefab("ColorPicker", typeof(ColorPicker)) },
+            { "TimePicker.unit", TimePickerUnitPrefab },
+            { "Painter.pickerPrefab", ColorPickerPrefab },
             { "Painter.rendererPrefab", RenderPrefab }, { "FrameCtrl.rendererPrefab", RenderPrefab },
             { "PictogramComposer.rendererPrefab", RenderPrefab }, { "GridToPDF.rendererPrefab", RenderPrefab },
             { "GridToPDF.elementPrefab", () => Cell("ContainerElement", typeof(ContainerElement)) },
             { "GridContainer.elementPrefab", () => Cell("ContainerElement", typeof(ContainerElement)) },
             { "GridContainer.numberPrefab", () => Prefab("NumButton", typeof(Text), typeof(NumButton), typeof(Button)) },
             { "CandyGame.place", () => Prefab("CandyElement", typeof(CandyElement), typeof(Image), typeof(Button)) },
-            { "PuzzleManager.puzzle", () => Prefab("PuzzlePiece", typeof(PuzzlePiece), typeof(Animator), typeof(Image)) },
-            { "PuzzleManager.place", () => Prefab("PuzzlePlace", typeof(PuzzlePlace), typeof(Image)) },
-            { "UniversalElements.list", () => Prefab("ListController", typeof(PELVIREX.UI.ListController)) },
+            { "PuzzleManager.puzzle", () => Prefab("PuzzlePiece", () => Triggers(Node(null, "PuzzlePiece", typeof(PuzzlePiece), typeof(Animator), typeof(Image)),
+                typeof(PuzzlePiece), (EventTriggerType.BeginDrag, "OnBeginDrag"), (EventTriggerType.Drag, "OnDrag"),
+                (EventTriggerType.EndDrag, "EndDrag"), (EventTriggerType.PointerClick, "OnClick"))) },
+            { "PuzzleManager.place", () => Prefab("PuzzlePlace", () => Triggers(Node(null, "PuzzlePlace", typeof(PuzzlePlace), typeof(Image)),
+                typeof(PuzzlePlace), (EventTriggerType.Drop, "OnDrop"), (EventTriggerType.PointerEnter, "PointerEnter"),
+                (EventTriggerType.PointerExit, "PointerExit"))) },
+            { "UniversalElements.list", ListPrefab },
             { "UniversalElements.listVerticalPrefab", () => ListVerticalPrefab },
             { "StaticElements.listVerticalPrefab", () => ListVerticalPrefab },
             { "View_EditElement.listVerticalPrefab", () => ListVerticalPrefab },
@@ -101,6 +107,9 @@ namespace Start
             Built.Clear();
             SceneWiring.PrefabFor = PrefabFor;
             SceneWiring.Makers[typeof(GridContainer)] = (parent, name) => Grid(parent, name, null);
+            SceneWiring.Unset.UnionWith(new[] { "ListVerticalTextElement.listController", "ListVerticalImage.listController",   // SetList
+                "ScrollRectNested.parentScrollRect", "ScrollRect.m_Viewport",   // SetNestedContainer; no viewport: the scroll view's own rect
+                "PuzzlePiece.container", "PuzzlePiece.myPlace", "PuzzlePlace.myPiece" });   // PuzzleManager.Generate, the drops
             foreach (var (path, type) in LoadedPrefabs)
             {
                 var prefab = type == typeof(HierarchyContainer) ? HierarchyPrefab()
@@ -108,6 +117,10 @@ namespace Start
                 StandIn.RegisterPrefab(path, prefab);
                 Dialogs[path] = prefab;
             }
+            // the colour bar of an information, by its InfoType (Info, Warning, Error)
+            Dialogs["Dialogs/Information"].GetComponent<Information>().colorTypes =
+                new[] { new Color(0.2f, 0.5f, 1f), new Color(1f, 0.7f, 0f), new Color(0.9f, 0.1f, 0.1f) };
+            Dialogs["Dialogs/TextPopUp"].GetComponent<PopUpText>().iField.gameObject.AddComponent<Cyrorix.KeyboardField>();   // the text dialog's field: the on-screen keyboard when chosen
         }
 
         /// <summary>A prefab named name with the given components (one per name), its references filled within it.</summary>
@@ -130,14 +143,153 @@ namespace Start
             return prefab;
         }
 
+        /// <summary>An EventTrigger on go whose events call the methods of its component of type target, wired in the inspector.</summary>
+        static GameObject Triggers(GameObject go, Type target, params (EventTriggerType id, string method)[] calls)
+        {
+            go.AddComponent<EventTrigger>();
+            foreach (var (id, method) in calls)
+            {
+                var call = go.AddComponent<InspectorCall>();
+                call.target = go.GetComponent(target);
+                call.method = method;
+                call.uiEvent = InspectorCall.UIEvent.Trigger;
+                call.trigger = id;
+            }
+            return go;
+        }
+
         /// <summary>A grid cell (GridElement): its root Button and Image (GridElement.Init hooks the Button).</summary>
         static GameObject Cell(string name, params Type[] components)
         {
             return Prefab(name, components.Concat(new[] { typeof(Image), typeof(Button) }).ToArray());
         }
 
-        /// <summary>The list row shared by StaticElements, UniversalElements and View_EditElement.</summary>
-        static GameObject ListVerticalPrefab { get { return Prefab("ListVerticalTextElement", typeof(ListVerticalTextElement), typeof(Image), typeof(LayoutElement)); } }
+        /// <summary>The list row shared by StaticElements, UniversalElements and View_EditElement; its move and edit
+        /// buttons are hidden until Initialize is given their actions.</summary>
+        static GameObject ListVerticalPrefab
+        {
+            get
+            {
+                return Prefab("ListVerticalTextElement", () =>
+                {
+                    var go = Node(null, "ListVerticalTextElement", typeof(ListVerticalTextElement), typeof(Image), typeof(LayoutElement));
+                    var row = go.GetComponent<ListVerticalTextElement>();
+                    row.moveUpButton = Inactive(go.transform, "moveUpButton");
+                    row.moveDownButton = Inactive(go.transform, "moveDownButton");
+                    row.editButton = Inactive(go.transform, "editButton");
+                    return go;
+                });
+            }
+        }
+
+        /// <summary>UniversalElements.list: the rows' container in a scroll view; the add button (a row: LayoutElement) and
+        /// the search field hidden until used.</summary>
+        static GameObject ListPrefab()
+        {
+            return Prefab("ListController", () =>
+            {
+                var go = Node(null, "ListController", typeof(PELVIREX.UI.ListController));
+                var list = go.GetComponent<PELVIREX.UI.ListController>();
+                list.addButton = Inactive(go.transform, "addButton", typeof(Image), typeof(Button), typeof(LayoutElement));
+                list.container = ScrollView(go.transform, "scroll", null, null, typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+                list.searchIF = Inactive(go.transform, "searchIF", typeof(InputField)).GetComponent<InputField>();
+                return go;
+            });
+        }
+
+        /// <summary>TasksManager.taskElement: the steps' row (nested scroll view) and the time bar, hidden until scheduled.</summary>
+        static GameObject TaskElementPrefab()
+        {
+            return Prefab("TaskElement", () =>
+            {
+                var go = Node(null, "TaskElement", typeof(TaskElement));
+                var row = go.GetComponent<TaskElement>();
+                row.container = PictogramsRow(go.transform);
+                row.timeObject = Inactive(go.transform, "timeObject");
+                row.timeCircle = Child<Image>(row.timeObject.transform, "timeCircle");
+                row.timeText = Child<Text>(row.timeObject.transform, "timeText");
+                return go;
+            });
+        }
+
+        /// <summary>TemplatesManager.templateElement: title, description and the pictograms' row (nested scroll view).</summary>
+        static GameObject TemplateElementPrefab()
+        {
+            return Prefab("TemplateElement", () =>
+            {
+                var go = Node(null, "TemplateElement", typeof(TemplateElement));
+                go.GetComponent<TemplateElement>().container = PictogramsRow(go.transform);
+                return go;
+            });
+        }
+
+        /// <summary>The content of a horizontal scroll view inside a list (its ScrollRectNested hands cross drags to the list).</summary>
+        static Transform PictogramsRow(Transform parent)
+        {
+            var scroll = Node(parent, "scroll", typeof(ScrollRectNested), typeof(RectMask2D)).GetComponent<ScrollRectNested>();
+            var content = Node(scroll.transform, "container");
+            scroll.content = content.GetComponent<RectTransform>();
+            return content.transform;
+        }
+
+        /// <summary>TimePicker.unit: the number field (onEndEdit -> OnEndEdit) and its slider (onValueChanged ->
+        /// OnSliderValueChanged); Up and Down are inspector buttons.</summary>
+        static GameObject TimePickerUnitPrefab()
+        {
+            return Prefab("TimePickerUnitPrefab", () =>
+            {
+                var go = Node(null, "TimePickerUnitPrefab", typeof(TimePickerUnitPrefab));
+                var unit = go.GetComponent<TimePickerUnitPrefab>();
+                unit.digit = Child<InputField>(go.transform, "digit");
+                unit.slider = Child<Slider>(go.transform, "slider");
+                Listen(unit.digit.gameObject, unit, "OnEndEdit", InspectorCall.UIEvent.EndEdit);
+                Listen(unit.slider.gameObject, unit, "OnSliderValueChanged", InspectorCall.UIEvent.SliderChanged);
+                return go;
+            });
+        }
+
+        /// <summary>Settings.inputFieldSetPrefab: the text field's onEndEdit -> OnValueChange(text).</summary>
+        static GameObject InputFieldSetPrefab()
+        {
+            return Prefab("InputFieldSet", () =>
+            {
+                var go = Node(null, "InputFieldSet", typeof(InputFieldSet));
+                var set = go.GetComponent<InputFieldSet>();
+                set.inputField = Child<InputField>(go.transform, "inputField");
+                Listen(set.inputField.gameObject, set, "OnValueChange", InspectorCall.UIEvent.EndEdit);
+                return go;
+            });
+        }
+
+        /// <summary>Painter.pickerPrefab: the colour picker, its R/G/B/brightness sliders and R/G/B fields wired to its handlers.</summary>
+        static GameObject ColorPickerPrefab()
+        {
+            return Prefab("ColorPicker", () =>
+            {
+                var go = Node(null, "ColorPicker", typeof(ColorPicker));
+                var picker = go.GetComponent<ColorPicker>();
+                foreach (var (name, slider, field) in new[] { ("Red", "rSlider", "rField"), ("Green", "gSlider", "gField"), ("Blue", "bSlider", "bField") })
+                {
+                    var s = Child<Slider>(go.transform, slider);
+                    var f = Child<InputField>(go.transform, field);
+                    typeof(ColorPicker).GetField(slider).SetValue(picker, s);
+                    typeof(ColorPicker).GetField(field).SetValue(picker, f);
+                    Listen(s.gameObject, picker, "ColorSliderChanged" + name, InspectorCall.UIEvent.SliderChanged);
+                    Listen(f.gameObject, picker, "ColorFieldValueChanged" + name, InspectorCall.UIEvent.EndEdit);
+                }
+                picker.graySlider = Child<Slider>(go.transform, "graySlider");
+                Listen(picker.graySlider.gameObject, picker, "GrayscaleSliderChanged", InspectorCall.UIEvent.SliderChanged);
+                return go;
+            });
+        }
+
+        static void Listen(GameObject holder, Component target, string method, InspectorCall.UIEvent uiEvent)
+        {
+            var call = holder.AddComponent<InspectorCall>();
+            call.target = target;
+            call.method = method;
+            call.uiEvent = uiEvent;
+        }
 
         /// <summary>UniversalElements.fastInfo: a RectTransform with a Text child.</summary>
         static GameObject FastInfoPrefab()
@@ -163,6 +315,48 @@ namespace Start
             });
         }
 
+        /// <summary>A chat message (ChatUnitExpendable): its sentence picture sits in a nested scroll view inside the message panel.</summary>
+        static GameObject ChatUnitPrefab()
+        {
+            return Prefab("ChatUnitExpendable", () =>
+            {
+                var go = Node(null, "ChatUnitExpendable", typeof(ChatUnitExpendable), typeof(VerticalLayoutGroup), typeof(LayoutElement));
+                var unit = go.GetComponent<ChatUnitExpendable>();
+                unit.mainPanel = Node(go.transform, "mainPanel", typeof(Image), typeof(LayoutElement)).transform;
+                var scroll = Node(unit.mainPanel, "sentence", typeof(ScrollRectNested), typeof(Image), typeof(RectMask2D)).GetComponent<ScrollRectNested>();
+                unit.sentenceImage = Node(scroll.transform, "sentenceImage", typeof(Image)).GetComponent<Image>();
+                scroll.content = unit.sentenceImage.rectTransform;
+                return go;
+            });
+        }
+
+        /// <summary>A catalogue category (ResourcesCategory): its tiles' container sits in a nested scroll view (Resources_Global sets its parent scroll).</summary>
+        static GameObject ResourcesCategoryPrefab()
+        {
+            return Prefab("ResourcesCategory", () =>
+            {
+                var go = Node(null, "ResourcesCategory", typeof(ResourcesCategory));
+                var scroll = Node(go.transform, "Scroll", typeof(ScrollRectNested), typeof(Image), typeof(RectMask2D)).GetComponent<ScrollRectNested>();
+                go.GetComponent<ResourcesCategory>().container = scroll.content = Node(scroll.transform, "container", typeof(GridLayoutGroup)).GetComponent<RectTransform>();
+                return go;
+            });
+        }
+
+        /// <summary>A resource row (UniversalResource): DisplayAsList/AsGrid move its image and texts into the row's layout parents.</summary>
+        static GameObject UniversalResourcePrefab() { return UniversalResourcePrefab(typeof(UniversalResource)); }
+
+        static GameObject UniversalResourcePrefab(Type type)
+        {
+            return Prefab(type.Name, () =>
+            {
+                var go = Node(null, type.Name, type, typeof(LayoutElement));
+                var row = go.GetComponent<UniversalResource>();
+                row.listLayout = new UniversalResourceLayoutSet { imgParent = go.transform, txtParent = go.transform, txtSizeParent = go.transform };
+                row.gridLayout = new UniversalResourceLayoutSet { imgParent = go.transform, txtParent = go.transform, txtSizeParent = go.transform };
+                return go;
+            });
+        }
+
         /// <summary>"KeyboardT": the keyboard (Keyboard with its keys area and the Image-carrying area that sizes it).</summary>
         static GameObject KeyboardPrefab()
         {
@@ -173,17 +367,31 @@ namespace Start
                 go.GetComponent<Cyrorix.KeyboardCyrorix>().keyboard = keyboard;
                 keyboard.size = Node(keyboard.transform, "size", typeof(Image)).GetComponent<RectTransform>();
                 keyboard.keysrt = Node(keyboard.size, "keys").GetComponent<RectTransform>();
+                var kt = go.GetComponent<Cyrorix.KeyboardCyrorix>();   // the learned-word suggestions: buttons calling SetWord(i)
+                kt.bt = Enumerable.Range(0, 3).Select(i => Node(go.transform, "suggestion" + i, typeof(Button)).GetComponent<Button>()).ToArray();
+                kt.su = kt.bt.Select(b => Child<Text>(b.transform, "text")).ToArray();
+                for (int i = 0; i < kt.bt.Length; i++)
+                {
+                    var call = kt.bt[i].gameObject.AddComponent<InspectorCall>();
+                    call.target = kt;
+                    call.method = "SetWord";
+                    call.argument = i;
+                }
                 return go;
             });
         }
 
-        /// <summary>UniversalElements.popUpRecord: a PopUpMicrophone, the component disabled until used.</summary>
+        /// <summary>UniversalElements.popUpRecord: a PopUpMicrophone, the component disabled until used; its record, stop
+        /// and play buttons.</summary>
         static GameObject PopUpRecordPrefab()
         {
             return Prefab("PopUpMicrophone", () =>
             {
                 var go = Node(null, "PopUpMicrophone", typeof(PopUpMicrophone));
-                go.GetComponent<PopUpMicrophone>().enabled = false;
+                var mic = go.GetComponent<PopUpMicrophone>();
+                mic.enabled = false;
+                mic.stopGO = Inactive(go.transform, "stopGO");   // shown while recording
+                mic.playGO = Inactive(go.transform, "playGO");
                 return go;
             });
         }

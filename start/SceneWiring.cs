@@ -24,6 +24,9 @@ namespace Start
         /// <summary>Builders of new children for component types that need more than the bare component (e.g. a grid with its content).</summary>
         public static readonly Dictionary<Type, Func<Transform, string, Component>> Makers = new Dictionary<Type, Func<Transform, string, Component>>();
 
+        /// <summary>Fields ("Type.field") that the code itself sets at run time: left empty, as in the engine's scene.</summary>
+        public static readonly HashSet<string> Unset = new HashSet<string>();
+
         public static void Fill(GameObject root) { Fill(root, new List<GameObject> { root }); }
 
         /// <summary>Fills the objects under root, looking up single objects among the given scene roots.</summary>
@@ -39,7 +42,7 @@ namespace Start
             for (var type = c.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
                 foreach (var f in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
-                    if (!IsSerialized(f)) continue;
+                    if (!IsSerialized(f) || Unset.Contains(type.Name + "." + f.Name)) continue;
                     var ft = f.FieldType;
                     if (!typeof(UnityEngine.Object).IsAssignableFrom(ft))
                     {

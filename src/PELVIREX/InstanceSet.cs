@@ -10,6 +10,7 @@ namespace PELVIREX
     {
         protected SettingObj settingObj;
         protected Settings settings;
+        bool removed;
 
         /// <summary>
         /// I create parent control with expected values
@@ -28,6 +29,9 @@ namespace PELVIREX
 
                     if (!Settings.Initialized)
                         return true;
+                    // A row removed while it waited is not linked.
+                    if (removed)
+                        return false;
 
                     this.gameObject.SetActive(IsActive(settingObj));
 
@@ -49,6 +53,7 @@ namespace PELVIREX
         /// </summary>
         public void ClearAndRemove()
         {
+            removed = true;
             RemoveParentCtrl();
             settings.instances.Remove(settingObj.name);
             Destroy(this.gameObject);

@@ -1253,10 +1253,12 @@ namespace PELVIREX
         /// </summary>
         public void Cancel()
         {
-            // Each element reverts its pending edit. Nothing is written to the file here.
-            foreach (var o in instances)
+            // Each element reverts its pending edit, on a copied list (as SaveAndClose), since a
+            // change handler may re-add a setting and so change instances. Nothing is written to
+            // the file here.
+            foreach (var o in instances.Values.ToList())
             {
-                o.Value.GetComponent<ISetMenuElement>().Cancel();
+                o.GetComponent<ISetMenuElement>().Cancel();
             }
             this.Close();
         }

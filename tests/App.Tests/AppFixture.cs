@@ -26,7 +26,7 @@ namespace App.Tests
                 Console = new Start.CommandConsole(Output);
                 Start.Program.Boot();
                 started = true;
-                Run("wait 2");
+                for (int i = 0; i < 60 && PELVIREX.Settings.self == null; i++) Run("wait 0.5");
             }
         }
 

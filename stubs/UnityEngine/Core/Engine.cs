@@ -608,6 +608,7 @@ namespace UnityEngine
 		{
 			if (s_InFrame) throw new InvalidOperationException("StandIn.Frame() called from inside a frame.");
 			s_InFrame = true;
+			s_FrameStart = System.Diagnostics.Stopwatch.GetTimestamp();
 			s_MainThread = Thread.CurrentThread;
 			try
 			{
@@ -638,7 +639,12 @@ namespace UnityEngine
 				Input.EndFrame();
 			}
 			finally { s_InFrame = false; }
-			Thread.Sleep(1);
+			// frames are paced in real time: the next one begins 1/30 s after this one began
+			long due = s_FrameStart + (long)(Time.FrameDelta * System.Diagnostics.Stopwatch.Frequency);
+			long now = System.Diagnostics.Stopwatch.GetTimestamp();
+			if (due > now) Thread.Sleep(TimeSpan.FromTicks((due - now) * TimeSpan.TicksPerSecond / System.Diagnostics.Stopwatch.Frequency));
 		}
+
+		static long s_FrameStart;
 	}
 }

@@ -7,10 +7,11 @@ namespace UnityEngine
 {
 	public static class StandIn
 	{
-		// Runs one frame: 1/30 s of simulated time, then about 1 ms of real sleep so background work progresses.
+		// Runs one frame: 1/30 s of simulated time (Time.deltaTime), paced in real time: it returns 1/30 s of real
+		// time after it began, so background work (threads, HTTP, sockets) progresses as on a device.
 		public static void Frame() { Engine.Frame(); }
 
-		// Runs frames for the given simulated seconds (at least one frame).
+		// Runs frames for the given seconds (at least one frame); takes about that long in real time.
 		public static void RunFor(float seconds)
 		{
 			int n = Math.Max(1, (int)Math.Ceiling(seconds / Time.FrameDelta - 1e-4));

@@ -1,6 +1,7 @@
 // Stand-in for the game engine's UnityEngine.UI layout and effect components (LayoutGroup and its kinds,
 // LayoutElement, AspectRatioFitter, LayoutRebuilder, RectMask2D, Shadow, Outline). Plain: values are stored;
-// a layout pass places the children of layout groups (see LayoutPass.cs); nothing is drawn.
+// a layout pass places the children of layout groups (see LayoutPass.cs), an AspectRatioFitter fitting in its
+// parent sizes its object when set; nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -63,8 +64,24 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class AspectRatioFitter : UIBehaviour
 	{
+		public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+
+		[SerializeField] AspectMode m_AspectMode = AspectMode.None;
 		[SerializeField] float m_AspectRatio = 1;
-		public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; } }
+		public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; Fit(); } }
+		public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; Fit(); } }
+
+		// FitInParent (the mode the scene uses) at once: the largest size of the ratio inside the parent, centred.
+		void Fit()
+		{
+			var rt = transform as RectTransform;
+			var parent = rt == null ? null : rt.parent as RectTransform;
+			if (m_AspectMode != AspectMode.FitInParent || parent == null || m_AspectRatio <= 0 || parent.rect.height <= 0) return;
+			Vector2 p = parent.rect.size;
+			rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
+			rt.anchoredPosition = Vector2.zero;
+			rt.sizeDelta = p.x / p.y > m_AspectRatio ? new Vector2(p.y * m_AspectRatio, p.y) : new Vector2(p.x, p.x / m_AspectRatio);
+		}
 	}
 
 	public class LayoutRebuilder
