@@ -397,6 +397,8 @@ namespace Start
             Receiver(push, "Message", chat.NotificationReceived, chat.NotificationOpened);
             Receiver(push, "SharedResource", mine.NotificationReceivedSharedRes, mine.NotificationOpenedSharedRes);
             Receiver(push, "NewFriend", mine.NotificationReceivedNewFriend, mine.NotificationOpenedNewFriend);
+            Listen(mine.searchIF.gameObject, mine, "OnSearchChange", InspectorCall.UIEvent.EndEdit);   // my resources' search field
+            Button(mine.transform, "displayTypeButton", () => mine.ChangeDisplayType());   // its list/grid switch
 
             var main = One<View_Main>();   // the read buttons of the sentence bar
             OnClick(main.readBtnBig.gameObject, main.sentenceBar, "Read");

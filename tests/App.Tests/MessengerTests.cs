@@ -94,7 +94,8 @@ namespace App.Tests
             var user = CloudServerFixture.Enter("Ola");
             Send(friend, user, "Nowa wiadomość");
 
-            string polled = AppFixture.Run("wait 11", "tree MessangerService");
+            string polled = "";   // the service asks every 10 s from the scene's start, then the answer comes over the network
+            for (int i = 0; i < 30 && !polled.Contains("newMessageButton"); i++) polled = AppFixture.Run("wait 0.5", "tree MessangerService");
             Assert.Contains("newMessageButton", polled);
             string opened = AppFixture.Run("click MessangerService/newMessageButton", "wait 2", "tree " + Mailer);
             Assert.Contains("contentUI \"Nowa wiadomość\"", opened);
