@@ -86,6 +86,7 @@ namespace App.Tests
             CloudServerFixture.Upload(user, "Chmurowa alfa", "1", new byte[] { 1 });
             CloudServerFixture.Upload(user, "Chmurowa beta", "1", new byte[] { 2 });
             AppFixture.Run("click Canvas/View_Menu/GoToResources", "wait 1");
+            for (int i = 0; i < 10 && !AppFixture.Run("tree " + Mine).Contains("Chmurowa beta"); i++) AppFixture.Run("wait 0.5");
             string found = AppFixture.Run("type " + Mine + "/searchIF alfa", "wait 0.2", "tree " + Mine);
             Assert.Contains("txt \"Chmurowa alfa\"", found);
             Assert.DoesNotContain("Chmurowa beta", found);
