@@ -18,7 +18,7 @@ public class TestStep
 
     public IEnumerator IsReady()
     {
-        if (selectable != null && !selectable.gameObject.activeSelf)
+        while (selectable != null && !selectable.gameObject.activeSelf)
             yield return null;
     }
 

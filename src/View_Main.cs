@@ -418,7 +418,7 @@ public class View_Main : ViewContainer
     {
         PopUpText.Create("Dodaj widok.", "Podaj nazwę widoku", null, delegate (string text)
         {
-            if (Data.ContainsView(text))
+            if (Data.GetViewsIDs().Exists(id => Data.GetView(id).Name == text))
             {
                 Information.Create("Uwaga!", "Widok o podanej nazwie już istnieje.", null, Information.InfoType.Info);
                 return;
@@ -557,7 +557,7 @@ public class View_Main : ViewContainer
             container.paginStyleNoEditable = false;
             container.forceStyle = false;
         }
-        container.Init("mainView", Data.GetCurrentView().ChangeCatalogWithVisibles, ID, 2, 6, new Vector2(15, 15), new ObjectMethod(OnElementClick), 0, true, null, style);
+        container.Init("mainView", Data.GetCurrentView().ChangeCatalogWithVisibles, ID, 2, 6, new Vector2(15, 15), new ObjectMethod(OnElementClick), 0, true, null, style, true, true);
         AdditionalContMW.Instance.Enable();
         // The listeners are added on every Initialize call. Nothing shown here removes them.
         container.OnContainerChange.AddListener(delegate

@@ -193,6 +193,7 @@ namespace Start
             var data = Pointer(go);
             data.pointerDrag = go;
             data.position = RectTransformUtility.WorldToScreenPoint(null, go.transform.position);
+            StandIn.SetMouse(data.position, true);   // the pointer is held on the object, then moves over the target
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.beginDragHandler);
             StandIn.Frame();
@@ -201,11 +202,13 @@ namespace Start
             Vector2 over = RectTransformUtility.WorldToScreenPoint(null, target.transform.position);
             data.delta = over - data.position;
             data.position = over;
+            StandIn.SetMouse(over, true);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.dragHandler);
             StandIn.Frame();
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dropHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.endDragHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+            StandIn.SetMouse(over, false);
         }
     }
 }

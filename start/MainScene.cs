@@ -40,11 +40,12 @@ namespace Start
             (typeof(View_Settings), false), (typeof(View_Statistics), false), (typeof(View_TaskManager), false),
             (typeof(View_Entertaiment), false), (typeof(View_Backups), false), (typeof(Tutorial), false),
             (typeof(Tutorial_PopUp), false), (typeof(CandyGame), false), (typeof(ColoringGame), false),
-            (typeof(PuzzleGame), false), (typeof(RegisterSerial), false), (typeof(UserForm), false),
+            (typeof(PuzzleGame), false), (typeof(NinjaGame), false), (typeof(RegisterSerial), false), (typeof(UserForm), false),
             (typeof(Painter), false), (typeof(PictogramComposer), false), (typeof(PictogramCrop), false),
             (typeof(GridToPDF), false), (typeof(GridContainerSettings), false), (typeof(GCScrollHelper), false),
             (typeof(VirtualMouse), true), (typeof(CyrorixDemo), true), (typeof(PercentageLoader), false),
             (typeof(DownloadUploadStatus), true), (typeof(ImportLAN), false), (typeof(ResourceDetail), false),
+            (typeof(View_Presentation), false), (typeof(P_MessageDisplay), false), (typeof(View_AACMAP), false),
         };
 
         /// <summary>The screens' titles as the inspector sets them.</summary>
@@ -80,6 +81,8 @@ namespace Start
                 if (child != painter.root.transform)
                     child.SetParent(painter.root.transform, false);
             WireEvents();
+            foreach (var button in canvas.GetComponentsInChildren<View>(true).SelectMany(v => v.GetComponentsInChildren<Button>(true)))
+                if (button.GetComponentInParent<GridContainer>(true) == null) button.tag = "selectableButton";   // the screens' own buttons, scanned in switch mode (grids add their cells)
         }
 
         static T One<T>() where T : Component
@@ -112,6 +115,12 @@ namespace Start
             statics.mainCanvas = canvas.GetComponent<Canvas>();
             statics.canvasContainer = canvas;
             statics.deleteCover = Inactive(canvas, "deleteCover");
+            var mouse = One<VirtualMouse>();   // the pointer moves over the whole screen (no workspace); its pictures take no raycast
+            mouse.canvas = statics.mainCanvas;
+            SceneWiring.Unset.Add("VirtualMouse.workspace");
+            mouse.fillImage0 = Child<Image>(mouse.transform, "fillImage0");
+            mouse.fillImage1 = Child<Image>(mouse.transform, "fillImage1");
+            mouse.fillImage0.raycastTarget = mouse.fillImage1.raycastTarget = false;
 
             // the screens with a grid of elements (other GridContainers get ContainerElement cells)
             var main = One<View_Main>();
@@ -309,6 +318,8 @@ namespace Start
                 orange = new Color(1f, 0.65f, 0.3f), pink = new Color(1f, 0.6f, 0.8f), white = Color.white, grey = new Color(0.8f, 0.8f, 0.8f);
             wordColors.simpleColors = new[] { yellow, green, blue, orange, pink, white };
             wordColors.extendedColors = new[] { blue, green, yellow, orange, white, pink, new Color(0.7f, 0.5f, 0.9f), new Color(0.75f, 0.6f, 0.45f), grey, grey, white };
+            wordColors.selectedButton = new Color(1f, 0.8f, 0.3f);   // the chosen button of a group (BtnsGroup), the others plain
+            wordColors.unselectedButton = Color.white;
 
             var speaker = One<SpeakerController>();
             speaker.speakerSettings = new SpeakerSettings { volumes = new[] { 0.3f, 0.6f, 1f }, tempos = new[] { 0.7f, 1f, 1.3f } };
@@ -386,6 +397,27 @@ namespace Start
             Game(games, "Candy", "Cukierki", candy, 5, 6, 7);
             Game(games, "Coloring", "Kolorowanie", coloring, 1, 2, 3);
             Game(games, "Puzzle", "Puzzle", One<PuzzleGame>(), 2, 3, 4);
+            // the slashing game: its score and a slashable pictogram (a trigger circle; two halves whose bodies rest
+            // until slashed); the sword pointer, a small trigger circle, follows the pointer. Nothing in the code turns
+            // them on: the games screen's button does, as wired in the inspector, and the game's Back turns them off.
+            var ninja = One<NinjaGame>();
+            ninja.pointsText = Child<Text>(ninja.transform, "points");
+            ninja.pointsText.text = "Wynik: 0";
+            var drop = Node(ninja.transform, "drop", typeof(SlashableHalfs), typeof(CircleCollider2D));
+            ((RectTransform)drop.transform).anchoredPosition = new Vector2(0f, 300f);
+            drop.GetComponent<CircleCollider2D>().radius = 100f;
+            drop.GetComponent<SlashableHalfs>().images = new[] { Child<Image>(drop.transform, "half0"), Child<Image>(drop.transform, "half1") };
+            foreach (var half in drop.GetComponent<SlashableHalfs>().images) half.gameObject.AddComponent<Rigidbody2D>().simulated = false;
+            var sword = One<SwordPointer>();
+            sword.gameObject.AddComponent<CircleCollider2D>().radius = 10f;
+            Button(games.transform, "Ninja", () => { ninja.gameObject.SetActive(true); sword.gameObject.SetActive(true); });
+            Button(ninja.transform, "Back", () => { ninja.gameObject.SetActive(false); sword.gameObject.SetActive(false); });
+            // the 2D scene's main camera: orthographic, one world unit per screen pixel, so the pointer's world point
+            // (SwordPointer, DragHandler) is where the canvas draws
+            var camera = StandIn.RootObjects().First(r => r.name == "Main Camera").GetComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = Screen.height / 2f;
+            camera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10f);
         }
 
         /// <summary>Inspector events between objects that SceneWiring made: notifications, the virtual mouse's bounds.</summary>
@@ -445,6 +477,13 @@ namespace Start
             battery.sprites = Enumerable.Range(0, 5).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f))).ToArray();
             var opener = Node(One<View_Settings>().transform, "AccessibilitySettings", typeof(Button), typeof(AndroidSettings));   // the voices' "more in Android settings" button
             opener.GetComponent<Button>().onClick.AddListener(opener.GetComponent<AndroidSettings>().OpenAccessibilitySettings);
+            var presentation = One<View_Presentation>();   // the presentation's picture, fitted to the screen's width
+            presentation.img.sprite = Sprite.Create(new Texture2D(400, 300), new Rect(0, 0, 400, 300), new Vector2(0.5f, 0.5f));
+            presentation.number = 1;
+            var display = One<P_MessageDisplay>();   // the sentence's cards, full screen in one row
+            display.parentContainer.gameObject.AddComponent<GridLayoutGroup>();
+            Stretch((RectTransform)display.transform);
+            Stretch((RectTransform)display.parentContainer);
 
             var mouse = One<VirtualMouse>();
             var scrolls = One<GCScrollHelper>();

@@ -109,7 +109,8 @@ namespace Start
             SceneWiring.Makers[typeof(GridContainer)] = (parent, name) => Grid(parent, name, null);
             SceneWiring.Unset.UnionWith(new[] { "ListVerticalTextElement.listController", "ListVerticalImage.listController",   // SetList
                 "ScrollRectNested.parentScrollRect", "ScrollRect.m_Viewport",   // SetNestedContainer; no viewport: the scroll view's own rect
-                "PuzzlePiece.container", "PuzzlePiece.myPlace", "PuzzlePlace.myPiece" });   // PuzzleManager.Generate, the drops
+                "PuzzlePiece.container", "PuzzlePiece.myPlace", "PuzzlePlace.myPiece",   // PuzzleManager.Generate, the drops
+                "HierarchyContainerRow.panel" });   // a row's text panel, made by Init when there is no element prefab
             foreach (var (path, type) in LoadedPrefabs)
             {
                 var prefab = type == typeof(HierarchyContainer) ? HierarchyPrefab()
@@ -311,6 +312,7 @@ namespace Start
                 var hierarchy = go.GetComponent<HierarchyContainer>();
                 hierarchy.content = ScrollView(go.transform, "Scroll", hierarchy, "CheckHeight", typeof(VerticalLayoutGroup));
                 hierarchy.layout = hierarchy.content.GetComponent<VerticalLayoutGroup>();
+                hierarchy.scrollbarVertical = Node(go.transform, "scrollbarVertical", typeof(Image), typeof(Scrollbar));   // its size shows the visible part
                 return go;
             });
         }

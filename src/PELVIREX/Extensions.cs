@@ -352,14 +352,19 @@ public static class Extensions
         });
     }
 
+    // value is UI units a second (GCScrollHelper's 100): this frame's share, as GridContainer.ScrollVertical moves.
     public static void ScrollVertically(this ScrollRect scroll, float value)
     {
-        scroll.verticalNormalizedPosition = Mathf.Clamp01(scroll.verticalNormalizedPosition + value);
+        float range = scroll.content.rect.height - ((RectTransform)scroll.transform).rect.height;
+        if (range > 0)
+            scroll.verticalNormalizedPosition = Mathf.Clamp01(scroll.verticalNormalizedPosition + value / range * Time.deltaTime);
     }
 
     public static void ScrollHorizontally(this ScrollRect scroll, float value)
     {
-        scroll.horizontalNormalizedPosition = Mathf.Clamp01(scroll.horizontalNormalizedPosition + value);
+        float range = scroll.content.rect.width - ((RectTransform)scroll.transform).rect.width;
+        if (range > 0)
+            scroll.horizontalNormalizedPosition = Mathf.Clamp01(scroll.horizontalNormalizedPosition + value / range * Time.deltaTime);
     }
 
     public static float GetNormalizedPosX(this ScrollRect scroll)

@@ -142,7 +142,7 @@ namespace PELVIREX {
             // this frame, the pointer has left the bound, and with b set the indicator stops.
             if(boundTimer > lastTimer && bestScroll != null) {
                 // With SelectTime 2 and 1 s of dwell, the fill is 0.5; from then on, it scrolls by
-                // value on every frame the timer keeps advancing.
+                // value (UI units a second) on every frame the timer keeps advancing.
                 float percentage = boundTimer / VirtualMouse.SelectTime;
                 if(percentage >= 1) {
                     if(horizontal) bestScroll.ScrollHorizontally(value);

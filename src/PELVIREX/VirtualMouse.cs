@@ -402,6 +402,21 @@ namespace PELVIREX {
         void ChangeCtrl() {
         }
 
+        // Each frame the pointer moves by the direction PointerModificator set (speed UI units a
+        // second), within bounds; pushing past a bound raises that bound's event. Then the object
+        // under it becomes the target, unless a drag holds it.
+        void Update() {
+            if (pointer == null) return;
+            Vector3 p = rectTransform.position + new Vector3(horAdd, verAdd, 0f) * speed * Time.deltaTime;
+            if (p.y > bounds.max.y) OnBoundUp.Invoke();
+            if (p.y < bounds.min.y) OnBoundDown.Invoke();
+            if (p.x < bounds.min.x) OnBoundLeft.Invoke();
+            if (p.x > bounds.max.x) OnBoundRight.Invoke();
+            rectTransform.position = bounds.ClosestPoint(p);
+            pointer.position = rectTransform.position;
+            if (!drag) Raycast();
+        }
+
         void OnReadBLE(byte[] data) {
             // Only frames whose first byte is 'B' move the pointer, using the direction digit at
             // index 2. Any other first byte stops movement. The arguments follow

@@ -93,5 +93,93 @@ namespace App.Tests
             }
             finally { mode.current = 0; Settings.self.ValueChanged("virtualMouse"); TimeButtonsSelector.Instance.Clear(); }
         }
+
+        [Fact]
+        public void PointerModeMovesThePointerByBleFramesAndActsOnWhatIsUnderIt()
+        {
+            AppFixture.EnterApp();
+            var mode = Settings.GetVariantsObj("virtualMouse");
+            var sense = Settings.GetFloatObj("mouseSense");
+            var dwell = Settings.GetUnitObj("mouseSelectTime");
+            var start = Settings.GetVariantsObj("mouseAutoReturn");
+            Action<string> ble = frame => VirtualMouse.self.gameObject.SendMessage("OnReadBLE", System.Text.Encoding.ASCII.GetBytes(frame));
+            Action<float, float, string> move = (vertical, horizontal, time) => { VirtualMouse.PointerModificator(vertical, horizontal); AppFixture.Run("wait " + time); VirtualMouse.PointerModificator(0, 0); };
+            try
+            {
+                Assert.Equal(new[] { "touch", "pointerCtrl", "switchCtrl" }, mode.variants);
+                sense.value = 10; dwell.value = 1; start.current = 1;   // 300 px a second, 1 s dwell, the pointer starts at the centre
+                foreach (var (m, on) in new[] { (2, false), (0, false), (1, true) })
+                {
+                    mode.current = m;
+                    Settings.self.ValueChanged("virtualMouse");
+                    Assert.Equal(on, VirtualMouse.IsReady() && VirtualMouse.self.gameObject.activeSelf);
+                }
+                AppFixture.Run("click Canvas/View_Menu/SentenceMaker", "wait 0.3", "click Canvas/View_Main/container/Scroll/content/View_MainElement(Clone)", "wait 0.2");
+                ble("B:2"); AppFixture.Run("wait 2"); ble("S:0");   // right for 2 s, then stop: over the share area
+                Assert.InRange(VirtualMouse.Position.x, 1540, 1580);
+                Assert.Matches(@"\[share\] +ja", Printed("call Canvas/VirtualMouse PointerDown", "call Canvas/VirtualMouse PointerEnd", "wait 0.5"));
+
+                Settings.self.ValueChanged("virtualMouse");   // back at the centre; up-left onto a cell of the board
+                move(1, -1, "0.3");
+                var scroll = GCScrollHelper.self.verticalsScrolls["mainView"].scroll;
+                VirtualMouse.self.PointerDragBegin();
+                move(1, 0, "0.3");
+                VirtualMouse.self.PointerDrag();   // the board's scroll follows the drag
+                VirtualMouse.self.PointerEnd();
+                var dragged = scroll.verticalNormalizedPosition;
+                Assert.True(dragged < 1);
+                move(1, 0, "2.5");   // pushing against the top bound: after the dwell the helper scrolls the board back
+                Assert.True(scroll.verticalNormalizedPosition > dragged);
+            }
+            finally { sense.value = 5; dwell.value = 5; start.current = 0; mode.current = 0; Settings.self.ValueChanged("virtualMouse"); }
+        }
+
+        [Fact]
+        public void SwitchModeScansTheScreensButtonsAndCellsAndTheSwitchClicksTheOutlinedOne()
+        {
+            AppFixture.EnterApp();
+            var mode = Settings.GetVariantsObj("virtualMouse");
+            var speed = Settings.GetFloatObj("switch_speed");
+            var reversed = Settings.GetVariantsObj("reversed_switch");
+            var type = Settings.GetVariantsObj("switch_type");
+            var color = Settings.GetVariantsObj("switch_color");
+            var width = Settings.GetVariantsObj("switch_width");
+            Func<GameObject> outlined = () => { var o = UnityEngine.Object.FindObjectOfType<OutlineObject>(); return o == null ? null : o.gameObject; };
+            Action<string, string> until = (name, step) => { for (int i = 0; i < 60 && (outlined() == null || outlined().name != name); i++) AppFixture.Run(step, "wait 0.1"); };
+            Func<string> sentence = () => View_Main.Instance.sentenceBar.GetSentence().Trim();
+            try
+            {
+                mode.current = 2; speed.value = 0.5f; color.current = 1; width.current = 2;   // switch, 0.5 s a step, green, broad
+                Settings.self.ValueChanged("virtualMouse");
+                AppFixture.Run("click Canvas/View_Menu/SentenceMaker", "wait 0.2", "click Canvas/View_Main/container/Scroll/content/View_MainElement(Clone)",
+                    "click Canvas/View_Main/container/Scroll/content/View_MainElement(Clone)[1]", "wait 0.2");
+                var first = outlined();
+                Assert.Equal("selectableButton", first.tag);   // the screen's own buttons come first
+                Assert.Equal(Color.green, first.transform.Find("outline_image").GetComponent<UnityEngine.UI.Image>().color);
+                Assert.Equal(Vector2.one * 3, first.transform.Find("outline_image").GetComponent<UnityEngine.UI.Outline>().effectDistance);
+                AppFixture.Run("wait 0.5");
+                Assert.NotEqual(first, outlined());
+                until("RemoveLast", "wait 0");
+                AppFixture.Run("key KeypadEnter", "wait 0.1");
+                Assert.Equal("ja", sentence());
+                type.current = 3;   // a joystick: W, A, S and D are the switch
+                until("Clear", "wait 0");
+                AppFixture.Run("key W", "wait 0.1");
+                Assert.Equal("", sentence());
+
+                reversed.current = 1; type.current = 0;   // reversed: the switch moves on, the timer clicks
+                AppFixture.Run("click Canvas/View_LeftMenu/GoHome", "wait 0.2", "click Canvas/View_Menu/SentenceMaker", "wait 0.1");
+                until("View_MainElement(Clone)", "key KeypadEnter");   // on to the board's first cell
+                AppFixture.Run("wait 0.6");
+                Assert.Equal("ja", sentence());
+            }
+            finally
+            {
+                speed.value = 1; reversed.current = 0; type.current = 0; color.current = 0; width.current = 1;
+                mode.current = 0; Settings.self.ValueChanged("virtualMouse"); TimeButtonsSelector.Instance.Clear();
+                AppFixture.Run("click Canvas/View_Main/sentenceBar/Clear");
+            }
+        }
     }
 }
+

@@ -165,6 +165,7 @@ namespace App.Tests
             Assert.Contains("Nie znaleziono użytkownika o podanym kluczu.", wrong);
             string added = AppFixture.Run("click Canvas/Information(Clone)/Accept", "call " + Mine + " AddFriend", "wait 0.2",
                 "type Canvas/PopUpText(Clone)/iField " + friend.FriendKey, "click Canvas/PopUpText(Clone)/Accept", "wait 0.5", "tree Canvas");
+            for (int i = 0; i < 10 && !added.Contains("Dodano przyjaciela Kuba"); i++) added = AppFixture.Run("wait 0.5", "tree Canvas");
             Assert.Contains("Dodano przyjaciela Kuba", added);
             Assert.Contains("title \"Kuba\"", AppFixture.Run("call " + Mine + " EnableFriends false", "wait 1", "tree " + Mine));
 

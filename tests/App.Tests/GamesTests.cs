@@ -8,7 +8,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    /// <summary>Issue 16: the games menu, Match-3, the colouring memory game and the puzzle.</summary>
+    /// <summary>Issue 16: the games menu, Match-3, the colouring memory game, the puzzle and the slashing game.</summary>
     public class GamesTests
     {
         const string Games = "Canvas/View_Entertaiment";
@@ -40,12 +40,14 @@ namespace App.Tests
             return CandyGame.Instance.pointsText.text;
         }
 
-        /// <summary>Waits until the board stands still: every tile shown, none clearing, the score unchanged for a second.</summary>
+        /// <summary>Waits until the board stands still: every tile shown, none clearing, the score unchanged for a second.
+        /// A random board without moves gives "Brak ruchów!"; its Accept makes a new one.</summary>
         static void WaitForStillBoard()
         {
             string score = null;
             for (int i = 0; i < 20; i++)
             {
+                if (AppFixture.Run("tree Canvas/Information(Clone)").Contains("Brak ruchów!")) AppFixture.Run("click Canvas/Information(Clone)/Accept", "wait 1");
                 bool idle = Tiles().All(t => !t.isEmpty && !t.duringClear);
                 if (idle && score == Score()) return;
                 score = Score();
@@ -92,11 +94,14 @@ namespace App.Tests
         }
 
         [Fact]
-        public void Match3ASwapMakingARunScoresRefillsTheBoardAndTheHintFollows()
+        public void Match3TheHintShows_ThenASwapMakingARunScoresAndRefillsTheBoard()
         {
             OpenGame("Candy", "Cukierki");
             StartLevel(0);
             WaitForStillBoard();
+            // the idle hint shows 5 s after the board's check found a move, which may come up to 0.5 s after it stood still
+            for (int i = 0; i < 24 && !Tiles().Any(t => t.GetComponent<Image>().color == Color.cyan); i++) AppFixture.Run("wait 0.5");
+            Assert.Contains(Tiles(), t => t.GetComponent<Image>().color == Color.cyan);
             int before = int.Parse(Score().Split(' ')[1]);
             var (a, b) = FindSwap(Tiles(), 5);
 
@@ -108,9 +113,6 @@ namespace App.Tests
             Assert.True(int.Parse(Score().Split(' ')[1]) >= before + 30, Score());
             Assert.Equal("Ruchy: 39", CandyGame.Instance.movesText.text);
             Assert.Equal(25, Tiles().Count(t => !t.isEmpty));   // the cleared cells were refilled
-            // the idle hint shows 5 s after the last refill's check, which may come up to 0.5 s after the board stood still
-            for (int i = 0; i < 24 && !Tiles().Any(t => t.GetComponent<Image>().color == Color.cyan); i++) AppFixture.Run("wait 0.5");
-            Assert.Contains(Tiles(), t => t.GetComponent<Image>().color == Color.cyan);   // the idle hint
         }
 
         [Fact]
@@ -261,6 +263,26 @@ namespace App.Tests
             string info = AppFixture.Run("click Canvas/View_PickElements/Complete", "wait 0.5", "tree " + Games);
             Assert.False(PuzzleGame.Instance.gameObject.activeSelf);
             Assert.Contains("nickNameTxt \"Brak wyników\"", info);
+        }
+
+        [Fact]
+        public void ThePointerPassingOverASlashableObjectSplitsItAndScoresTwo()
+        {
+            AppFixture.EnterApp();
+            AppFixture.Run("click Canvas/View_Menu/GoToEnterteinment", "click " + Games + "/Ninja");
+            try
+            {
+                var halves = Start.CommandConsole.Find("Canvas/NinjaGame/drop").GetComponent<PELVIREX.SlashableHalfs>().images;
+                float top = halves[0].transform.position.y;
+                int before = int.Parse(PELVIREX.NinjaGame.Instance.pointsText.text.Split(' ')[1]);
+
+                string shown = AppFixture.Run("drag Canvas/NinjaGame/points Canvas/NinjaGame/drop", "wait 1", "tree Canvas/NinjaGame");   // a swipe over it
+
+                Assert.Contains("points \"Wynik: " + (before + 2) + "\"", shown);
+                Assert.True(halves[0].transform.position.y < top && halves[1].transform.position.y < top);   // the halves fall
+                Assert.True(halves[0].transform.position.x < halves[1].transform.position.x);   // apart
+            }
+            finally { AppFixture.Run("click Canvas/NinjaGame/Back"); }
         }
     }
 }

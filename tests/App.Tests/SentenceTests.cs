@@ -296,5 +296,116 @@ namespace App.Tests
                 SetVariant("readingTempo", 1);
             }
         }
+
+        /// <summary>A tap on the cell named name in the grid under parent (the board or the place picker).</summary>
+        static void TapIn(Transform parent, string name, string part = null)
+        {
+            var cell = parent.GetComponentsInChildren<Text>().First(t => t.text == name).transform.parent;
+            Start.CommandConsole.Click(part == null ? cell.gameObject : cell.Find(part).gameObject);
+            AppFixture.Run("wait 0.5");
+        }
+
+        static string[] BoardNames()
+        {
+            return View_Main.Instance.container.content.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+        }
+
+        /// <summary>The title and the first cell (or the empty-book placeholder) are those of the current book.</summary>
+        static void AssertBoardShowsTheCurrentBook()
+        {
+            var view = Data.GetCurrentView();
+            var first = view.ChangeCatalogWithVisibles(0).Cast<PictogramReference>().Select(r => r.GetPictogram().GetName()).FirstOrDefault();
+            Assert.Equal(view.Name, View_Main.Instance.viewName.text);
+            Assert.Equal(first, BoardNames().FirstOrDefault());
+            Assert.Equal(first == null, View_Main.Instance.container.placeholder.activeSelf);
+        }
+
+        [Fact]
+        public void EditModeSelectsAllAndMovesOrPutsReferencesBeforeAnother()
+        {
+            OpenBoard();
+            var view = Data.GetCurrentView();
+            var root = view.references[0];
+            int food = root.Children.First(id => view.references[id].GetPictogram().GetName() == "jeść");
+            var savedRoot = root.Children.ToList();
+            var savedFood = view.references[food].Children.ToList();
+            var board = View_Main.Instance.container.content;
+            try
+            {
+                AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "wait 0.5", "click Canvas/View_Main/SelectAll", "wait 0.2");
+                Assert.Equal(root.Children.Count.ToString(), View_Main.Instance.editMenu.title.text);
+                AppFixture.Run("click Canvas/View_Main/SelectAll", "wait 0.2");   // everything selected: a second tap clears
+                Assert.Equal("0", View_Main.Instance.editMenu.title.text);
+
+                TapIn(board, "ja", "checkPlace");   // move "ja" into the catalog "jeść"
+                AppFixture.Run("click Canvas/View_Main/referenceMoveButton", "wait 0.5");
+                TapIn(View_PlacePicker.Instance.container.content, "jeść");
+                AppFixture.Run("click Canvas/View_PlacePicker/acceptButton", "wait 0.5");
+                Assert.DoesNotContain("ja", BoardNames());
+                Assert.Equal("ja", view.references[view.references[food].Children.Last()].GetPictogram().GetName());
+
+                TapIn(board, "zwroty", "checkPlace");   // put "zwroty" before "chcieć"
+                AppFixture.Run("click Canvas/View_Main/referenceOrderButton", "wait 0.5");
+                TapIn(View_PlacePicker.Instance.container.content, "chcieć");
+                Assert.Equal(new[] { "zwroty", "chcieć" }, BoardNames().Take(2));
+                AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "wait 0.5");
+            }
+            finally
+            {
+                root.Children.Clear();
+                root.Children.AddRange(savedRoot);
+                view.references[food].Children.Clear();
+                view.references[food].Children.AddRange(savedFood);
+                view.SaveNow();   // at once: the next test reloads the scene, which reads the book from its file
+            }
+        }
+
+        [Fact]
+        public void BooksAreAddedInACategorySwitchedRenamedAndDeleted()
+        {
+            OpenBoard();
+            string first = Data.CurrentView, name = "Książka " + Environment.TickCount % 10000, id = null;
+            try
+            {
+                AppFixture.Run("click Canvas/View_Main/ChooseViewCategory", "wait 0.5");
+                TapRow("Kontrakty");
+                AppFixture.Run("click Canvas/ListController(Clone)/addButton", "wait 0.5", "type Canvas/PopUpText(Clone)/iField " + name,
+                    "click Canvas/PopUpText(Clone)/Accept", "wait 0.5");
+                id = Data.GetViewsIDs().Single(v => Data.GetView(v).Name == name);
+                Assert.Contains(id, Data.customData.viewsCategories["Kontrakty"]);
+                Assert.Contains("już istnieje", AppFixture.Run("click Canvas/ListController(Clone)/addButton", "wait 0.5",
+                    "type Canvas/PopUpText(Clone)/iField " + name, "click Canvas/PopUpText(Clone)/Accept", "wait 0.5", "tree Canvas/Information(Clone)"));
+                AppFixture.Run("click Canvas/Information(Clone)/Accept");
+
+                TapRow(name);   // the new, empty book is shown; the arrows go to another one and back
+                Assert.Equal(id, Data.CurrentView);
+                AssertBoardShowsTheCurrentBook();
+                AppFixture.Run("click Canvas/View_Main/MoveRight", "wait 0.5");
+                Assert.NotEqual(id, Data.CurrentView);
+                AssertBoardShowsTheCurrentBook();
+                AppFixture.Run("click Canvas/View_Main/MoveLeft", "wait 0.5");
+                Assert.Equal(id, Data.CurrentView);
+
+                AppFixture.Run("click Canvas/View_Main/ChooseViewCategory", "wait 0.5");
+                TapRow("Kontrakty");
+                TapIn(UnityEngine.Object.FindObjectOfType<PELVIREX.UI.ListController>().transform, name, "editButton");
+                AppFixture.Run("type Canvas/PopUpText(Clone)/iField Nowa " + name, "click Canvas/PopUpText(Clone)/Accept", "wait 1.5");
+                Assert.Equal("Nowa " + name, View_Main.Instance.viewName.text);
+                Assert.Contains("Nowa " + name, File.ReadAllText(Data.GetView(id).StructPath));
+
+                AppFixture.Run("click Canvas/View_Main/ChooseViewCategory", "wait 0.5");   // deleting the book shown, with several left
+                TapRow("Kontrakty");
+                TapIn(UnityEngine.Object.FindObjectOfType<PELVIREX.UI.ListController>().transform, "Nowa " + name, "deleteButton");
+                string path = Data.GetView(id).StructPath;
+                AppFixture.Run("click Canvas/PopUpYesNo(Clone)/Yes", "wait 0.5");
+                Assert.False(Data.ContainsView(id) || File.Exists(path));
+                AssertBoardShowsTheCurrentBook();
+            }
+            finally
+            {
+                if (id != null && Data.ContainsView(id)) Data.RemoveView(id);
+                Data.SetView(first);
+            }
+        }
     }
 }

@@ -628,6 +628,7 @@ namespace UnityEngine
 						mb.m_Started = true;
 						SendLifecycle(mb, "Start");
 					}
+				Physics2D.Step(Time.deltaTime);   // as the engine's physics step, before Update
 				List<MonoBehaviour> live = CollectLive();
 				foreach (MonoBehaviour mb in live)
 					if (mb.m_Started && Runs(mb)) SendLifecycle(mb, "Update");

@@ -119,6 +119,13 @@ namespace UnityEngine
 
 		public Component GetComponentInParent(Type type) { foreach (Component c in Engine.ComponentsInParent(this, type, false)) return c; return null; }
 
+		// As the engine: calls the named method (public or not) of the object's behaviours with value, as a
+		// plug-in's callback delivers device data (e.g. BLE frames) to a scene object.
+		public void SendMessage(string methodName, object value)
+		{
+			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>()) Engine.SendLifecycle(mb, methodName, value);
+		}
+
 		// --- finding ---
 		public static GameObject Find(string name)
 		{

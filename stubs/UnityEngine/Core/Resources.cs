@@ -110,7 +110,15 @@ namespace UnityEngine
 		}
 
 		// Every loaded object of the type: scene objects (inactive ones too), then registered prefabs.
-		public static Object[] FindObjectsOfTypeAll(Type type) { return new List<Object>(Engine.FindObjects(type, true, true)).ToArray(); }
+		public static Object[] FindObjectsOfTypeAll(Type type)
+		{
+			// as the engine: an array of the asked type, so callers may cast it (`as Text[]`)
+			List<Object> found = new List<Object>(Engine.FindObjects(type, true, true));
+			if (!typeof(Object).IsAssignableFrom(type)) return found.ToArray();
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
+		}
 
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object
 		{

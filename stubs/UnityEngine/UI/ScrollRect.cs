@@ -1,6 +1,6 @@
 // Stand-in for the game engine's UnityEngine.UI.ScrollRect. Plain: the scroll position is a stored normalized
-// value (0..1 per axis, 1 = top on the vertical axis); a drag moves it by the pointer delta over the part of
-// the content that does not fit the view. As the engine, onValueChanged fires in LateUpdate when the position
+// value (0..1 per axis, 1 = top on the vertical axis); as the engine, a drag moves it by the pointer's travel
+// since the drag began over the part of the content that does not fit the view. As the engine, onValueChanged fires in LateUpdate when the position
 // or the content/view size changed since the last frame (and on the first frame). Nothing is drawn.
 using System;
 using UnityEngine.Events;
@@ -24,6 +24,7 @@ namespace UnityEngine.UI
 		bool m_Dragging;
 		bool m_HasPrevData;
 		Vector2 m_PrevPosition, m_PrevContentSize, m_PrevViewSize;
+		Vector2 m_PointerStart, m_DragStartPosition;
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
@@ -69,6 +70,8 @@ namespace UnityEngine.UI
 			if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
 			m_Velocity = Vector2.zero;
 			m_Dragging = true;
+			m_PointerStart = eventData.position;
+			m_DragStartPosition = m_NormalizedPosition;
 		}
 
 		public virtual void OnDrag(PointerEventData eventData)
@@ -78,8 +81,9 @@ namespace UnityEngine.UI
 			if (m_Content == null || view == null) return;
 			float rangeX = m_Content.rect.width - view.rect.width;
 			float rangeY = m_Content.rect.height - view.rect.height;
-			if (m_Horizontal && rangeX > 0) horizontalNormalizedPosition -= eventData.delta.x / rangeX;
-			if (m_Vertical && rangeY > 0) verticalNormalizedPosition -= eventData.delta.y / rangeY;
+			Vector2 moved = eventData.position - m_PointerStart;
+			if (m_Horizontal && rangeX > 0) horizontalNormalizedPosition = m_DragStartPosition.x - moved.x / rangeX;
+			if (m_Vertical && rangeY > 0) verticalNormalizedPosition = m_DragStartPosition.y - moved.y / rangeY;
 		}
 
 		public virtual void OnEndDrag(PointerEventData eventData)
