@@ -334,15 +334,7 @@ public class CustomData
             orderJson.Add(o.GetJson());
         json.AddField("Order", orderJson);
 
-        JSONObject verbs = new JSONObject();
-        foreach (var v in Verbs)
-        {
-            JSONObject vj = new JSONObject();
-            vj.AddField("id", v.Key);
-            vj.AddField("forms", v.Value.GetJson());
-            verbs.Add(vj);
-        }
-        json.AddField("Verbs", verbs);
+        json.AddField("Verbs", FormsList(Verbs.Select(v => (v.Key, v.Value.GetJson()))));
 
         JSONObject nouns = new JSONObject();
         foreach (var n in Nouns)
@@ -353,15 +345,7 @@ public class CustomData
         }
         json.AddField("Nouns", nouns);
 
-        JSONObject adjectives = new JSONObject();
-        foreach (var a in Adjectives)
-        {
-            JSONObject aj = new JSONObject();
-            aj.AddField("id", a.Key);
-            aj.AddField("forms", a.Value.GetJson());
-            adjectives.Add(aj);
-        }
-        json.AddField("Adjectives", adjectives);
+        json.AddField("Adjectives", FormsList(Adjectives.Select(a => (a.Key, a.Value.GetJson()))));
 
         JSONObject categories = new JSONObject();
         foreach (var c in viewsCategories)
@@ -378,6 +362,22 @@ public class CustomData
 
         IO.SaveToFile(dataFile, json.ToString());
         Config_CYRORIX.MarkChanges();
+    }
+
+    /// <summary>
+    /// [{"id":n,"forms":[..]}] of the verbs' or adjectives' forms.
+    /// </summary>
+    static JSONObject FormsList(IEnumerable<(int id, JSONObject forms)> items)
+    {
+        JSONObject list = new JSONObject();
+        foreach (var item in items)
+        {
+            JSONObject j = new JSONObject();
+            j.AddField("id", item.id);
+            j.AddField("forms", item.forms);
+            list.Add(j);
+        }
+        return list;
     }
 
     #endregion

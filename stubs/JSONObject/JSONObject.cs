@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 
 public class JSONObject
 {
@@ -420,30 +422,10 @@ public class JSONObject
 		}
 	}
 
+	// as JSON: quotes, backslashes and control characters escaped; letters of every language kept
 	static void WriteString(StringBuilder sb, string s)
 	{
-		sb.Append('"');
-		if (s != null)
-			foreach (char c in s)
-			{
-				switch (c)
-				{
-					case '"': sb.Append("\\\""); break;
-					case '\\': sb.Append("\\\\"); break;
-					case '\n': sb.Append("\\n"); break;
-					case '\r': sb.Append("\\r"); break;
-					case '\t': sb.Append("\\t"); break;
-					case '\b': sb.Append("\\b"); break;
-					case '\f': sb.Append("\\f"); break;
-					default:
-						if (c < ' ')
-							sb.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
-						else
-							sb.Append(c);
-						break;
-				}
-			}
-		sb.Append('"');
+		sb.Append('"').Append(s == null ? "" : JsonEncodedText.Encode(s, JavaScriptEncoder.UnsafeRelaxedJsonEscaping).Value).Append('"');
 	}
 
 	#endregion

@@ -24,16 +24,6 @@ namespace App.Tests
             }
         }
 
-        /// <summary>What the stand-ins print to stdout (speech) while the commands run.</summary>
-        static string Printed(params string[] commands)
-        {
-            var old = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(printed);
-            try { return AppFixture.Run(commands) + printed; }
-            finally { Console.SetOut(old); }
-        }
-
         [Fact]
         public void KeyboardFromTheMenuTypesReadsAndLearnsWords()
         {
@@ -46,7 +36,7 @@ namespace App.Tests
             AppFixture.Run("click Canvas/modulesParent/KeyboardT(Clone)/suggestion0", "wait 0.2");
             Press("shift", "A", "shift", "alt", "ą", "remove");
             Assert.Contains("[input \"kotek kotekA\"]", AppFixture.Run("tree Canvas/modulesParent/KeyboardT(Clone)"));
-            Assert.Contains("[speech] kotek kotekA", Printed("click Canvas/modulesParent/KeyboardT(Clone)/Read", "wait 0.3"));
+            Assert.Contains("[speech] kotek kotekA", AppFixture.Printed("click Canvas/modulesParent/KeyboardT(Clone)/Read", "wait 0.3"));
             AppFixture.Run("click Canvas/modulesParent/KeyboardT(Clone)/Apply", "wait 0.3");
             Assert.DoesNotContain("KeyboardT", AppFixture.Run("tree Canvas/modulesParent"));
             var learned = (List<string>)IO.LoadFromFile(Path.Combine(AppFixture.DataDir, "Config", "keyboard_ditionary"));
@@ -117,7 +107,7 @@ namespace App.Tests
                 AppFixture.Run("click Canvas/View_Menu/SentenceMaker", "wait 0.3", "click Canvas/View_Main/container/Scroll/content/View_MainElement(Clone)", "wait 0.2");
                 ble("B:2"); AppFixture.Run("wait 2"); ble("S:0");   // right for 2 s, then stop: over the share area
                 Assert.InRange(VirtualMouse.Position.x, 1540, 1580);
-                Assert.Matches(@"\[share\] +ja", Printed("call Canvas/VirtualMouse PointerDown", "call Canvas/VirtualMouse PointerEnd", "wait 0.5"));
+                Assert.Matches(@"\[share\] +ja", AppFixture.Printed("call Canvas/VirtualMouse PointerDown", "call Canvas/VirtualMouse PointerEnd", "wait 0.5"));
 
                 Settings.self.ValueChanged("virtualMouse");   // back at the centre; up-left onto a cell of the board
                 move(1, -1, "0.3");

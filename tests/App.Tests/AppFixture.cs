@@ -47,6 +47,16 @@ namespace App.Tests
             Run("wait 3");
         }
 
+        /// <summary>What the commands printed to the console, then what the stand-ins printed to stdout (speech, video, settings pages).</summary>
+        public static string Printed(params string[] commands)
+        {
+            var old = System.Console.Out;
+            var printed = new StringWriter();
+            System.Console.SetOut(printed);
+            try { return Run(commands) + printed; }
+            finally { System.Console.SetOut(old); }
+        }
+
         /// <summary>Runs commands and returns what they printed.</summary>
         public static string Run(params string[] lines)
         {

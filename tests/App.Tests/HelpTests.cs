@@ -12,16 +12,6 @@ namespace App.Tests
     /// <summary>Help, tutorials, the battery indicator and the small components (issue 20).</summary>
     public class HelpTests
     {
-        /// <summary>What the stand-ins print to stdout (video, speech, settings pages) while the commands run.</summary>
-        static string Printed(params string[] commands)
-        {
-            var old = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(printed);
-            try { return AppFixture.Run(commands) + printed; }
-            finally { Console.SetOut(old); }
-        }
-
         [Fact]
         public void TutorialsListTheClipsPlayTheChosenOneAndCloseToTheMenu()
         {
@@ -29,7 +19,7 @@ namespace App.Tests
             var list = AppFixture.Run("click Canvas/View_Menu/Help", "wait 0.5", "tree Canvas/ListController(Clone)");
             Assert.Contains("Wybierz poradnik", list);
             Assert.Contains("Książka symboli", list);
-            Assert.Contains("[video] Tutorials/book.mp4", Printed("click Canvas/ListController(Clone)/scroll/content/ListVerticalTextElement(Clone)[1]", "wait 0.3"));
+            Assert.Contains("[video] Tutorials/book.mp4", AppFixture.Printed("click Canvas/ListController(Clone)/scroll/content/ListVerticalTextElement(Clone)[1]", "wait 0.3"));
             AppFixture.Run("click Canvas/ListController(Clone)/Close", "wait 0.5");
             Assert.True(View_Menu.Instance.gameObject.activeSelf);
             Assert.False(Tutorial.Instance.gameObject.activeSelf);
@@ -49,7 +39,7 @@ namespace App.Tests
                 Assert.Contains("Pomoc dla:", shown);
                 Assert.Contains(" -  Usuwanie", shown);
                 Assert.Contains("Dotknij symbolu, by dodać go do zdania.", shown);
-                Assert.Contains("[speech] Dotknij symbolu", Printed("call Canvas/Tutorial_PopUp Read", "wait 0.3"));
+                Assert.Contains("[speech] Dotknij symbolu", AppFixture.Printed("call Canvas/Tutorial_PopUp Read", "wait 0.3"));
             }
             finally { Tutorial_PopUp.Instance.Disable(); UnityEngine.Object.Destroy(sub.gameObject); }
         }
@@ -77,7 +67,7 @@ namespace App.Tests
             AppFixture.EnterApp();
             AppFixture.Run("click Canvas/View_Menu/GoToSettings", "wait 0.5", "click Canvas/View_Settings/AccessibilitySettings", "wait 0.3");
             Assert.Contains("Otworzyć ustawienia dostępności Androida?", AppFixture.Run("tree Canvas/PopUpYesNo(Clone)"));
-            Assert.Contains("[open settings] android.settings.ACCESSIBILITY_SETTINGS", Printed("click Canvas/PopUpYesNo(Clone)/Yes", "wait 0.3"));
+            Assert.Contains("[open settings] android.settings.ACCESSIBILITY_SETTINGS", AppFixture.Printed("click Canvas/PopUpYesNo(Clone)/Yes", "wait 0.3"));
             AppFixture.Run("click Canvas/View_Settings/Decline", "wait 0.5");
         }
     
@@ -87,7 +77,7 @@ namespace App.Tests
             AppFixture.EnterApp();
             AppFixture.Run("call Config_CYRORIX EnterTIMWWW", "wait 0.3");
             Assert.Contains("Przejść na stronę WWW aplikacji CYRORIX?", AppFixture.Run("tree Canvas/PopUpYesNo(Clone)"));
-            Assert.Contains("[open url] https://www.product-site.example", Printed("click Canvas/PopUpYesNo(Clone)/Yes", "wait 0.3"));
+            Assert.Contains("[open url] https://www.product-site.example", AppFixture.Printed("click Canvas/PopUpYesNo(Clone)/Yes", "wait 0.3"));
         }
 
         [Fact]
@@ -177,7 +167,7 @@ namespace App.Tests
                 Assert.Contains("title \"ab\"", AppFixture.Run("click Canvas/Samples/Hierarchy/HierarchyContainer(Clone)/Scroll/content/HierarchyContainerRow(Clone)/button", "wait 0.3", "tree Canvas/Samples/Hierarchy"));
                 scroll.verticalNormalizedPosition = 0f;   // scrolled to the end
                 Assert.Contains("New Game Object \"24\"", AppFixture.Run("wait 0.3", "tree Canvas/Samples/List"));
-                var found = Printed("wait 3.5");   // the text finder, 5 s after its start: every text once, as JSON
+                var found = AppFixture.Printed("wait 3.5");   // the text finder, 5 s after its start: every text once, as JSON
                 Assert.Contains("[log] Unique: ", found);
                 Assert.Contains("\"ab\"", found);
             }
@@ -197,10 +187,10 @@ namespace App.Tests
                 Start.SceneWiring.Fill(holder);   // its events, as the scene gives them
                 holder.GetComponent<ButtonHolder>().clickAction.AddListener(() => Debug.Log("tapped"));
                 holder.GetComponent<ButtonHolder>().holdAction.AddListener(() => Debug.Log("held"));
-                Assert.Contains("[log] tapped", Printed("click Canvas/Parts/Holder"));
+                Assert.Contains("[log] tapped", AppFixture.Printed("click Canvas/Parts/Holder"));
                 var press = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
                 UnityEngine.EventSystems.ExecuteEvents.Execute(holder, press, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
-                Assert.Contains("[log] held", Printed("wait 0.7"));
+                Assert.Contains("[log] held", AppFixture.Printed("wait 0.7"));
                 UnityEngine.EventSystems.ExecuteEvents.Execute(holder, press, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
 
                 var group = Node(root.transform, "Group");   // three buttons, the second chosen at first
@@ -241,9 +231,9 @@ namespace App.Tests
                 test.steps.Add(new TestStep { selectable = Node(test.transform, "first", typeof(Image), typeof(Button)).GetComponent<Button>() });
                 test.steps.Add(new TestStep { selectable = later });
                 test.StartCoroutine(test.Test());
-                Assert.DoesNotContain("step done", Printed("wait 0.3"));
+                Assert.DoesNotContain("step done", AppFixture.Printed("wait 0.3"));
                 later.gameObject.SetActive(true);
-                Assert.Contains("[log] step done\n[log] After", Printed("wait 0.3").Replace("\r", ""));
+                Assert.Contains("[log] step done\n[log] After", AppFixture.Printed("wait 0.3").Replace("\r", ""));
 
                 var from = Path.Combine(AppFixture.DataDir, "copy-" + Guid.NewGuid().ToString("N"));   // the copy shows its loader
                 Directory.CreateDirectory(Path.Combine(from, "sub"));

@@ -12,15 +12,6 @@ namespace App.Tests
 
         static AacServer.CloudServer Server => CloudServerFixture.Server;
 
-        static void Send(AacServer.User from, AacServer.User to, string content)
-        {
-            using (var http = new HttpClient())
-                http.PostAsync(Server.Url + "/wim/api/get?method=AddMessage", new FormUrlEncodedContent(new[] {
-                    new KeyValuePair<string, string>("title", ""), new KeyValuePair<string, string>("content", content),
-                    new KeyValuePair<string, string>("from_user", from.Id.ToString()), new KeyValuePair<string, string>("to_user[]", to.Id.ToString()) }))
-                    .Result.EnsureSuccessStatusCode();
-        }
-
         /// <summary>The stored conversation of two users as the server gives it (newest first).</summary>
         static string Conversation(AacServer.User a, AacServer.User b)
         {
@@ -35,7 +26,7 @@ namespace App.Tests
         {
             var friend = Server.AddUser("piotr" + Guid.NewGuid().ToString("N").Substring(0, 6), "Piotr");
             var user = CloudServerFixture.Enter("Ola");
-            for (int i = 1; i <= 12; i++) Send(friend, user, "Wiadomość nr " + (char)('A' + i - 1));
+            for (int i = 1; i <= 12; i++) MessengerTests.Send(friend, user, "Wiadomość nr " + (char)('A' + i - 1));
             try
             {
                 string first = AppFixture.Run("click Canvas/View_Menu/GoToResources", "wait 1", "call Canvas/View_Resources EnableMailer", "wait 2", "tree " + Mailer + "/chat");

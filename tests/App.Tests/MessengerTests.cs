@@ -13,7 +13,7 @@ namespace App.Tests
         static AacServer.CloudServer Server => CloudServerFixture.Server;
 
         /// <summary>A message put on the server as the messenger sends it (AddMessage).</summary>
-        static void Send(AacServer.User from, AacServer.User to, string content)
+        internal static void Send(AacServer.User from, AacServer.User to, string content)
         {
             using (var http = new HttpClient())
                 http.PostAsync(Server.Url + "/wim/api/get?method=AddMessage", new FormUrlEncodedContent(new[] {
