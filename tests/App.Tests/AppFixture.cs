@@ -47,14 +47,23 @@ namespace App.Tests
             Run("wait 3");
         }
 
-        /// <summary>What the commands printed to the console, then what the stand-ins printed to stdout (speech, video, settings pages).</summary>
-        public static string Printed(params string[] commands)
+        /// <summary>What the stand-ins printed to stdout (speech, sound, video, settings pages) while action ran.</summary>
+        public static string Printed(Action action)
         {
-            var old = System.Console.Out;
+            var before = System.Console.Out;
             var printed = new StringWriter();
             System.Console.SetOut(printed);
-            try { return Run(commands) + printed; }
-            finally { System.Console.SetOut(old); }
+            try { action(); }
+            finally { System.Console.SetOut(before); }
+            return printed.ToString();
+        }
+
+        /// <summary>What the commands printed to the console, then what the stand-ins printed to stdout.</summary>
+        public static string Printed(params string[] commands)
+        {
+            string shown = null;
+            string printed = Printed(() => shown = Run(commands));
+            return shown + printed;
         }
 
         /// <summary>Runs commands and returns what they printed.</summary>

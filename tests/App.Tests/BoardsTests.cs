@@ -53,17 +53,6 @@ namespace App.Tests
             return View_Communicate.Instance.container.Elements[n];
         }
 
-        /// <summary>What the stand-ins print (speech, sound) while the action runs.</summary>
-        static string Heard(Action action)
-        {
-            var old = Console.Out;
-            var heard = new StringWriter();
-            Console.SetOut(heard);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return heard.ToString();
-        }
-
         [Fact]
         public void OpeningAddsTheLanguagesSamplesOnceAndReopensTheLastBoard()
         {
@@ -90,9 +79,9 @@ namespace App.Tests
             Open(Board("Dom", new CommandPictogram(3, "Chcę jeść"), new CommandPictogram(4, "Chcę pić") { audioPath = Clip() }));
             Func<int> uses = () => UserConfig.statistics.TryGetValue(3, out var used) ? used.Count(u => u.source == 2) : 0;
             int before = uses();
-            Assert.Contains("[speech] Chcę jeść", Heard(() => AppFixture.Run("click " + Screen + "/container/Scroll/content/PCommand(Clone)")));
+            Assert.Contains("[speech] Chcę jeść", AppFixture.Printed(() => AppFixture.Run("click " + Screen + "/container/Scroll/content/PCommand(Clone)")));
             Assert.Equal(before + 1, uses());
-            string second = Heard(() => { Start.CommandConsole.Click(Cell(1)); AppFixture.Run("wait 0.2"); });
+            string second = AppFixture.Printed(() => { Start.CommandConsole.Click(Cell(1)); AppFixture.Run("wait 0.2"); });
             Assert.Contains("[sound] play", second);
             Assert.DoesNotContain("[speech]", second);
         }

@@ -28,7 +28,7 @@ namespace App.Tests
         /// <summary>A tap on the object; returns what was printed, speech included.</summary>
         static string Tap(GameObject go)
         {
-            return SentenceTests.Heard(() => { Start.CommandConsole.Click(go); AppFixture.Run("wait 0.5"); });
+            return AppFixture.Printed(() => { Start.CommandConsole.Click(go); AppFixture.Run("wait 0.5"); });
         }
 
         static void OpenBook()

@@ -227,7 +227,7 @@ namespace App.Tests
             Start.CommandConsole.Click(pieces[0].gameObject);   // a double tap sends it back
             Assert.Equal(PuzzleGame.Instance.puzzle.puzzlesContainer, pieces[0].transform.parent);
 
-            string heard = SentenceTests.Heard(() =>
+            string heard = AppFixture.Printed(() =>
             {
                 foreach (var piece in pieces) Drag(piece.gameObject, own(piece).gameObject);
                 AppFixture.Run("wait 2.5");

@@ -41,7 +41,7 @@ namespace App.Tests
                 Assert.Contains("messagesRange \"0-10\"", back);
 
                 var unit = CloudTests.Active<ChatUnitExpendable>().First(u => u.contentUI.text == "Wiadomość nr L");
-                Assert.Contains("Wiadomość nr L", SentenceTests.Heard(() => unit.OnClick()));
+                Assert.Contains("Wiadomość nr L", AppFixture.Printed(() => unit.OnClick()));
                 unit.Response();
                 var composer = CloudTests.Active<ChatController>().Single().composer;
                 Assert.True(composer.gameObject.activeInHierarchy);

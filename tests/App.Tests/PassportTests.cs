@@ -24,16 +24,6 @@ namespace App.Tests
             return Data.pictograms.Values.Where(p => p.GetID() != 0).ToArray();
         }
 
-        static string Heard(Func<string> action)
-        {
-            var old = Console.Out;
-            var heard = new StringWriter();
-            Console.SetOut(heard);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return heard.ToString();
-        }
-
         [Fact]
         public void OpeningShowsTheAvatarTheGreetingAndTheStoredBarsAndLeavingSavesThem()
         {
@@ -66,8 +56,8 @@ namespace App.Tests
             AppFixture.Run("call " + Screen + " AddLikeElement", "click Canvas/View_PickElements/container/Scroll/content/PickElement(Clone)",
                 "click Canvas/View_PickElements/Complete");
             Assert.Contains(first, AppFixture.Run("tree " + Screen + "/containerLike"));
-            Assert.Contains("[speech] Lubię " + first, Heard(() => AppFixture.Run("call " + Screen + " ReadTopBar")));
-            Assert.Contains("[speech] Witaj, nazywam się Ola", Heard(() => AppFixture.Run("call " + Screen + " ReadTitle")));
+            Assert.Contains("[speech] Lubię " + first, AppFixture.Printed(() => AppFixture.Run("call " + Screen + " ReadTopBar")));
+            Assert.Contains("[speech] Witaj, nazywam się Ola", AppFixture.Printed(() => AppFixture.Run("call " + Screen + " ReadTitle")));
             Assert.Contains("Brak tekstu do przeczytania.", AppFixture.Run("call " + Screen + " ReadBottomBar", "tree Canvas"));
 
             AppFixture.Run("click " + Screen + "/containerLike/" + first);

@@ -13,22 +13,11 @@ namespace App.Tests
     {
         const string Bar = "Canvas/View_Main/sentenceBar";
 
-        /// <summary>Runs the action and returns what it printed to the console, speech included.</summary>
-        public static string Heard(Action action)
-        {
-            var old = Console.Out;
-            var heard = new StringWriter();
-            Console.SetOut(heard);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return heard.ToString();
-        }
-
         /// <summary>A tap on the board's cell named name; returns what was printed.</summary>
         static string Tap(string name)
         {
             var cell = View_Main.Instance.container.content.GetComponentsInChildren<Text>().First(t => t.text == name).transform.parent.gameObject;
-            return Heard(() => { Start.CommandConsole.Click(cell); AppFixture.Run("wait 0.5"); });
+            return AppFixture.Printed(() => { Start.CommandConsole.Click(cell); AppFixture.Run("wait 0.5"); });
         }
 
         static string Sentence()
@@ -52,7 +41,7 @@ namespace App.Tests
             Assert.Contains("woda", View_Main.Instance.container.content.GetComponentsInChildren<Text>().Select(t => t.text));
             Tap("woda");
             Assert.Equal("ja chcę woda", Sentence());   // catalogs are not added (add_catalogs_to_sentence "no")
-            Assert.Contains("[speech]", Heard(() => AppFixture.Run("click Canvas/View_Main/readBtnSmall", "wait 0.5")));
+            Assert.Contains("[speech]", AppFixture.Printed(() => AppFixture.Run("click Canvas/View_Main/readBtnSmall", "wait 0.5")));
         }
         static void SetVariant(string name, int value)
         {
@@ -110,7 +99,7 @@ namespace App.Tests
             AppFixture.Run("call " + Bar + " Clear");
             Tap("ja");
             var hint = SuggestionsController.Instance.content.Single(g => g.GetComponent<ContainerElement>().pictogram.GetName() == "lubić");
-            Assert.Contains("[speech] lubić", Heard(() => { Start.CommandConsole.Click(hint); AppFixture.Run("wait 0.5"); }));
+            Assert.Contains("[speech] lubić", AppFixture.Printed(() => { Start.CommandConsole.Click(hint); AppFixture.Run("wait 0.5"); }));
             Assert.Equal("ja lubię", Sentence());
             AppFixture.Run("click Canvas/View_Main/Back", "wait 0.5");   // leaving the board saves the pairs
             Assert.True(File.Exists(Path.Combine(AppFixture.DataDir, "CONFIG", "suggestions.cfg")));
@@ -257,7 +246,7 @@ namespace App.Tests
         public void LongPressOpensTheElementWhichReadsItAndAddsItToTheSentence()
         {
             OpenBoard();
-            string heard = Heard(() => AppFixture.Run("call Canvas/View_Main/container/Scroll/content/View_MainElement(Clone) OnPointerDown", "wait 1"));
+            string heard = AppFixture.Printed(() => AppFixture.Run("call Canvas/View_Main/container/Scroll/content/View_MainElement(Clone) OnPointerDown", "wait 1"));
             Assert.Contains("[speech] ja", heard);
             Assert.Contains("\"JA\"", AppFixture.Run("tree Canvas/View_OneElement"));
             AppFixture.Run("click Canvas/View_OneElement/AddToExpression", "wait 0.5");
@@ -273,7 +262,7 @@ namespace App.Tests
             Assert.Contains("Brak tekstu do przeczytania.", AppFixture.Run("tree Canvas"));
             var audio = PELVIREX.Settings.GetVariantsObj("audio");
             audio.current = 0;
-            try { Assert.Contains("Lektor wyłączony", Heard(() => SpeakerController.Read("tak")) + AppFixture.Run("tree Canvas/Information(Clone)")); }
+            try { Assert.Contains("Lektor wyłączony", AppFixture.Printed(() => SpeakerController.Read("tak")) + AppFixture.Run("tree Canvas/Information(Clone)")); }
             finally { audio.current = 1; AppFixture.Run("click Canvas/Information(Clone)/Accept"); }
         }
 

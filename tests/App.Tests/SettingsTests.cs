@@ -102,7 +102,7 @@ namespace App.Tests
                 AppFixture.Run("click Canvas/View_Menu/GoToSettings", "wait 0.5");
                 Tap("Dostęp");
                 Assert.DoesNotContain("\"Hasło\"", AppFixture.Run("tree Canvas/View_Settings"));
-                Assert.DoesNotContain("[error]", StartUpTests.Printed(() => Choose("Ochrona hasłem", "tak")));
+                Assert.DoesNotContain("[error]", AppFixture.Printed(() => Choose("Ochrona hasłem", "tak")));
                 Assert.Contains("\"Hasło\"", AppFixture.Run("tree Canvas/View_Settings"));
 
                 Assert.Contains("Hasło nie zostało zmienione.", SetPassword("4321", null));
