@@ -47,12 +47,17 @@ namespace App.Tests
             string score = null;
             for (int i = 0; i < 20; i++)
             {
-                if (AppFixture.Run("tree Canvas/Information(Clone)").Contains("Brak ruchów!")) AppFixture.Run("click Canvas/Information(Clone)/Accept", "wait 1");
+                AcceptNoMoves();
                 bool idle = Tiles().All(t => !t.isEmpty && !t.duringClear);
                 if (idle && score == Score()) return;
                 score = Score();
                 AppFixture.Run("wait 1");
             }
+        }
+
+        static void AcceptNoMoves()
+        {
+            if (AppFixture.Run("tree Canvas/Information(Clone)").Contains("Brak ruchów!")) AppFixture.Run("click Canvas/Information(Clone)/Accept", "wait 1");
         }
 
         /// <summary>Two neighbours whose swap makes a run of three, as the player looks for one.</summary>
@@ -99,8 +104,13 @@ namespace App.Tests
             OpenGame("Candy", "Cukierki");
             StartLevel(0);
             WaitForStillBoard();
-            // the idle hint shows 5 s after the board's check found a move, which may come up to 0.5 s after it stood still
-            for (int i = 0; i < 24 && !Tiles().Any(t => t.GetComponent<Image>().color == Color.cyan); i++) AppFixture.Run("wait 0.5");
+            // the idle hint shows 5 s after the board's check found a move, which may come up to 0.5 s after it stood still;
+            // a last chain reaction may instead leave a board without moves, whose Accept makes a new one
+            for (int i = 0; i < 30 && !Tiles().Any(t => t.GetComponent<Image>().color == Color.cyan); i++)
+            {
+                AcceptNoMoves();
+                AppFixture.Run("wait 0.5");
+            }
             Assert.Contains(Tiles(), t => t.GetComponent<Image>().color == Color.cyan);
             int before = int.Parse(Score().Split(' ')[1]);
             var (a, b) = FindSwap(Tiles(), 5);
@@ -132,6 +142,7 @@ namespace App.Tests
 
             Assert.Equal("Wynik: " + (before + 50), Score());   // 4 x 10 for the run, 10 for the fifth cell of the row
             Assert.All(Tiles().Where(t => t.myVector.x == 0), t => Assert.True(t.duringClear));
+            WaitForStillBoard();   // the clear finishes before the next game
         }
 
         /// <summary>
