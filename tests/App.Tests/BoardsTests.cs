@@ -79,7 +79,7 @@ namespace App.Tests
             Open(Board("Dom", new CommandPictogram(3, "Chcę jeść"), new CommandPictogram(4, "Chcę pić") { audioPath = Clip() }));
             Func<int> uses = () => UserConfig.statistics.TryGetValue(3, out var used) ? used.Count(u => u.source == 2) : 0;
             int before = uses();
-            Assert.Contains("[speech] Chcę jeść", AppFixture.Printed(() => AppFixture.Run("click " + Screen + "/container/Scroll/content/PCommand(Clone)")));
+            Assert.Contains("[speech] Chcę jeść", AppFixture.Printed("click " + Screen + "/container/Scroll/content/PCommand(Clone)"));
             Assert.Equal(before + 1, uses());
             string second = AppFixture.Printed(() => { Start.CommandConsole.Click(Cell(1)); AppFixture.Run("wait 0.2"); });
             Assert.Contains("[sound] play", second);

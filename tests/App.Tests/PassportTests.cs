@@ -56,8 +56,8 @@ namespace App.Tests
             AppFixture.Run("call " + Screen + " AddLikeElement", "click Canvas/View_PickElements/container/Scroll/content/PickElement(Clone)",
                 "click Canvas/View_PickElements/Complete");
             Assert.Contains(first, AppFixture.Run("tree " + Screen + "/containerLike"));
-            Assert.Contains("[speech] Lubię " + first, AppFixture.Printed(() => AppFixture.Run("call " + Screen + " ReadTopBar")));
-            Assert.Contains("[speech] Witaj, nazywam się Ola", AppFixture.Printed(() => AppFixture.Run("call " + Screen + " ReadTitle")));
+            Assert.Contains("[speech] Lubię " + first, AppFixture.Printed("call " + Screen + " ReadTopBar"));
+            Assert.Contains("[speech] Witaj, nazywam się Ola", AppFixture.Printed("call " + Screen + " ReadTitle"));
             Assert.Contains("Brak tekstu do przeczytania.", AppFixture.Run("call " + Screen + " ReadBottomBar", "tree Canvas"));
 
             AppFixture.Run("click " + Screen + "/containerLike/" + first);

@@ -41,7 +41,7 @@ namespace App.Tests
             Assert.Contains("woda", View_Main.Instance.container.content.GetComponentsInChildren<Text>().Select(t => t.text));
             Tap("woda");
             Assert.Equal("ja chcę woda", Sentence());   // catalogs are not added (add_catalogs_to_sentence "no")
-            Assert.Contains("[speech]", AppFixture.Printed(() => AppFixture.Run("click Canvas/View_Main/readBtnSmall", "wait 0.5")));
+            Assert.Contains("[speech]", AppFixture.Printed("click Canvas/View_Main/readBtnSmall", "wait 0.5"));
         }
         static void SetVariant(string name, int value)
         {
@@ -246,7 +246,7 @@ namespace App.Tests
         public void LongPressOpensTheElementWhichReadsItAndAddsItToTheSentence()
         {
             OpenBoard();
-            string heard = AppFixture.Printed(() => AppFixture.Run("call Canvas/View_Main/container/Scroll/content/View_MainElement(Clone) OnPointerDown", "wait 1"));
+            string heard = AppFixture.Printed("call Canvas/View_Main/container/Scroll/content/View_MainElement(Clone) OnPointerDown", "wait 1");
             Assert.Contains("[speech] ja", heard);
             Assert.Contains("\"JA\"", AppFixture.Run("tree Canvas/View_OneElement"));
             AppFixture.Run("click Canvas/View_OneElement/AddToExpression", "wait 0.5");

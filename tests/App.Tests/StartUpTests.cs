@@ -117,7 +117,7 @@ namespace App.Tests
             Assert.Contains("Włączono tryb edycji", AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "tree Canvas"));
             Assert.True(View_Book.Instance.inEditMode);
             AppFixture.Run("click Canvas/View_LeftMenu/editIcon");
-            Assert.Contains("[open url] https://www.help.example/view_book", AppFixture.Printed(() => AppFixture.Run("click Canvas/View_LeftMenu/infoIcon")));
+            Assert.Contains("[open url] https://www.help.example/view_book", AppFixture.Printed("click Canvas/View_LeftMenu/infoIcon"));
             AppFixture.Run("click Canvas/View_LeftMenu/GoHome", "wait 0.5");
             Assert.True(View_Menu.Instance.gameObject.activeSelf);
         }
@@ -246,7 +246,7 @@ namespace App.Tests
                 StandIn.ApplicationPause(false);
                 Assert.Contains("Okres próbny aplikacji minął", AppFixture.Run("tree Canvas"));
                 string printed = null;
-                Assert.True(Quits(() => printed = AppFixture.Printed(() => AppFixture.Run("click Canvas/Information(Clone)/Accept"))));
+                Assert.True(Quits(() => printed = AppFixture.Printed("click Canvas/Information(Clone)/Accept")));
                 Assert.Contains("[open url] https://www.shop.example", printed);
             }
             finally
