@@ -4,9 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The licence key screen shown at start while no serial is stored. The typed key is stored
-/// (encrypted, in the hidden settings value "serial") as it is; start-up then goes on through
-/// View_Login. The key is not checked here (SerialDeadline checks the listed ones).
+/// The licence key screen shown at start while no serial is stored. The typed key is sent to the
+/// back end; only a key it accepts is stored (encrypted, in the hidden settings value "serial"), with
+/// the user it names in PlayerPrefs "USER_ID" and "USER_FK"; start-up then goes on through View_Login.
 /// </summary>
 public class RegisterSerial : MonoBehaviour
 {
@@ -29,7 +29,7 @@ public class RegisterSerial : MonoBehaviour
     }
 
     /// <summary>
-    /// Accept button: stores the key.
+    /// Accept button: sends the key to the back end.
     /// </summary>
     public void Accept()
     {
@@ -40,9 +40,36 @@ public class RegisterSerial : MonoBehaviour
             return;
         }
 
-        Settings.AddInputFieldObj(new InputFieldObj("serial", serial, InputFieldObj.InputFieldType.Password), "hidden", true);
-        Settings.Save();
-        gameObject.SetActive(false);
-        View_Login.Instance.Enable();
+        ServerManager.SendField("serial", serial, "http://www.service.example/api/get?method=CheckSerial", false,
+            (b, o) => SerialCallback(serial, b, o));
+    }
+
+    /// <summary>
+    /// The back end's answer: on Code 200 the key and the user are stored and the login goes on;
+    /// otherwise the screen stays with the server's message or the no-connection message.
+    /// </summary>
+    public void SerialCallback(string serial, bool b, object o)
+    {
+        if (b)
+        {
+            JSONObject jsonObject = new JSONObject(o.ToString(), -2, false, false);
+            if (jsonObject["Code"].i == 200)
+            {
+                Settings.AddInputFieldObj(new InputFieldObj("serial", serial, InputFieldObj.InputFieldType.Password), "hidden", true);
+                Settings.Save();
+                PlayerPrefs.SetString("USER_ID", jsonObject.GetField("Data")["id"].str);
+                PlayerPrefs.SetString("USER_FK", jsonObject.GetField("Data")["friend_key"].str);
+                gameObject.SetActive(false);
+                View_Login.Instance.Enable();
+            }
+            else
+            {
+                Information.Create("Uwaga!", jsonObject["Message"].str);
+            }
+        }
+        else
+        {
+            Information.Create("Uwaga", "Brak połączenia z internetem.", null, Information.InfoType.Error);
+        }
     }
 }

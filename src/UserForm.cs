@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The user form shown at start while no user name is stored: the typed name is stored (hidden
 /// settings value "name"); start-up then goes on through View_Login, which reads the id of
-/// PlayerPrefs "USER_ID" (0 until one is stored).
+/// PlayerPrefs "USER_ID" (stored with the serial).
 /// </summary>
 public class UserForm : MonoBehaviour
 {
@@ -51,8 +51,6 @@ public class UserForm : MonoBehaviour
             return;
         }
 
-        if (!PlayerPrefs.HasKey("USER_ID"))
-            PlayerPrefs.SetString("USER_ID", "0");
         Settings.AddInputFieldObj(new InputFieldObj("name", name, InputFieldObj.InputFieldType.Name), "hidden", true);
         Settings.Save();
         Close();

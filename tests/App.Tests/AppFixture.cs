@@ -33,10 +33,17 @@ namespace App.Tests
         /// <summary>
         /// Puts the session behind the serial registration, as a registered device with a user has it:
         /// the test's own call stores a serial, a name and a user id, then the scene reloads and the menu opens.
+        /// Without userId the user is the server replacement's user of that name (its id and friend key).
         /// </summary>
-        public static void EnterApp(string name = "Ola", int userId = 7)
+        public static void EnterApp(string name = "Ola", int userId = 0)
         {
             EnsureStarted();
+            if (userId == 0)
+            {
+                var user = CloudServerFixture.Server.AddUser(name.ToLowerInvariant(), name);
+                userId = user.Id;
+                UnityEngine.PlayerPrefs.SetString("USER_FK", user.FriendKey);
+            }
             PELVIREX.Settings.AddInputFieldObj(new PELVIREX.InputFieldObj("serial", "TEST-SERIAL", PELVIREX.InputFieldObj.InputFieldType.Password), "hidden", true);
             PELVIREX.Settings.AddInputFieldObj(new PELVIREX.InputFieldObj("name", name), "hidden", true);
             PELVIREX.Settings.Save();

@@ -44,19 +44,42 @@ namespace App.Tests
             Assert.Equal("TIKON", PlayerPrefs.GetString("besafepack"));
         }
 
-        [Fact]
-        public void WithoutSerialAndNameTheRegistrationAndTheUserFormLeadToTheMenu()
+        /// <summary>Starts anew with a stored registration (AppFixture.EnterApp) less the named settings.</summary>
+        static void StartWithout(params string[] settings)
         {
             AppFixture.EnterApp();
-            Settings.RemoveObj("serial");
-            Settings.RemoveObj("name");
+            foreach (var name in settings) Settings.RemoveObj(name);
             Settings.Save();
             AppFixture.Run("wait 0.5");
             Config_CYRORIX.ReloadScene();
-            Assert.Contains("serialField", AppFixture.Run("wait 2", "tree Canvas/RegisterSerial"));
+        }
 
-            AppFixture.Run("type Canvas/RegisterSerial/serialField KEY-5-77", "click Canvas/RegisterSerial/Accept", "wait 1");
-            Assert.Contains("nameField", AppFixture.Run("tree Canvas/UserForm"));
+        /// <summary>The key screen's Accept, and the screen once the answer's notice is shown.</summary>
+        static string AcceptKey()
+        {
+            string seen = AppFixture.Run("click Canvas/RegisterSerial/Accept");
+            for (int i = 0; i < 10 && !seen.Contains("Information(Clone)"); i++) seen = AppFixture.Run("wait 0.5", "tree Canvas");
+            AppFixture.Run("click Canvas/Information(Clone)/Accept");
+            return seen;
+        }
+
+        [Fact]
+        public void ATypedKeyIsRefusedOnTheKeyScreenAndBehindItTheUserFormLeadsToTheMenu()
+        {
+            StartWithout("serial", "name");
+            Assert.Contains("serialField", AppFixture.Run("wait 2", "tree Canvas/RegisterSerial"));
+            AppFixture.Run("type Canvas/RegisterSerial/serialField KEY-5-77");
+            string refused = AcceptKey();
+            Assert.Contains("Klucz produktu nie został przyjęty.", refused);
+            Assert.Contains("serialField [input \"KEY-5-77\"]", refused);   // the key screen stays
+            string offline = null;
+            Offline(() => offline = AcceptKey());
+            Assert.Contains("Brak połączenia z internetem.", offline);
+            Assert.Contains("serialField [input \"KEY-5-77\"]", offline);
+            Assert.Null(Settings.GetInputFieldObj("serial"));
+
+            StartWithout("name");
+            Assert.Contains("nameField", AppFixture.Run("wait 2", "tree Canvas/UserForm"));
             var avatar = new Texture2D(8, 8);
             File.WriteAllBytes(UserConfig.avatarPath + PlayerPrefs.GetString("USER_ID") + ".png", avatar.EncodeToPNG());
             AppFixture.Run("type Canvas/UserForm/nameField Kuba", "click Canvas/UserForm/Accept", "wait 2");
@@ -67,8 +90,7 @@ namespace App.Tests
             Assert.Contains("avatar [image 8x8]", menu);
             string stored = File.ReadAllText(Path.Combine(AppFixture.DataDir, "Config", "settings"));
             Assert.Contains("Kuba", stored);
-            Assert.DoesNotContain("KEY-5-77", stored);   // the serial is kept encrypted
-            Assert.Equal("KEY-5-77", Settings.GetInputFieldObj("serial").GetValue());
+            Assert.DoesNotContain("TEST-SERIAL", stored);   // the serial is kept encrypted
         }
 
         [Fact]
@@ -183,7 +205,7 @@ namespace App.Tests
             string offline = null;
             Offline(() => offline = Login("ala5"));
             Assert.Contains("loginAs \"NAME\"", offline);
-            Assert.Equal(7, UserConfig.USER_ID);
+            Assert.Equal(int.Parse(PlayerPrefs.GetString("USER_ID")), UserConfig.USER_ID);
             AppFixture.EnterApp();
         }
 
