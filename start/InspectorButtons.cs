@@ -69,12 +69,13 @@ namespace Start
             (typeof(View_PickElements), "Decline", "Decline"),
             (typeof(View_NewPictogramType), "AddMyPictogram", "AddMyPictogram"), (typeof(View_NewPictogramType), "AddFromGallery", "AddFromGallery"),
             (typeof(View_NewPictogramType), "AddFromCamera", "AddFromCamera"), (typeof(View_NewPictogramType), "AddFromPC", "AddFromPC"),
-            (typeof(View_NewPictogramType), "Duplicate", "Duplicate"), (typeof(View_NewPictogramType), "Close", "Disable"),
+            (typeof(View_NewPictogramType), "Duplicate", "Duplicate"), (typeof(View_NewPictogramType), "Close", "InvokeAndDisable"),
             (typeof(View_EditElement), "GetFromGallery", "GetFromGallery"), (typeof(View_EditElement), "GetFromCamera", "GetFromCamera"),
             (typeof(View_EditElement), "EnableEditor", "EnableEditor"), (typeof(View_EditElement), "EditDuplicate", "EditDuplicate"),
             (typeof(View_EditElement), "ShowParents", "ShowParents"), (typeof(View_EditElement), "ShowChildrens", "ShowChildrens"),
             (typeof(View_EditElement), "AddSynonym", "AddSynonym"), (typeof(View_EditElement), "AddConjugation", "AddConjugation"),
             (typeof(View_EditElement), "AddSugestions", "AddSugestions"), (typeof(View_EditElement), "Close", "Disable"),
+            (typeof(View_EditElement), "Close", "EnableDisableCallback"),
             (typeof(EditData), "ChangePictogramType", "ChangePictogramType"), (typeof(EditData), "SaveVerbs", "SaveVerbs"),
             (typeof(EditData), "SaveAdjectives", "SaveAdjectives"),
             (typeof(PictogramComposer), "Accept", "Accept"), (typeof(PictogramComposer), "Cancel", "Cancel"),
@@ -104,6 +105,12 @@ namespace Start
             (typeof(AdditionalContMW), "OpenClose", "OpenClose"), (typeof(ContainerCascade), "OpenClose", "OpenClose"),
             (typeof(View_OneElement), "AddToExpression", "AddToExpression"), (typeof(View_OneElement), "Close", "Disable"),
             (typeof(View_Main), "MoveLeft", "MoveLeft"), (typeof(View_Main), "MoveRight", "MoveRight"), (typeof(View_Main), "SelectAll", "SelectAllReferences"),
+            (typeof(MailComposer), "sendButton", "Accept"), (typeof(MailComposer), "plus_client", "AddContact"),
+            (typeof(MailComposer), "plus_resource", "AddResource"), (typeof(MailComposer), "edit_sentence", "EditSentence"),
+            (typeof(View_Passport), "AddLikeElement", "AddLikeElement"), (typeof(View_Passport), "AddNotLikeElement", "AddNotLikeElement"),
+            (typeof(View_Passport), "ChangeName", "ChangeName"), (typeof(View_Passport), "AddAvatar", "AddAvatar"),
+            (typeof(View_Passport), "ReadTitle", "ReadTitle"), (typeof(View_Passport), "ReadTopBar", "ReadTopBar"),
+            (typeof(View_Passport), "ReadBottomBar", "ReadBottomBar"), (typeof(View_Passport), "ReadInputField", "ReadInputField"),
         };
 
         /// <summary>Adds the inspector buttons of the components under root (after SceneWiring filled the fields).</summary>

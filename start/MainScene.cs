@@ -183,6 +183,24 @@ namespace Start
             painter.painterSheet = painter.sheet.AddComponent<PainterSheet>();
             painter.painterSheet.painter = painter;
             painter.painterSheet.ps = painter.ps;
+            // the shape tools' previews on the sheet (a drawn shape is copied next to them until accepted), hidden until used
+            Func<Transform, string, RectTransform> part = (parent, name) => Child<Image>(parent, name).rectTransform;
+            painter.line = Child<PainterLine>(painter.sheet.transform, "line");
+            painter.line.obj = Node(painter.line.transform, "obj").GetComponent<RectTransform>();
+            painter.line.node1 = part(painter.line.obj, "node1");
+            painter.line.node2 = part(painter.line.obj, "node2");
+            painter.line.inter = part(painter.line.obj, "inter");
+            painter.rect = Child<PainterRect>(painter.sheet.transform, "rect");
+            painter.rect.rect = Node(painter.rect.transform, "rect").GetComponent<RectTransform>();
+            foreach (var side in new[] { "lineR", "lineL", "lineU", "lineB", "lineRO", "lineLO" })
+                typeof(PainterRect).GetField(side).SetValue(painter.rect, part(painter.rect.rect, side));
+            painter.circle = Child<PainterCircle>(painter.sheet.transform, "circle");
+            painter.circle.circle = part(painter.circle.transform, "circle");
+            foreach (var shape in new PainterShape[] { painter.line, painter.rect, painter.circle })
+            {
+                shape.painter = painter;   // serialized, though hidden in the inspector
+                shape.gameObject.SetActive(false);
+            }
             // the sheet's EventTrigger: a touch starts the tool and paints, a drag paints on, the release ends the stroke
             painter.sheet.AddComponent<UnityEngine.EventSystems.EventTrigger>();
             Trigger(painter.sheet, UnityEngine.EventSystems.EventTriggerType.PointerDown, () => { painter.painterSheet.EnableTools(); painter.painterSheet.OnMouseDown(); });
@@ -236,6 +254,7 @@ namespace Start
             // each of these screens has its own edit bar (the selection count), shown in edit mode
             One<View_Main>().editMenu = EditMenu(One<View_Main>().transform);
             One<View_Book>().editMenu = EditMenu(One<View_Book>().transform);
+            OnClick(Node(One<View_Book>().editMenu.transform, "AdditionalFunctionsForSelected"), One<View_Book>(), "AdditionalFunctionsForSelected");   // its quick tools: renaming the one selected
             var boards = One<View_Communicate>();
             boards.editMenu = EditMenu(boards.transform);
             OnClick(Node(boards.editMenu.transform, "SelectAll"), boards, "SelectAll");
@@ -427,6 +446,7 @@ namespace Start
             var chat = One<ChatController>();
             var mine = One<Resources_Mine>();
             Receiver(push, "Message", chat.NotificationReceived, chat.NotificationOpened);
+            chat.composer.sentenceImage.gameObject.AddComponent<AspectRatioFitter>();   // the composer sets the sentence picture's aspect ratio on it
             Receiver(push, "SharedResource", mine.NotificationReceivedSharedRes, mine.NotificationOpenedSharedRes);
             Receiver(push, "NewFriend", mine.NotificationReceivedNewFriend, mine.NotificationOpenedNewFriend);
             Listen(mine.searchIF.gameObject, mine, "OnSearchChange", InspectorCall.UIEvent.EndEdit);   // my resources' search field
@@ -444,6 +464,9 @@ namespace Start
             OnClick(share.gameObject, share, "Share");
             Button(main.sentencePanel, "saveSentenceImage", () => main.TakeScreenshotSentence(main.sentenceBar.GetComponent<RectTransform>()));
             Button(main.transform, "saveBoardImage", () => main.TakseScreenshot(main.container.GetComponent<RectTransform>()));
+            // the cards' row: the container is the object its grid layout lays out
+            UnityEngine.Object.DestroyImmediate(main.sentenceBar.gLayoutGroup.gameObject);
+            main.sentenceBar.gLayoutGroup = main.sentenceBar.container.gameObject.AddComponent<GridLayoutGroup>();
             // the suggestion strip sits in the sentence's row, after the last card
             main.sentenceBar.suggestionsContainer.transform.SetParent(main.sentenceBar.container, false);
             One<SuggestionsController>().container = main.sentenceBar.suggestionsContainer.transform;

@@ -77,7 +77,7 @@ namespace Start
             { "StaticElements.listVerticalPrefab", () => ListVerticalPrefab },
             { "View_EditElement.listVerticalPrefab", () => ListVerticalPrefab },
             { "PictogramTypes.listVerticalElement", () => ListVerticalPrefab },
-            { "UniversalElements.listVerticalImage", () => Prefab("ListVerticalImage", typeof(ListVerticalImage)) },
+            { "UniversalElements.listVerticalImage", () => Prefab("ListVerticalImage", typeof(ListVerticalImage), typeof(LayoutElement)) },
             { "UniversalElements.rectRenderPrefab", RenderPrefab },
             { "UniversalElements.fastInfo", FastInfoPrefab },
             { "UniversalElements.yesNoImage", () => Prefab("YesNoImage", typeof(YesNoImage)) },

@@ -163,6 +163,19 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ClosingTheNewPictogramChoicesOrTheEditorReturnsToTheBook()
+        {
+            OpenNewPictogram();
+            AppFixture.Run("click Canvas/View_NewPictogramType/Close", "wait 0.5");
+            Assert.True(View_Book.Instance.gameObject.activeSelf);
+            AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "wait 0.5",
+                "click Canvas/View_Book/container/Scroll/content/BookElement(Clone)[1]/checkPlace", "click Canvas/View_Book/editButton", "wait 0.5");
+            Assert.False(View_Book.Instance.gameObject.activeSelf);
+            AppFixture.Run("click Canvas/View_EditElement/Close", "wait 0.5");
+            Assert.True(View_Book.Instance.gameObject.activeSelf && View_Book.Instance.inEditMode);   // back as it was left
+        }
+
+        [Fact]
         public void TheComposerLayersPicturesAndStoresTheMergedImageUnderItsNewName()
         {
             DevicePicture("gallery", 600, 400);
@@ -248,6 +261,23 @@ namespace App.Tests
             Assert.NotNull(result);
             Assert.Equal(Color.red, result.GetPixel(50, 90));
             Assert.False(Painter.self.root.activeSelf);
+        }
+
+        [Fact]
+        public void ADrawnLineWaitsOnTheSheetUntilAcceptedAndIsThenMergedIntoThePicture()
+        {
+            Texture2D result = null;
+            Painter.Open(100, 100, t => result = t);
+            const string Sheet = "Canvas/Painter/root/workspace/sheet";
+            string printed = AppFixture.Printed("wait 0.5", "click Canvas/Painter/root/Line", "drag " + Sheet + " " + Sheet + "/ShRU", "wait 0.5");
+            var line = Painter.self.sheet.GetComponentsInChildren<PainterLine>().Single();   // the drawn copy; the tool's own is hidden
+            var sheet = Painter.self.sheet.transform;
+            Assert.Equal(Vector2.Distance(sheet.position, sheet.Find("ShRU").position), line.obj.sizeDelta.x, 0);
+            Assert.True(Painter.self.layerAcceptBtn.activeSelf);
+            printed += AppFixture.Printed("click Canvas/Painter/root/layerAcceptBtn", "wait 0.5", "click Canvas/Painter/root/Accept", "wait 0.5");
+            Assert.Empty(Painter.self.sheet.GetComponentsInChildren<PainterLine>(true).Where(l => l != Painter.self.line));
+            Assert.NotNull(result);
+            Assert.DoesNotContain("error", printed);
         }
             static void ChoosePictogramColours(string variant)
         {

@@ -138,9 +138,10 @@ namespace App.Tests
         {
             OpenBoard();
             Tap("ja");
+            Tap("chcieć");
             Tap("lubić");
             AppFixture.Run("drag " + Bar + "/container/lubić " + Bar + "/container/ja", "wait 0.5");
-            Assert.Equal(new[] { "lubić", "ja" }, View_Main.Instance.sentenceBar.content.Select(g => g.name));
+            Assert.Equal(new[] { "lubić", "ja", "chcieć" }, View_Main.Instance.sentenceBar.content.Select(g => g.name));
         }
 
         [Fact]
@@ -213,16 +214,23 @@ namespace App.Tests
         public void SidePanelShowsTheChosenBookAndIsRemembered()
         {
             OpenBoard();
-            AppFixture.Run("click Canvas/View_Main/helpContainer/OpenClose", "wait 0.5");
-            TapRow("Widoki");
-            TapRow(Data.GetCurrentView().Name);
-            var side = AdditionalContMW.Instance.additionalContainer;
-            Assert.True(side.gameObject.activeInHierarchy);
-            Assert.Contains("chcieć", side.content.GetComponentsInChildren<Text>().Select(t => t.text));
-            Assert.Contains(Data.CurrentView, File.ReadAllText(Path.Combine(AppFixture.DataDir, "Config", "additionalContainer")));
-            AppFixture.Run("click Canvas/View_Main/helpContainer/OpenClose", "wait 0.5");   // closing forgets the choice
-            Assert.False(side.gameObject.activeInHierarchy);
-            Assert.DoesNotContain(Data.CurrentView, File.ReadAllText(Path.Combine(AppFixture.DataDir, "Config", "additionalContainer")));
+            var other = Data.AddView("Druga " + Environment.TickCount % 10000);   // the category's second book
+            try
+            {
+                AppFixture.Run("click Canvas/View_Main/helpContainer/OpenClose", "wait 0.5");
+                TapRow("Widoki");
+                Assert.Contains(other.Name, UnityEngine.Object.FindObjectOfType<PELVIREX.UI.ListController>().GetComponentsInChildren<Text>().Select(t => t.text));
+                TapRow(Data.GetCurrentView().Name);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<PELVIREX.UI.ListController>());   // the choice closes the list
+                var side = AdditionalContMW.Instance.additionalContainer;
+                Assert.True(side.gameObject.activeInHierarchy);
+                Assert.Contains("chcieć", side.content.GetComponentsInChildren<Text>().Select(t => t.text));
+                Assert.Contains(Data.CurrentView, File.ReadAllText(Path.Combine(AppFixture.DataDir, "Config", "additionalContainer")));
+                AppFixture.Run("click Canvas/View_Main/helpContainer/OpenClose", "wait 0.5");   // closing forgets the choice
+                Assert.False(side.gameObject.activeInHierarchy);
+                Assert.DoesNotContain(Data.CurrentView, File.ReadAllText(Path.Combine(AppFixture.DataDir, "Config", "additionalContainer")));
+            }
+            finally { Data.RemoveView(other.StructID); }
         }
 
         [Fact]
