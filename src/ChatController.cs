@@ -39,7 +39,8 @@ public class ChatController : SubView
     }
     public void Reload()
     {
-        Enable();
+        if (currentAddress != null)
+            Enable();
     }
 
     public void ShowNext()

@@ -243,6 +243,7 @@ public class Config_CYRORIX : MonoBehaviour
                     "no",
                     "yes"
                 }, 0), "access", true, -1);
+                SetAuthotization();
                 ResetPassword();
             }
         }

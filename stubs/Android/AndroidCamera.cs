@@ -1,6 +1,6 @@
 // Stand-in for the Android Native plug-in's camera and gallery (AndroidCamera, AndroidImagePickResult,
 // GallerySaveResult, AndroidNativeSettings, AN_CameraCaptureType): the gallery is the folder
-// <persistentDataPath>/device/gallery and the camera <persistentDataPath>/device/camera. A pick
+// gallery of the device folder (StandIn.DeviceFolder) and the camera its camera. A pick
 // answers, on the next frame, with the newest image there, loaded and scaled down to
 // MaxImageLoadSize, or fails when the folder has none (the cancelled pick). Saving to the gallery
 // writes a PNG there. Only the members the app's code calls are written.

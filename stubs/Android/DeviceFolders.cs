@@ -1,5 +1,5 @@
 // Part of the stand-ins for the Android plug-ins (Android Native, NativeCamera): the device's
-// gallery and camera are the folders device/gallery and device/camera of the data folder.
+// gallery and camera are the folders gallery and camera of the device folder (StandIn.DeviceFolder).
 using System;
 using System.IO;
 using UnityEngine;
@@ -8,9 +8,7 @@ static class DeviceFolders
 {
 	public static string Path(string name)
 	{
-		string dir = System.IO.Path.Combine(Application.persistentDataPath, "device", name);
-		Directory.CreateDirectory(dir);
-		return dir;
+		return StandIn.DeviceFolder(name);
 	}
 
 	// The newest image file in the folder, or null when it has none.

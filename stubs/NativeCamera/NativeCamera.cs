@@ -1,5 +1,5 @@
 // Stand-in for the NativeCamera plug-in: taking a picture answers, on the next frame, with the path
-// of the newest image in <persistentDataPath>/device/camera, or null when there is none (the
+// of the newest image in the device folder's camera (StandIn.DeviceFolder), or null when there is none (the
 // cancelled capture). Only the members the app's code calls are written.
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 // Stand-in for the OneSignal push-notification SDK (Unity SDK 2.x API: OneSignal, OSNotification,
 // OSNotificationPayload, OSNotificationOpenedResult). Nothing is delivered: PostNotification prints
 // the notification and answers success. The device's player id is made once and kept in
-// <persistentDataPath>/device/onesignal. Only the members the app's code calls are written.
+// the device folder's file onesignal (StandIn.DeviceFolder). Only the members the app's code calls are written.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,7 +68,7 @@ public class OneSignal
 
 	static string PlayerId()
 	{
-		string dir = Path.Combine(Application.persistentDataPath, "device");
+		string dir = StandIn.DeviceFolder("");
 		string file = Path.Combine(dir, "onesignal");
 		if (File.Exists(file))
 			return File.ReadAllText(file).Trim();

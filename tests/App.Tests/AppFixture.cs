@@ -13,6 +13,7 @@ namespace App.Tests
         static readonly object gate = new object();
         static bool started;
         public static readonly string DataDir = Path.Combine(Path.GetTempPath(), "aac-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string DeviceDir = DataDir + "-phone";   // the device folder (gallery, camera, external), set by its setting
         public static readonly StringWriter Output = new StringWriter();
 
         public static Start.CommandConsole Console { get; private set; }
@@ -23,6 +24,7 @@ namespace App.Tests
             {
                 if (started) return;
                 Environment.SetEnvironmentVariable("AAC_DATA_DIR", DataDir);
+                Environment.SetEnvironmentVariable("AAC_DEVICE_DIR", DeviceDir);
                 Console = new Start.CommandConsole(Output);
                 Start.Program.Boot();
                 started = true;

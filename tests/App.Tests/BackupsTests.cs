@@ -11,7 +11,7 @@ namespace App.Tests
     {
         const string Screen = "Canvas/View_Backups";
         const string Row = Screen + "/container/BackupElement(Clone)";
-        static readonly string Root = Path.Combine(AppFixture.DataDir, "device", "external", "CYRORIX_Be.Safe_Backups");
+        static readonly string Root = Path.Combine(AppFixture.DeviceDir, "external", "CYRORIX_Be.Safe_Backups");
 
         static void Passport(string description)
         {
@@ -163,6 +163,18 @@ namespace App.Tests
             Assert.Equal("TIKON", PlayerPrefs.GetString("besafepack"));
             Assert.True(File.Exists(Path.Combine(AppFixture.DataDir, "Images", "150", "P0001.png")));
             AppFixture.EnterApp();
+        }
+
+        [Fact]
+        public void TheBackupsOutliveAClearOfTheData()
+        {
+            AppFixture.EnterApp("Ola", 1508);
+            CreateBackup();
+            AppFixture.Run("call Config_CYRORIX ClearAllData", "wait 2");
+            SceneManager.LoadScene("Preload");
+            AppFixture.Run("wait 3");
+            AppFixture.EnterApp("Ola", 1508);
+            Assert.Contains("titleTxt \"User_backu...\"", AppFixture.Run("call " + Screen + " OpenSelf", "tree " + Screen));
         }
     }
 }

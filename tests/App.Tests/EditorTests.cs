@@ -19,7 +19,7 @@ namespace App.Tests
             customBefore = new HashSet<int>(Data.customData.customPictograms.Keys);
             foreach (var folder in new[] { "gallery", "camera" })
             {
-                string dir = Path.Combine(AppFixture.DataDir, "device", folder);
+                string dir = Path.Combine(AppFixture.DeviceDir, folder);
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
@@ -40,7 +40,7 @@ namespace App.Tests
         /// <summary>A picture of w x h in the device's gallery or camera folder (the newest one there).</summary>
         static void DevicePicture(string folder, int w, int h)
         {
-            string dir = Path.Combine(AppFixture.DataDir, "device", folder);
+            string dir = Path.Combine(AppFixture.DeviceDir, folder);
             Directory.CreateDirectory(dir);
             var tex = new Texture2D(w, h);
             var pixels = Enumerable.Repeat(new Color32(200, 30, 30, 255), w * h).ToArray();
@@ -249,6 +249,22 @@ namespace App.Tests
             Assert.Equal(Color.red, result.GetPixel(50, 90));
             Assert.False(Painter.self.root.activeSelf);
         }
+
+        [Fact]
+        public void EveryFillComesBackWithItsColour()
+        {
+            Painter.Open(20, 20, t => { });
+            AppFixture.Run("wait 0.5", "click Canvas/Painter/root/Fill");
+            for (int i = 0; i < 5; i++)   // the worker's end comes back in a later frame, never before the fill's callback is stored
+            {
+                AppFixture.Run("click Canvas/Painter/root/workspace/sheet");
+                for (int w = 0; w < 30 && Painter.self.tex.GetPixel(0, 0) != Color.black; w++) AppFixture.Run("wait 0.1");
+                Assert.Equal(Color.black, Painter.self.tex.GetPixel(0, 0));
+                AppFixture.Run("click Canvas/Painter/root/Undo");
+            }
+            AppFixture.Run("click Canvas/Painter/root/Accept", "wait 0.5");
+        }
+
             static void ChoosePictogramColours(string variant)
         {
             AppFixture.Run("click Canvas/View_LeftMenu/GoHome", "wait 0.5", "click Canvas/View_Menu/GoToSettings", "wait 1");

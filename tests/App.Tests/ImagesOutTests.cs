@@ -33,7 +33,7 @@ namespace App.Tests
 
         static string[] GalleryFiles()
         {
-            string dir = Path.Combine(AppFixture.DataDir, "device", "gallery");
+            string dir = Path.Combine(AppFixture.DeviceDir, "gallery");
             return Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
         }
 
@@ -86,7 +86,7 @@ namespace App.Tests
         public void TheBoardExportsToAPdfWithOnePortraitPagePerGridPage()
         {
             OpenSentenceMaker(false);
-            string pdfPath = Path.Combine(AppFixture.DataDir, "device", "external", "CYRORIX_PDF", "cyrorixPDF.pdf");
+            string pdfPath = Path.Combine(AppFixture.DeviceDir, "external", "CYRORIX_PDF", "cyrorixPDF.pdf");
             File.Delete(pdfPath);
             string panel = AppFixture.Run("call Canvas/View_Main/container ExportPDF", "wait 0.5",
                 "call Canvas/GridToPDF/rowsSlider set_value 2", "call Canvas/GridToPDF/colsSlider set_value 2",

@@ -74,6 +74,25 @@ namespace App.Tests
         }
 
         [Fact]
+        public void FirstMessage_ToANewContact_ClosesTheComposer()
+        {
+            var friend = Server.AddUser("iga" + Guid.NewGuid().ToString("N").Substring(0, 6), "Iga");
+            var user = CloudServerFixture.Enter("Ola");
+            using (var http = new HttpClient())
+                http.PostAsync(Server.Url + "/wim/api/get?method=AddFriend", new FormUrlEncodedContent(new[] {
+                    new KeyValuePair<string, string>("client_key", friend.FriendKey), new KeyValuePair<string, string>("cid", user.Id.ToString()) }))
+                    .Result.EnsureSuccessStatusCode();
+            const string Composer = Mailer + "/mailComposer";
+            AppFixture.Run("click Canvas/View_Menu/GoToResources", "wait 1", "call Canvas/View_Resources EnableMailer", "wait 2",
+                "call " + Composer + " EnableWrite", "call " + Composer + " AddContact", "wait 1",
+                "click Canvas/ListController(Clone)/scroll/content/ListVerticalTextElement(Clone)", "type " + Composer + "/contentIF Pierwsza wiadomość");
+            string sent = AppFixture.Printed("call " + Composer + " Accept", "wait 2");
+            Assert.DoesNotContain("[error]", sent);
+            Assert.DoesNotContain("mailComposer", AppFixture.Run("tree " + Mailer));
+            AppFixture.Run("key Escape", "wait 0.5");
+        }
+
+        [Fact]
         public void OpenedPush_OfAMessage_OpensThatConversation()
         {
             var friend = Server.AddUser("ala" + Guid.NewGuid().ToString("N").Substring(0, 6), "Ala");

@@ -93,7 +93,7 @@ namespace App.Tests
         public void AnAvatarFromTheCameraIsScaledToWidth200ShownWrittenAndSent()
         {
             var user = CloudServerFixture.Enter("Ola");
-            string camera = Path.Combine(AppFixture.DataDir, "device", "camera", "passport-" + Guid.NewGuid().ToString("N") + ".png");
+            string camera = Path.Combine(AppFixture.DeviceDir, "camera", "passport-" + Guid.NewGuid().ToString("N") + ".png");
             Directory.CreateDirectory(Path.GetDirectoryName(camera));
             File.WriteAllBytes(camera, new Texture2D(800, 600).EncodeToPNG());
             try

@@ -152,6 +152,24 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ThePasswordTurnedOnWithoutOneLeavesBookEditModeOpen()
+        {
+            AppFixture.EnterApp();
+            try
+            {
+                AppFixture.Run("click Canvas/View_Menu/GoToSettings", "wait 0.5");
+                Tap("Dostęp");
+                Choose("Ochrona hasłem", "tak");
+                AppFixture.Run("click Canvas/View_Settings/Accept", "wait 0.5", "click Canvas/View_Menu/ShowBook", "wait 1");
+                Assert.Equal(0, Settings.GetVariantsObj("authorization").current);
+                Hold(View_Book.Instance.GetComponentsInChildren<BookElement>().First().gameObject);
+                Assert.True(View_Book.Instance.inEditMode);
+                AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "click Canvas/View_LeftMenu/GoHome", "wait 0.5");
+            }
+            finally { PasswordOff(); }
+        }
+
+        [Fact]
         public void ANewerSettingsFileKeepsTheUsersValues()
         {
             AppFixture.EnterApp();

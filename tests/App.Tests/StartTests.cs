@@ -31,7 +31,7 @@ namespace App.Tests
             Assert.False(painter.gameObject.activeInHierarchy);
             Assert.Same(painter, PELVIREX.Painter.self);
             Assert.True(PELVIREX.GridToPDF.isExist);
-            Assert.True(System.IO.Directory.Exists(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "device", "external", "CYRORIX_PDF")));
+            Assert.True(System.IO.Directory.Exists(System.IO.Path.Combine(AppFixture.DeviceDir, "external", "CYRORIX_PDF")));
             Assert.NotEqual("1", PELVIREX.OneSignalManager.UserID);   // the push id asked for in OnLateAppStart
         }
     }

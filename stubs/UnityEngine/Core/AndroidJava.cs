@@ -1,5 +1,5 @@
 // Stand-in for the game engine's Android bridge (AndroidJavaClass/AndroidJavaObject): a plain device that answers
-// the calls the app makes (current activity, external storage folder <data>/device/external, SDK level, battery
+// the calls the app makes (current activity, external storage folder StandIn.DeviceFolder("external"), SDK level, battery
 // intent, share intents printing `[share] ...`); any other call prints `[android] ...` and returns a default.
 using System;
 using System.Collections.Generic;
@@ -51,12 +51,7 @@ namespace UnityEngine
 
 		internal static string ExternalStorage
 		{
-			get
-			{
-				string p = Path.Combine(Application.persistentDataPath, "device", "external");
-				Directory.CreateDirectory(p);
-				return p;
-			}
+			get { return StandIn.DeviceFolder("external"); }
 		}
 
 		internal static T Convert<T>(object v)

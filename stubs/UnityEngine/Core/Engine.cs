@@ -610,6 +610,7 @@ namespace UnityEngine
 			s_InFrame = true;
 			s_FrameStart = System.Diagnostics.Stopwatch.GetTimestamp();
 			s_MainThread = Thread.CurrentThread;
+			if (!(SynchronizationContext.Current is FrameContext)) SynchronizationContext.SetSynchronizationContext(new FrameContext());
 			try
 			{
 				Time.Advance();
@@ -647,5 +648,13 @@ namespace UnityEngine
 		}
 
 		static long s_FrameStart;
+	}
+
+	// The engine's context on its main thread: what is posted to it (e.g. a BackgroundWorker's completion) runs in the
+	// frame loop at the start of the next frame.
+	internal sealed class FrameContext : SynchronizationContext
+	{
+		public override void Post(SendOrPostCallback d, object state) { StandIn.Post(() => d(state)); }
+		public override SynchronizationContext CreateCopy() { return this; }
 	}
 }

@@ -1,5 +1,6 @@
 // Hooks of the engine stand-in used only by the console start and the tests (not part of the engine's API):
-// running frames, registering scene builders and prefabs, pressing keys, listing roots, posting to the main thread.
+// running frames, registering scene builders and prefabs, pressing keys, listing roots, posting to the main thread,
+// the device's folders.
 using System;
 using System.Collections.Generic;
 
@@ -71,6 +72,18 @@ namespace UnityEngine
 			List<GameObject> l = new List<GameObject>();
 			foreach (Transform t in Engine.SceneRoots()) l.Add(t.gameObject);
 			return l;
+		}
+
+		// A folder of the device, outside the app's data as a device's storage is ("gallery", "camera", "external"; ""
+		// for the device folder itself): env AAC_DEVICE_DIR (read on each use), by default the data folder's path with
+		// "-device" added, beside it; created on use.
+		public static string DeviceFolder(string name)
+		{
+			string dir = Environment.GetEnvironmentVariable("AAC_DEVICE_DIR");
+			if (string.IsNullOrEmpty(dir)) dir = Application.persistentDataPath + "-device";
+			dir = System.IO.Path.Combine(System.IO.Path.GetFullPath(dir), name);
+			System.IO.Directory.CreateDirectory(dir);
+			return dir;
 		}
 
 		// Queues a call to run on the main thread at the start of the next frame (safe from any thread).
