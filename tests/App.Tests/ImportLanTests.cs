@@ -4,62 +4,26 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
-using UnityEngine.Networking;
 using Xunit;
 
 namespace App.Tests
 {
     public class ImportLanTests
     {
-        /// <summary>
-        /// The PC's side of the import, played with the engine's UNet types as the app expects it to speak: it broadcasts its
-        /// port, asks the connected app with the number of pictures, and on "yes" sends each as ["data", name] + image bytes.
-        /// </summary>
-        sealed class Pc : IDisposable
+        /// <summary>The PC sender (stubs/PcSender) on a free port, broadcasting on a port of this test's own, set on the app's
+        /// discovery as its inspector would, so no other PC answers.</summary>
+        static AacPc.Sender Pc(params (string name, byte[] image)[] pictures)
         {
-            readonly GameObject go = new GameObject("PC");
-            public string Answer;
+            return new AacPc.Sender(FreePort(SocketType.Stream, ProtocolType.Tcp),
+                ImportLAN.Instance.network.discovery.broadcastPort = FreePort(SocketType.Dgram, ProtocolType.Udp), pictures);
+        }
 
-            public Pc(params (string name, byte[] image)[] pictures)
+        static int FreePort(SocketType type, ProtocolType protocol)
+        {
+            using (var s = new Socket(AddressFamily.InterNetwork, type, protocol))
             {
-                int port = FreePort(SocketType.Stream, ProtocolType.Tcp);
-                NetworkServer.Listen(port);
-                NetworkServer.RegisterHandler(MsgType.Connect, m => Send("Ask", pictures.Length.ToString()));
-                NetworkServer.RegisterHandler(Network.MyMsgType.MsgReceived, m =>
-                {
-                    Answer = m.ReadMessage<Network.DataObject>().args[0];
-                    if (Answer == "yes")
-                        foreach (var p in pictures) Send(p.image, "data", p.name);
-                });
-                var discovery = go.AddComponent<NetworkDiscovery>();
-                // A broadcast port of this test's own, set on the app's discovery as its inspector would, so no other PC answers.
-                discovery.broadcastPort = ImportLAN.Instance.network.discovery.broadcastPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
-                discovery.broadcastData = port.ToString();
-                discovery.Initialize();
-                discovery.StartAsServer();
-            }
-
-            static void Send(params string[] args) { Send(null, args); }
-
-            static void Send(byte[] bytes, params string[] args)
-            {
-                NetworkServer.SendToAll(Network.MyMsgType.MsgReceived, new Network.DataObject { args = args, bytes = bytes });
-            }
-
-            static int FreePort(SocketType type, ProtocolType protocol)
-            {
-                using (var s = new Socket(AddressFamily.InterNetwork, type, protocol))
-                {
-                    s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                    return ((IPEndPoint)s.LocalEndPoint).Port;
-                }
-            }
-
-            public void Dispose()
-            {
-                NetworkServer.Shutdown();
-                UnityEngine.Object.Destroy(go);
-                AppFixture.Run("wait 0.5");
+                s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                return ((IPEndPoint)s.LocalEndPoint).Port;
             }
         }
 
@@ -89,7 +53,7 @@ namespace App.Tests
             string cat = "kot" + Guid.NewGuid().ToString("N").Substring(0, 4), dog = "pies" + Guid.NewGuid().ToString("N").Substring(0, 4);
             try
             {
-                using (var pc = new Pc((cat, Picture(40, 30)), (dog, Picture(20, 20))))
+                using (var pc = Pc((cat, Picture(40, 30)), (dog, Picture(20, 20))))
                 {
                     AppFixture.Run("click Canvas/View_Menu/ShowBook", "wait 0.5");
                     string asked = OpenFromBook();
@@ -112,6 +76,7 @@ namespace App.Tests
             }
             finally   // the own pictograms go again: their number is limited for all tests
             {
+                AppFixture.Run("wait 0.5");
                 foreach (var made in Data.pictograms.Values.Where(p => p.name == cat || p.name == dog).ToList()) Data.RemovePictogram(made.id);
                 Data.customData.SaveNow();
             }
@@ -122,7 +87,7 @@ namespace App.Tests
         {
             AppFixture.EnterApp();
             string name = "obraz" + Guid.NewGuid().ToString("N").Substring(0, 4);
-            using (var pc = new Pc((name, Picture(10, 10))))
+            using (var pc = Pc((name, Picture(10, 10))))
             {
                 AppFixture.Run("click Canvas/View_Menu/ShowBook", "wait 0.5");
                 Assert.Contains(Question, OpenFromBook());
