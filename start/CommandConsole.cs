@@ -41,6 +41,8 @@ namespace Start
                     case "tree": Tree(rest); break;
                     case "click": Click(Find(rest)); break;
                     case "call": Call(rest); break;
+                    case "notification": if (rest != "open" || !OneSignal.TapNotification()) output.WriteLine("no notification to open"); break;
+                    case "ble": PELVIREX.VirtualMouse.self.gameObject.SendMessage("OnReadBLE", System.Text.Encoding.ASCII.GetBytes(rest)); break;
                     case "type": Type(rest); break;
                     case "drag": Drag(rest); break;
                     case "key": StandIn.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;

@@ -8,7 +8,8 @@ namespace Start
     /// <summary>
     /// The start: sets the data folder and the server address, builds the scenes and loads "Preload",
     /// as the engine would, then runs the frame loop between the commands it reads.
-    /// Options: --data DIR (or env AAC_DATA_DIR), --server URL (or env AAC_SERVER), --script FILE.
+    /// Options: --data DIR (or env AAC_DATA_DIR), --server URL (or env AAC_SERVER), --push DIR (or env AAC_PUSH_DIR),
+    /// --script FILE.
     /// </summary>
     public static class Program
     {
@@ -21,6 +22,7 @@ namespace Start
                 {
                     case "--data": Environment.SetEnvironmentVariable("AAC_DATA_DIR", Path.GetFullPath(args[++i])); break;
                     case "--server": Environment.SetEnvironmentVariable("AAC_SERVER", args[++i]); break;
+                    case "--push": Environment.SetEnvironmentVariable("AAC_PUSH_DIR", Path.GetFullPath(args[++i])); break;
                     case "--script": script = args[++i]; break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }

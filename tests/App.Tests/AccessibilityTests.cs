@@ -92,7 +92,6 @@ namespace App.Tests
             var sense = Settings.GetFloatObj("mouseSense");
             var dwell = Settings.GetUnitObj("mouseSelectTime");
             var start = Settings.GetVariantsObj("mouseAutoReturn");
-            Action<string> ble = frame => VirtualMouse.self.gameObject.SendMessage("OnReadBLE", System.Text.Encoding.ASCII.GetBytes(frame));
             Action<float, float, string> move = (vertical, horizontal, time) => { VirtualMouse.PointerModificator(vertical, horizontal); AppFixture.Run("wait " + time); VirtualMouse.PointerModificator(0, 0); };
             try
             {
@@ -105,7 +104,7 @@ namespace App.Tests
                     Assert.Equal(on, VirtualMouse.IsReady() && VirtualMouse.self.gameObject.activeSelf);
                 }
                 AppFixture.Run("click Canvas/View_Menu/SentenceMaker", "wait 0.3", "click Canvas/View_Main/container/Scroll/content/View_MainElement(Clone)", "wait 0.2");
-                ble("B:2"); AppFixture.Run("wait 2"); ble("S:0");   // right for 2 s, then stop: over the share area
+                AppFixture.Run("ble B:2", "wait 1.8", "ble S:0");   // right for 2 s (the command's own frames, then the wait), then stop: over the share area
                 Assert.InRange(VirtualMouse.Position.x, 1540, 1580);
                 Assert.Matches(@"\[share\] +ja", AppFixture.Printed("call Canvas/VirtualMouse PointerDown", "call Canvas/VirtualMouse PointerEnd", "wait 0.5"));
 

@@ -79,15 +79,5 @@ namespace App.Tests
             Assert.Contains("Wiadomość wysłana", shown);
             Assert.Contains("Treść do Zosi", System.Text.RegularExpressions.Regex.Unescape(Conversation(user, friend)));
         }
-
-        [Fact]
-        public void ReceivedPush_OfAMessage_GivesItsToast()
-        {
-            CloudServerFixture.Enter("Ola");
-            var receiver = PELVIREX.OneSignalManager.Self.receivers.First(r => r.type == "Message");
-            receiver.OnReceived.Invoke(new OSNotification { payload = new OSNotificationPayload {
-                additionalData = new Dictionary<string, object> { { "type", "Message" }, { "from", "Kasia" } } } });
-            Assert.Contains("Nowa wiadomość od: Kasia", AppFixture.Run("wait 0.2", "tree Canvas"));
-        }
     }
 }

@@ -74,14 +74,18 @@ namespace App.Tests
         }
 
         [Fact]
-        public void OpenedPush_OfAMessage_OpensThatConversation()
+        public void DeliveredPush_OfAMessage_GivesItsToast_AndTappedOpensThatConversation()
         {
             var friend = Server.AddUser("ala" + Guid.NewGuid().ToString("N").Substring(0, 6), "Ala");
             var user = CloudServerFixture.Enter("Ola");
             Send(friend, user, "Otwórz mnie");
-            PELVIREX.OneSignalManager.HandleNotificationOpened(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload {
-                additionalData = new Dictionary<string, object> { { "type", "Message" }, { "from", friend.Id.ToString() } } } } });
-            string opened = AppFixture.Run("wait 3", "tree " + Mailer);
+            // sent as the friend's device sends it (ChatController.SendPush), to this device's player id
+            PELVIREX.OneSignalManager.SendNotification(new Dictionary<string, string> { { "pl", "Nowa wiadomość od Ala" } }, Config_CYRORIX.NotifyType.Message,
+                new List<string> { PELVIREX.OneSignalManager.UserID }, new Dictionary<string, object> { { "from", friend.Id } });
+            string toast = "";
+            for (int i = 0; i < 20 && !toast.Contains("Nowa wiadomość od: " + friend.Id); i++) toast = AppFixture.Run("wait 0.2", "tree Canvas");
+            Assert.Contains("Nowa wiadomość od: " + friend.Id, toast);
+            string opened = AppFixture.Run("notification open", "wait 3", "tree " + Mailer);
             Assert.Contains("titleBar \"Rozmowa z: Ala\"", opened);
             Assert.Contains("contentUI \"Otwórz mnie\"", opened);
             AppFixture.Run("key Escape", "wait 0.5");
