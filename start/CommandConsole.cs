@@ -43,6 +43,7 @@ namespace Start
                     case "call": Call(rest); break;
                     case "type": Type(rest); break;
                     case "drag": Drag(rest); break;
+                    case "hold": Hold(rest); break;
                     case "key": StandIn.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
                     case "wait": StandIn.RunFor(float.Parse(rest, CultureInfo.InvariantCulture)); return !quit;
                     default: output.WriteLine("unknown command: " + parts[0]); return true;
@@ -209,6 +210,20 @@ namespace Start
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.endDragHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
             StandIn.SetMouse(over, false);
+        }
+
+        /// <summary>A long press: pointer down on the object, frames for the given seconds, pointer up.</summary>
+        void Hold(string rest)
+        {
+            int space = rest.LastIndexOf(' ');
+            var go = Find(rest.Substring(0, space));
+            var data = Pointer(go);
+            data.position = RectTransformUtility.WorldToScreenPoint(null, go.transform.position);
+            StandIn.SetMouse(data.position, true);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+            StandIn.RunFor(float.Parse(rest.Substring(space + 1), CultureInfo.InvariantCulture));
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+            StandIn.SetMouse(data.position, false);
         }
     }
 }

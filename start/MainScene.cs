@@ -43,8 +43,8 @@ namespace Start
             (typeof(PuzzleGame), false), (typeof(NinjaGame), false), (typeof(RegisterSerial), false), (typeof(UserForm), false),
             (typeof(Painter), false), (typeof(PictogramComposer), false), (typeof(PictogramCrop), false),
             (typeof(GridToPDF), false), (typeof(GridContainerSettings), false), (typeof(GCScrollHelper), false),
-            (typeof(VirtualMouse), true), (typeof(CyrorixDemo), true), (typeof(PercentageLoader), false),
-            (typeof(DownloadUploadStatus), true), (typeof(ImportLAN), false), (typeof(ResourceDetail), false),
+            (typeof(VirtualMouse), true), (typeof(CyrorixDemo), false), (typeof(PercentageLoader), false),
+            (typeof(DownloadUploadStatus), false), (typeof(ImportLAN), false), (typeof(ResourceDetail), false),
             (typeof(View_Presentation), false), (typeof(P_MessageDisplay), false), (typeof(View_AACMAP), false),
         };
 
@@ -115,6 +115,9 @@ namespace Start
             statics.mainCanvas = canvas.GetComponent<Canvas>();
             statics.canvasContainer = canvas;
             statics.deleteCover = Inactive(canvas, "deleteCover");
+            statics.loader = Inactive(canvas, "loader");   // the "please wait" bar: the running text, the step under it
+            Child<Text>(statics.loader.transform, "text");
+            Child<Text>(statics.loader.transform, "operation");
             var mouse = One<VirtualMouse>();   // the pointer moves over the whole screen (no workspace); its pictures take no raycast
             mouse.canvas = statics.mainCanvas;
             SceneWiring.Unset.Add("VirtualMouse.workspace");
@@ -229,6 +232,8 @@ namespace Start
             pdf.colsSlider = Child<Slider>(pdf.transform, "colsSlider");
             pdf.rowsSlider = Child<Slider>(pdf.transform, "rowsSlider");
             foreach (var slider in new[] { pdf.colsSlider, pdf.rowsSlider }) { slider.minValue = 1; slider.maxValue = 10; slider.wholeNumbers = true; }
+            pdf.colsSlider.value = pdf.cols;   // the panel's values
+            pdf.rowsSlider.value = pdf.rows;
             pdf.colsSlider.onValueChanged.AddListener(v => pdf.SetColsFromSlider());
             pdf.rowsSlider.onValueChanged.AddListener(v => pdf.SetRowsFromSlider());
 
@@ -321,6 +326,9 @@ namespace Start
             wordColors.selectedButton = new Color(1f, 0.8f, 0.3f);   // the chosen button of a group (BtnsGroup), the others plain
             wordColors.unselectedButton = Color.white;
 
+            var audio = One<AudioController>();   // the click sound (keys, dialogs' buttons) when the setting asks for it
+            audio.click = Child<AudioSource>(audio.transform, "click");
+            audio.click.clip = AudioClip.Create("click", 4410, 1, 44100, false);
             var speaker = One<SpeakerController>();
             speaker.speakerSettings = new SpeakerSettings { volumes = new[] { 0.3f, 0.6f, 1f }, tempos = new[] { 0.7f, 1f, 1.3f } };
 

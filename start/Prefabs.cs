@@ -55,9 +55,7 @@ namespace Start
             { "ResourcesCategory.elementPrefab", () => Prefab("ResourceUnit", typeof(ResourceUnit)) },
             { "View_Backups.backupPrefab", () => Prefab("BackupElement", typeof(BackupElement)) },
             { "Keyboard.linePrefab", () => Prefab("KeyLine") },
-            { "Keyboard.keyPrefab", () => Prefab("Key", typeof(Key), typeof(Image), typeof(Button)) },
             { "HierarchyContainer.rowPrefab", () => Prefab("HierarchyContainerRow", typeof(HierarchyContainerRow)) },
-            { "HierarchyContainer.textpanelPrefab", () => Prefab("TextPanel", typeof(Text)) },
             { "TimePicker.unit", TimePickerUnitPrefab },
             { "Painter.pickerPrefab", ColorPickerPrefab },
             { "Painter.rendererPrefab", RenderPrefab }, { "FrameCtrl.rendererPrefab", RenderPrefab },
@@ -110,7 +108,7 @@ namespace Start
             SceneWiring.Unset.UnionWith(new[] { "ListVerticalTextElement.listController", "ListVerticalImage.listController",   // SetList
                 "ScrollRectNested.parentScrollRect", "ScrollRect.m_Viewport",   // SetNestedContainer; no viewport: the scroll view's own rect
                 "PuzzlePiece.container", "PuzzlePiece.myPlace", "PuzzlePlace.myPiece",   // PuzzleManager.Generate, the drops
-                "HierarchyContainerRow.panel" });   // a row's text panel, made by Init when there is no element prefab
+                "HierarchyContainerRow.panel", "HierarchyContainer.elementPrefab" });   // a row's text panel (with its click button), made by Init when there is no element prefab
             foreach (var (path, type) in LoadedPrefabs)
             {
                 var prefab = type == typeof(HierarchyContainer) ? HierarchyPrefab()
@@ -159,10 +157,18 @@ namespace Start
             return go;
         }
 
-        /// <summary>A grid cell (GridElement): its root Button and Image (GridElement.Init hooks the Button).</summary>
+        /// <summary>A grid cell (GridElement): its root Button and Image (GridElement.Init hooks the Button); the board's and
+        /// ContainerElement's long press takes pointer down/up from its trigger (PressTrigger).</summary>
         static GameObject Cell(string name, params Type[] components)
         {
-            return Prefab(name, components.Concat(new[] { typeof(Image), typeof(Button) }).ToArray());
+            var all = components.Concat(new[] { typeof(Image), typeof(Button) }).ToArray();
+            var press = components.FirstOrDefault(t => t == typeof(View_MainElement) || t == typeof(ContainerElement));
+            return press == null ? Prefab(name, all) : Prefab(name, () =>
+            {
+                var cell = Node(null, name, all);
+                cell.AddComponent<PressTrigger>().target = cell.GetComponent(press);
+                return cell;
+            });
         }
 
         /// <summary>The list row shared by StaticElements, UniversalElements and View_EditElement; its move and edit
@@ -284,12 +290,13 @@ namespace Start
             });
         }
 
-        static void Listen(GameObject holder, Component target, string method, InspectorCall.UIEvent uiEvent)
+        static InspectorCall Listen(GameObject holder, Component target, string method, InspectorCall.UIEvent uiEvent)
         {
             var call = holder.AddComponent<InspectorCall>();
             call.target = target;
             call.method = method;
             call.uiEvent = uiEvent;
+            return call;
         }
 
         /// <summary>UniversalElements.fastInfo: a RectTransform with a Text child.</summary>
@@ -313,6 +320,7 @@ namespace Start
                 hierarchy.content = ScrollView(go.transform, "Scroll", hierarchy, "CheckHeight", typeof(VerticalLayoutGroup));
                 hierarchy.layout = hierarchy.content.GetComponent<VerticalLayoutGroup>();
                 hierarchy.scrollbarVertical = Node(go.transform, "scrollbarVertical", typeof(Image), typeof(Scrollbar));   // its size shows the visible part
+                hierarchy.textpanelPrefab = Prefab("TextPanel", () => { var panel = Node(null, "TextPanel"); Child<Text>(panel.transform, "text"); return panel; });   // a row's name when no prefab of its own ([HideInInspector]: set here)
                 return go;
             });
         }
@@ -379,6 +387,14 @@ namespace Start
                     call.method = "SetWord";
                     call.argument = i;
                 }
+                // its field: a tap reads the caret from it (ClickField), the release keeps it (SaveCaretPosition); the keys
+                // (a template NewKey copies) also play the click sound (ClickAny)
+                kt.input = Child<InputField>(go.transform, "input");
+                kt.input.gameObject.AddComponent<EventTrigger>();
+                Listen(kt.input.gameObject, kt, "ClickField", InspectorCall.UIEvent.Trigger).trigger = EventTriggerType.PointerClick;
+                Listen(kt.input.gameObject, kt, "SaveCaretPosition", InspectorCall.UIEvent.Trigger).trigger = EventTriggerType.PointerUp;
+                keyboard.keyPrefab = Inactive(keyboard.transform, "Key", typeof(Key), typeof(Image), typeof(Button));
+                OnClick(keyboard.keyPrefab, kt, "ClickAny");
                 return go;
             });
         }

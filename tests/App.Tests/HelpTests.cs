@@ -164,7 +164,7 @@ namespace App.Tests
                 var parts = zip.Text.text.Split("\n\n");
                 Assert.Equal(parts[0].Substring("Plain text: ".Length), parts[2].Substring("Decompressed: ".Length));
 
-                Assert.Contains("title \"ab\"", AppFixture.Run("click Canvas/Samples/Hierarchy/HierarchyContainer(Clone)/Scroll/content/HierarchyContainerRow(Clone)/button", "wait 0.3", "tree Canvas/Samples/Hierarchy"));
+                Assert.Contains("text \"ab\"", AppFixture.Run("click Canvas/Samples/Hierarchy/HierarchyContainer(Clone)/Scroll/content/HierarchyContainerRow(Clone)/button", "wait 0.3", "tree Canvas/Samples/Hierarchy"));
                 scroll.verticalNormalizedPosition = 0f;   // scrolled to the end
                 Assert.Contains("New Game Object \"24\"", AppFixture.Run("wait 0.3", "tree Canvas/Samples/List"));
                 var found = AppFixture.Printed("wait 3.5");   // the text finder, 5 s after its start: every text once, as JSON

@@ -116,15 +116,6 @@ namespace App.Tests
             finally { PasswordOff(); }
         }
 
-        /// <summary>A long press (pointer down, held, up) on go.</summary>
-        static void Hold(GameObject go)
-        {
-            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(go, data, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
-            AppFixture.Run("wait 1");
-            UnityEngine.EventSystems.ExecuteEvents.Execute(go, data, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
-        }
-
         [Fact]
         public void WithThePasswordOnBookEditModeAsksForIt()
         {
@@ -136,16 +127,14 @@ namespace App.Tests
             try
             {
                 AppFixture.Run("click Canvas/View_Menu/ShowBook", "wait 1");
-                var element = View_Book.Instance.GetComponentsInChildren<BookElement>().First().gameObject;
-                Hold(element);
-                Assert.Contains("Podaj hasło", AppFixture.Run("tree Canvas/PopUpText(Clone)"));
+                const string hold = "hold Canvas/View_Book/container/Scroll/content/BookElement(Clone) 1";   // a long press on a pictogram
+                Assert.Contains("Podaj hasło", AppFixture.Run(hold, "tree Canvas/PopUpText(Clone)"));
                 string wrong = AppFixture.Run("type Canvas/PopUpText(Clone)/iField 1111", "click Canvas/PopUpText(Clone)/Accept", "tree Canvas/Information(Clone)");
                 Assert.Contains("Błędne hasło.", wrong);
                 AppFixture.Run("click Canvas/Information(Clone)/Accept");
                 Assert.False(View_Book.Instance.inEditMode);
 
-                Hold(element);
-                AppFixture.Run("type Canvas/PopUpText(Clone)/iField 2468", "click Canvas/PopUpText(Clone)/Accept");
+                AppFixture.Run(hold, "type Canvas/PopUpText(Clone)/iField 2468", "click Canvas/PopUpText(Clone)/Accept");
                 Assert.True(View_Book.Instance.inEditMode);
             }
             finally { PasswordOff(); }
