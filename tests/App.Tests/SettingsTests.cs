@@ -116,6 +116,8 @@ namespace App.Tests
             finally { PasswordOff(); }
         }
 
+        const string HoldPictogram = "hold Canvas/View_Book/container/Scroll/content/BookElement(Clone) 1";   // a long press on a pictogram
+
         [Fact]
         public void WithThePasswordOnBookEditModeAsksForIt()
         {
@@ -127,14 +129,13 @@ namespace App.Tests
             try
             {
                 AppFixture.Run("click Canvas/View_Menu/ShowBook", "wait 1");
-                const string hold = "hold Canvas/View_Book/container/Scroll/content/BookElement(Clone) 1";   // a long press on a pictogram
-                Assert.Contains("Podaj hasło", AppFixture.Run(hold, "tree Canvas/PopUpText(Clone)"));
+                Assert.Contains("Podaj hasło", AppFixture.Run(HoldPictogram, "tree Canvas/PopUpText(Clone)"));
                 string wrong = AppFixture.Run("type Canvas/PopUpText(Clone)/iField 1111", "click Canvas/PopUpText(Clone)/Accept", "tree Canvas/Information(Clone)");
                 Assert.Contains("Błędne hasło.", wrong);
                 AppFixture.Run("click Canvas/Information(Clone)/Accept");
                 Assert.False(View_Book.Instance.inEditMode);
 
-                AppFixture.Run(hold, "type Canvas/PopUpText(Clone)/iField 2468", "click Canvas/PopUpText(Clone)/Accept");
+                AppFixture.Run(HoldPictogram, "type Canvas/PopUpText(Clone)/iField 2468", "click Canvas/PopUpText(Clone)/Accept");
                 Assert.True(View_Book.Instance.inEditMode);
             }
             finally { PasswordOff(); }
@@ -151,7 +152,7 @@ namespace App.Tests
                 Choose("Ochrona hasłem", "tak");
                 AppFixture.Run("click Canvas/View_Settings/Accept", "wait 0.5", "click Canvas/View_Menu/ShowBook", "wait 1");
                 Assert.Equal(0, Settings.GetVariantsObj("authorization").current);
-                Hold(View_Book.Instance.GetComponentsInChildren<BookElement>().First().gameObject);
+                AppFixture.Run(HoldPictogram);
                 Assert.True(View_Book.Instance.inEditMode);
                 AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "click Canvas/View_LeftMenu/GoHome", "wait 0.5");
             }
