@@ -10,9 +10,8 @@ using UnityEngine.UI;
 namespace Start
 {
     /// <summary>
-    /// The stand-in for screen and touch: one command a line (tree, click, call, type, drag, hold, key, wait, notification,
-    /// ble, quit),
-    /// with frames run after each. Paths are GameObject names from a scene root joined by '/'.
+    /// The stand-in for screen and touch: one command a line (tree, click, call, type, drag, hold, key, wait,
+    /// notification, ble, quit), with frames run after each. Paths are GameObject names from a scene root joined by '/'.
     /// </summary>
     public class CommandConsole
     {
