@@ -66,14 +66,15 @@ namespace App.Tests
         [Fact]
         public void SendMessageView_ChoosesAClient_SendsAndShowsTheAnswer()
         {
-            var friend = Server.AddUser("zosia" + Guid.NewGuid().ToString("N").Substring(0, 6), "Zosia");
+            string id = Guid.NewGuid().ToString("N").Substring(0, 6);
+            var friend = Server.AddUser("zosia" + id, "Zosia " + id);   // a name of its own: the list shows every user
             var user = CloudServerFixture.Enter("Ola");
             var view = View_SendMessage.Instance;
             view.Enable();
             view.title.text = "Temat";
             view.message.text = "Treść do Zosi";
             AppFixture.Run("call " + CloudTests.PathOf(view.transform) + " Accept", "wait 1");
-            CloudTests.Active<ListVerticalTextElement>().First(e => e.title.text == "Zosia").OnClick();
+            CloudTests.Active<ListVerticalTextElement>().First(e => e.title.text == friend.Name).OnClick();
             string shown = AppFixture.Run("wait 1", "tree Canvas/Information(Clone)");
             AppFixture.Run("click Canvas/Information(Clone)/Accept", "wait 0.2");
             Assert.Contains("Wiadomość wysłana", shown);
