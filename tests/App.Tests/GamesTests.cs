@@ -200,6 +200,24 @@ namespace App.Tests
             finally { File.Delete(picture); }
         }
 
+        [Fact]
+        public void ColouringAClickOnTheBottomRowsOfThePictureFailsNot()
+        {
+            OpenGame("Coloring", "Kolorowanie");
+            string picture = ColouringPicture();
+            try
+            {
+                StartLevel(0);
+                AppFixture.Run("wait 3.5");
+                var rect = PELVIREX.UICalc.ImagePositionOnScreen(ColoringGame.self.image);
+                StandIn.SetMouse(new Vector2(rect.center.x, rect.y), false);   // the white margin's lowest row
+                string shown = AppFixture.Printed("call Canvas/ColoringGame Click");   // the picture tapped there
+                Assert.DoesNotContain("error", shown);
+                Assert.Equal(Color.white, ColoringGame.self.image.transform.parent.GetComponentsInChildren<Image>().Last().color);
+            }
+            finally { File.Delete(picture); }
+        }
+
         /// <summary>A drag of the object onto the target, as the console's drag does it.</summary>
         static void Drag(GameObject go, GameObject target)
         {
@@ -248,6 +266,24 @@ namespace App.Tests
             Assert.Contains("message \"Ukończyłeś grę w ", AppFixture.Run("tree Canvas/Information(Clone)"));
             Assert.False(PuzzleGame.Instance.gameObject.activeSelf);
             Assert.Contains("unitTxt \"s\"", AppFixture.Run("tree " + Games + "/infoPanel/rankingParent"));
+        }
+
+        [Fact]
+        public void APuzzlePieceMovedWhileTheSolvedPuzzleEndsEndsItOnce()
+        {
+            string name = OpenPuzzle(0);
+            var pieces = PuzzleManager.puzzles.Select(p => p.GetComponent<PuzzlePiece>()).ToList();
+            var places = PuzzleManager.places.Select(p => p.GetComponent<PuzzlePlace>()).ToList();
+            Func<PuzzlePiece, PuzzlePlace> own = p => places.First(pl => pl.myRow == p.myRow && pl.myColumn == p.myColumn);
+
+            string heard = AppFixture.Printed(() =>
+            {
+                foreach (var piece in pieces) Drag(piece.gameObject, own(piece).gameObject);
+                AppFixture.Run("wait 1");
+                Drag(pieces[0].gameObject, own(pieces[0]).gameObject);   // picked up and laid again before the game ends
+                AppFixture.Run("wait 2");
+            });
+            Assert.Equal(1, heard.Split("[speech] " + name).Length - 1);   // the name is read once, the game ends once
         }
 
         [Fact]
