@@ -53,8 +53,9 @@ public class CandyElement : MonoBehaviour, IClear
     public void SwitchImage(CandyElement ce) 
 	{
         imageID = ce.imageID;
+        myID = ce.myID;
 
-        pictogram.sprite = ce.pictogram.sprite;
+        pictogram.sprite = Sprite.Create(ce.pictogram.sprite.texture, ce.pictogram.sprite.rect, Vector2.one * 0.5f);
 
     }
 

@@ -46,7 +46,7 @@ public class CandyGame : View, IEntertiment {
 
     int moves = 10;
 
-    public int rightAmount = 2;
+    public int rightAmount = 3;
 
     public Text pointsText;
     public Text movesText;
@@ -233,8 +233,7 @@ public class CandyGame : View, IEntertiment {
                         vList.Add(new Vector2(i, j));
                     }
                     
-                    // With rightAmount 2 a pair of equal neighbours is already enough to count as
-                    // a run.
+                    // With rightAmount 3 three equal neighbours in a line make a run.
                     if (vList.Count > rightAmount - 1) {
                         foreach (var v in vList) {
                             if (!deleteList.Contains(v)) {

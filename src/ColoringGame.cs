@@ -644,7 +644,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
         if (idsOnImage[posInTab] < 0)
         {
             Vector2 downPos = new Vector2(imgPos.x, imgPos.y);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 5 && downPos.y > 0; i++)
             {
                 downPos.y--;
                 posInTab = (int)downPos.y * image.sprite.texture.width + (int)downPos.x;
@@ -658,7 +658,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
         if (idsOnImage[posInTab] < 0)
         {
             Vector2 downPos = new Vector2(imgPos.x, imgPos.y);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 5 && downPos.y < image.sprite.texture.height - 1; i++)
             {
                 downPos.y++;
                 posInTab = (int)downPos.y * image.sprite.texture.width + (int)downPos.x;
@@ -672,7 +672,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
         if (idsOnImage[posInTab] < 0)
         {
             Vector2 downPos = new Vector2(imgPos.x, imgPos.y);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 5 && downPos.x > 0; i++)
             {
                 downPos.x--;
                 posInTab = (int)downPos.y * image.sprite.texture.width + (int)downPos.x;
@@ -686,7 +686,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
         if (idsOnImage[posInTab] < 0)
         {
             Vector2 downPos = new Vector2(imgPos.x, imgPos.y);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 5 && downPos.x < image.sprite.texture.width - 1; i++)
             {
                 downPos.x++;
                 posInTab = (int)downPos.y * image.sprite.texture.width + (int)downPos.x;

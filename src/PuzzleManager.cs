@@ -39,6 +39,7 @@ public class PuzzleManager : MonoBehaviour
 	public int maxGameTimeSeconds = 360;
 	private MyDelegate g_callback;
 	private int pictogramID;
+	private bool ending;
 
 	[Header("Puzzle")]
 	public int size = 100;
@@ -72,6 +73,7 @@ public class PuzzleManager : MonoBehaviour
 	{
 		_this = this;
         enabled = true;
+        ending = false;
 
         // Cells split the board (placeContainer's parent) evenly; the constraint count is set to
         // rows, so the grid's constraint axis must match.
@@ -137,6 +139,7 @@ public class PuzzleManager : MonoBehaviour
 
         if (puzzles.Count > 0)
         {
+            puzzles.ForEach(g => { if (g) Destroy(g.GetComponent<PuzzlePiece>()._image.sprite); });
             puzzles.ForEach(DeleteGameObject);
             puzzles.Clear();
         }
@@ -168,10 +171,11 @@ public class PuzzleManager : MonoBehaviour
 	{
 		myTimer += Time.deltaTime;
 
-		// Each frame past the limit starts another EndGame until it sets enabled to false.
-		if(myTimer > maxGameTimeSeconds)
+		// The limit starts EndGame once, unless a solved game is already ending.
+		if(myTimer > maxGameTimeSeconds && !ending)
 		{
 			Extensions.Log("TimeLess");
+			ending = true;
 			StartCoroutine(EndGame(false));
 		}
 
@@ -204,8 +208,9 @@ public class PuzzleManager : MonoBehaviour
 			}
 		}
 
-		if(counter == sCol * sRow)
+		if(counter == sCol * sRow && !ending)
 		{
+			ending = true;
 			StartCoroutine(EndGame(true));
 		}
 	}

@@ -39,8 +39,8 @@ public class SwordPointer : MonoBehaviour
             return;
         Vector3 tmpPosition = Camera.main.ScreenToWorldPoint(PELVIREX.VirtualMouse.Position);
         difference = tmpPosition - lastPointerPosition;
-        // When the pointer stays still the magnitude is zero, and the division gives NaN.
-        direction = difference / difference.magnitude;
+        // When the pointer stays still the direction is zero.
+        direction = difference.normalized;
         // Z is set to zero so the sword stays on the 2D plane.
         transform.position = Vector3.Scale(tmpPosition, new Vector3(1, 1, 0));
         isMooving = lastPointerPosition != tmpPosition; 
