@@ -118,7 +118,7 @@ public class ChatController : SubView
             form.AddBinaryData("file", sprite.texture.EncodeToJPG());
         }
 
-        ServerManager.SendForm(form, "http://cloud-host.example/wim/api/get?method=AddMessage", false, (success, data) =>
+        ServerManager.SendForm(form, "https://cloud-host.example/wim/api/get?method=AddMessage", false, (success, data) =>
         {
             if (success)
             {
@@ -223,7 +223,7 @@ public class ChatController : SubView
 
         StaticElements.Instance.cornerLoader.SetActive(true);
 
-        ServerManager.SendForm(form, "http://cloud-host.example/wim/api/get?method=GetMessagesFromConversation", false, (success, data) =>
+        ServerManager.SendForm(form, "https://cloud-host.example/wim/api/get?method=GetMessagesFromConversation", false, (success, data) =>
         {
             if (success)
             {
@@ -409,7 +409,7 @@ public class ChatUnitExpendable : MonoBehaviour, IClear
 
     public void Delete()
     {
-        ServerManager.SendField("id", message.id.ToString(), "http://www.messenger-api.example/api/get?method=ForceDeleteMessage", false, (success, data) =>
+        ServerManager.SendField("id", message.id.ToString(), "https://www.messenger-api.example/api/get?method=ForceDeleteMessage", false, (success, data) =>
         {
             if (success)
             {

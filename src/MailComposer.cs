@@ -344,7 +344,7 @@ public class MailComposer : SubView
         // The sentence picture is sent as JPG when a sprite exists.
         if(sentenceImage.sprite!=null)
             muh.AddBinaryData("file", sentenceImage.sprite.texture.EncodeToJPG());
-        ServerManager.SendForm(muh, "http://storage.example/api/get?method=AddMessage", false, delegate (bool success, object data)
+        ServerManager.SendForm(muh, "https://storage.example/api/get?method=AddMessage", false, delegate (bool success, object data)
         {
             if (success)
             {

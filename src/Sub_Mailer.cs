@@ -58,7 +58,7 @@ public class Sub_Mailer : SubView{
         PELVIREX.Garbage.Instance.ClearCategory("myConversations");
         StaticElements.Instance.cornerLoader.SetActive(true);
         // The "conversation" tag lets Clear dispose of requests that are still pending.
-        PELVIREX.ServerManager.SendField("id",UserConfig.USER_ID.ToString(), "http://conversations.example/api/get?method=GetMyConversations", false, (success, data) =>
+        PELVIREX.ServerManager.SendField("id",UserConfig.USER_ID.ToString(), "https://conversations.example/api/get?method=GetMyConversations", false, (success, data) =>
         {
             if(success)
             {

@@ -82,7 +82,7 @@ public class View_SendMessage : View
         form.AddField("title", title.text);
         form.AddField("content", message.text);
         form.AddField("type", 1);
-        ServerManager.SendForm(form, "http://www.cloud-service.example/api/get?method=AddMessage",
+        ServerManager.SendForm(form, "https://www.cloud-service.example/api/get?method=AddMessage",
                 false, (ResponseMethod)delegate (bool success, object data)
                 {
                     if (success)
