@@ -112,6 +112,7 @@ public class ChatController : SubView
         form.AddField("content", content);
         form.AddField("from_user", UserConfig.USER_ID);
         form.AddField("to_user[]",int.Parse(currentAddress["id"].str));
+        JSONObject address = currentAddress;
 
         if (sprite != null)
         {
@@ -127,7 +128,7 @@ public class ChatController : SubView
                 if(answer.code == 200)
                 {
                     Reload();
-                    SendPush(currentAddress["onesignal"].str);
+                    SendPush(address["onesignal"].str);
 
                 }else if (answer.code == -1)
                 {

@@ -47,6 +47,31 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ChatMessage_PushGoesToItsAddressee_WhenAnotherConversationIsOpenedBeforeTheAnswer()
+        {
+            string id = Guid.NewGuid().ToString("N").Substring(0, 6);
+            var first = Server.AddUser("tola" + id, "Tola", "push-tola-" + id);
+            var other = Server.AddUser("olek" + id, "Olek", "push-olek-" + id);
+            var user = CloudServerFixture.Enter("Ola");
+            Send(first, user, "Od Toli");
+            Send(other, user, "Od Olka");
+            AppFixture.Run("click Canvas/View_Menu/GoToResources", "wait 1", "call Canvas/View_Resources EnableMailer", "wait 2");
+            CloudTests.Active<MessangerClient_Prefab>().First(r => (string)r.data == first.Id.ToString()).OnClick();
+            AppFixture.Run("wait 2");
+            var chat = CloudTests.Active<ChatController>().Single();
+            chat.fastResponseIF.text = "Do Toli";
+            string printed = AppFixture.Printed(() =>
+            {
+                chat.SendText();   // the other conversation is tapped before the server answers
+                CloudTests.Active<MessangerClient_Prefab>().First(r => (string)r.data == other.Id.ToString()).OnClick();
+                AppFixture.Run("wait 2");
+            });
+            Assert.Contains("push-tola-" + id, printed);
+            Assert.DoesNotContain("push-olek-" + id, printed);
+            AppFixture.Run("key Escape", "wait 0.5");
+        }
+
+        [Fact]
         public void Composer_RefusesNoContactAndEmptyMessage_SendsTextWithACloudResource()
         {
             var friend = Server.AddUser("ewa" + Guid.NewGuid().ToString("N").Substring(0, 6), "Ewa");
