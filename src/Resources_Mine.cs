@@ -761,10 +761,10 @@ public class Resources_Mine : SubView
                     foreach (JSONObject jo in j.data.list)
                     {
                         ServerResource sr = new ServerResource(jo);
-                        // tempSpace is summed while the list is read, but the factory below reads
-                        // it only when the row is built. By then it holds the total reached at
-                        // that moment, not the running sum at this item.
+                        // tempSpace is summed while the list is read; the factory below builds the
+                        // row later, so it compares the running sum kept at this item.
                         tempSpace += float.Parse(sr.size);
+                        float spaceAtItem = tempSpace;
                         cloudObjects.Add(new InstObject(() =>
                         {
 
@@ -773,7 +773,7 @@ public class Resources_Mine : SubView
                             string name = sr.name;
                             // Rows past the space limit get a suffix. overSpace then blocks
                             // download and sharing in ChoiceCloud.
-                            if (tempSpace > maxSpace)
+                            if (spaceAtItem > maxSpace)
                             {
                                 name += " (niedostępne)";
                                 sr.overSpace = true;
@@ -986,13 +986,14 @@ public class Resources_Mine : SubView
                     {
                         ServerResource sr = new ServerResource(jo);
                         tempSpace += float.Parse(jo["size"].str);
+                        float spaceAtItem = tempSpace;
                         cloudObjects.Add(new InstObject(() =>
                         {
 
                             GameObject go = Instantiate(resPrefab, cloudContainer);
                             cloudContainerList.Add(go);
                             string name = jo["name"].str;
-                            if (tempSpace > maxSpace)
+                            if (spaceAtItem > maxSpace)
                             {
                                 name += " (niedostępne)";
                                 sr.overSpace = true;

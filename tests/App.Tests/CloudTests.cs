@@ -210,6 +210,35 @@ namespace App.Tests
             AppFixture.Run("key Escape", "wait 0.5");
         }
 
+        [Fact]
+        public void MyCloud_OverTheQuota_OnlyRowsPastTheLimitAreUnavailable()
+        {
+            var owner = Server.AddUser("owner", "Ania");
+            var user = CloudServerFixture.Enter("Ola");
+            CloudServerFixture.Upload(user, "Własny A", "1", new byte[400]);
+            CloudServerFixture.Upload(user, "Własny B", "1", new byte[400]);
+            foreach (var (name, size) in new[] { ("Przyjęty C", 100), ("Przyjęty D", 400) })
+                using (var http = new HttpClient())
+                {
+                    string rid = CloudServerFixture.Upload(owner, name, "1", new byte[size]).ToString(), uid = user.Id.ToString();
+                    http.PostAsync(Server.Url + "/api/get?method=ShareResource", new FormUrlEncodedContent(new[] {
+                        new System.Collections.Generic.KeyValuePair<string, string>("rID", rid), new System.Collections.Generic.KeyValuePair<string, string>("users[]", uid) })).Result.EnsureSuccessStatusCode();
+                    http.PostAsync(Server.Url + "/api/get?method=AcceptShared", new FormUrlEncodedContent(new[] {
+                        new System.Collections.Generic.KeyValuePair<string, string>("resourceID", rid), new System.Collections.Generic.KeyValuePair<string, string>("userID", uid) })).Result.EnsureSuccessStatusCode();
+                }
+            long max = Server.MaxSpace;
+            Server.MaxSpace = 1000;   // running sums 400, 800, 900, 1300: only the last row is past it
+            try
+            {
+                string shown = AppFixture.Run("click Canvas/View_Menu/GoToResources", "wait 2", "tree " + Mine + "/cloud");
+                foreach (string name in new[] { "Własny A", "Własny B", "Przyjęty C" })
+                    Assert.Contains("txt \"" + name + "\"", shown);
+                Assert.Contains("txt \"Przyjęty D (niedostępne)\"", shown);
+            }
+            finally { Server.MaxSpace = max; }
+            AppFixture.Run("key Escape", "wait 0.5");
+        }
+
         /// <summary>The active objects of a type in the scene.</summary>
         internal static System.Collections.Generic.IEnumerable<T> Active<T>() where T : UnityEngine.Component
         {
