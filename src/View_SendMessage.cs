@@ -54,6 +54,11 @@ public class View_SendMessage : View
     public void GetClientsCallback(bool b, object s1)
     {
         s1.ToString().Log();
+        if (!b)
+        {
+            Information.Create("Błąd", s1.ToString(), null, Information.InfoType.Info);
+            return;
+        }
         JSONObject users = new JSONObject(s1.ToString());
         List<System.Object> p = new List<object>();
 

@@ -80,5 +80,20 @@ namespace App.Tests
             Assert.Contains("Wiadomość wysłana", shown);
             Assert.Contains("Treść do Zosi", System.Text.RegularExpressions.Regex.Unescape(Conversation(user, friend)));
         }
+
+        [Fact]
+        public void SendMessageView_WithoutServer_ShowsTheError()
+        {
+            CloudServerFixture.Enter("Ola");
+            var view = View_SendMessage.Instance;
+            view.Enable();
+            string url = Environment.GetEnvironmentVariable("AAC_SERVER");
+            Environment.SetEnvironmentVariable("AAC_SERVER", null);
+            string shown;
+            try { shown = AppFixture.Run("call " + CloudTests.PathOf(view.transform) + " Accept", "wait 1", "tree Canvas/Information(Clone)"); }
+            finally { Environment.SetEnvironmentVariable("AAC_SERVER", url); }
+            AppFixture.Run("click Canvas/Information(Clone)/Accept", "call " + CloudTests.PathOf(view.transform) + " Back", "wait 0.2");
+            Assert.Contains("title \"Błąd\"", shown);
+        }
     }
 }
