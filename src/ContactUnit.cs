@@ -51,7 +51,7 @@ public class ContactUnit : MonoBehaviour, IClear, IMessangerUnit
             {
                 PELVIREX.IO.AddRequest(UserConfig.avatarPath + json["avatar"].str, (bytes, _o) =>
                 {
-                    if (avatar.gameObject != null)
+                    if (avatar != null)
                     {
                         avatarGenerated = true;
                         var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);

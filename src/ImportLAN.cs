@@ -51,7 +51,7 @@ public class ImportLAN : MonoBehaviour {
         LoadBar.Stop();
     }
     void DataCatch(Network.DataObject data) {
-        Debug.Log(permission + " " + data.args[0]);
+        Debug.Log(permission + " " + (data.args.Length > 0 ? data.args[0] : string.Empty));
         // "Ask" must carry the picture count in args[1]; it is parsed only after the user agrees.
         if (data.args.Length > 1 && data.args[0] == "Ask") {
             PopUpYesNo.Create("Czy pozwolić na import?", () => {

@@ -35,6 +35,8 @@ public class MailComposer : SubView
     {
         base.Enable();
         sentenceImage.enabled = false;
+        plus_client.interactable = true;
+        plus_resource.interactable = true;
     }
     public void EnableWrite()
     {

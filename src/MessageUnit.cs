@@ -10,9 +10,9 @@ public class MessageUnit : MonoBehaviour, PELVIREX.IClear
     public Text date, message;
     public void Initialize(JSONObject j, bool received)
     {
-        // Dates are parsed with the current culture, yet the pattern is purely numeric; a
-        // mismatched format throws.
-        DateTime dt = DateTime.ParseExact(j["date"].str, "yyyy-MM-dd HH:mm:ss",CultureInfo.CurrentCulture);
+        // The server's fixed numeric format is parsed with the invariant culture; a mismatched
+        // format throws.
+        DateTime dt = DateTime.ParseExact(j["date"].str, "yyyy-MM-dd HH:mm:ss",CultureInfo.InvariantCulture);
         date.text = dt.ToString(("MMMM dd, yyyy HH:mm:ss")) + ".";
         message.text = j["content"].str;
         // The server text carries literal backslash-n pairs, which are turned into real line

@@ -22,7 +22,7 @@ public class MessageUnit_Table : MonoBehaviour, PELVIREX.IClear
     public void Initialize(JSONObject j, bool received)
     {
         this.received = received;
-        System.DateTime dt = System.DateTime.ParseExact(j["date"].str, "yyyy-MM-dd HH:mm:ss",CultureInfo.CurrentCulture);
+        System.DateTime dt = System.DateTime.ParseExact(j["date"].str, "yyyy-MM-dd HH:mm:ss",CultureInfo.InvariantCulture);
         date.text = dt.ToString(("MMMM dd, yyyy HH:mm:ss")) + ".";
         command = new CommandView(j["content"]);
         // The icon comes from the first command, so a board with no commands throws here.

@@ -33,7 +33,7 @@ public class MessangerClient_Prefab : UniversalBreak
             IO.AddRequest(UserConfig.avatarPath + avatar, delegate (byte[] bytes, object o)
             {
                 // The image is read asynchronously, so the row may be gone when the bytes arrive.
-                if (img.gameObject != null)
+                if (img != null)
                 {
                     img.gameObject.SetActive(true);
                     // The 1x1 size is a placeholder; LoadImage resizes the texture to the decoded

@@ -123,6 +123,7 @@ public class Network : MonoBehaviour {
 
     public void StopServer() {
         NetworkServer.Shutdown();
+        discovery.Stop();
         Clear();
     }
 

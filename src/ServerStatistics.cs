@@ -158,13 +158,14 @@ public class ServerStatistics : MonoBehaviour
             StartCoroutine("SyncedSend");
             return;
         }
+        int sent = statisticsList.Count;
         ServerManager.SendField("statistics", GetJson().ToString(), Data.self.serverURL + "/api/get?method=Statistics", false, (success, data) =>
         {
-            // Entries are cleared only on success and saved either way, so a failed upload is
-            // retried on a later pass.
+            // The sent entries are removed only on success and the list is saved either way, so a
+            // failed upload is retried on a later pass and entries added meanwhile are kept.
             if (success)
             {
-                statisticsList.Clear();
+                statisticsList.RemoveRange(0, Math.Min(sent, statisticsList.Count));
             }
 
             Save();

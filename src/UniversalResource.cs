@@ -151,7 +151,7 @@ public class UniversalResource : MonoBehaviour, IClear, IInit, IDynamicList
             {
                 // The callback can arrive after the row has been hidden, so stale bytes are
                 // dropped unless the row is still visible.
-                if (bytes != null && gameObject != null && visible)
+                if (bytes != null && this != null && visible)
                 {
 
                     Texture2D texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
@@ -192,6 +192,7 @@ public class UniversalResource : MonoBehaviour, IClear, IInit, IDynamicList
 
 			Destroy(img.sprite);
             img.sprite = null;
+            externalImage = false;
 		}
 
         img.transform.localScale = Vector2.one / 2;

@@ -156,9 +156,9 @@ namespace PELVIREX
                     {
                         if (parameters == null)
                             parameters = new Dictionary<string, object>();
-                        // Adds "type" to the caller's dictionary, so reusing the same parameters
-                        // object in a second call throws on the duplicate key.
-                        parameters.Add("type", type);
+                        // Sets "type" in the caller's dictionary, replacing one that is already
+                        // there.
+                        parameters["type"] = type;
 
                         Dictionary<string, object> msg = new Dictionary<string, object>();
                         msg["contents"] = content;
