@@ -112,13 +112,14 @@ public class ChatController : SubView
         form.AddField("content", content);
         form.AddField("from_user", UserConfig.USER_ID);
         form.AddField("to_user[]",int.Parse(currentAddress["id"].str));
+        JSONObject address = currentAddress;
 
         if (sprite != null)
         {
             form.AddBinaryData("file", sprite.texture.EncodeToJPG());
         }
 
-        ServerManager.SendForm(form, "http://cloud-host.example/wim/api/get?method=AddMessage", false, (success, data) =>
+        ServerManager.SendForm(form, "https://cloud-host.example/wim/api/get?method=AddMessage", false, (success, data) =>
         {
             if (success)
             {
@@ -127,7 +128,7 @@ public class ChatController : SubView
                 if(answer.code == 200)
                 {
                     Reload();
-                    SendPush(currentAddress["onesignal"].str);
+                    SendPush(address["onesignal"].str);
 
                 }else if (answer.code == -1)
                 {
@@ -223,7 +224,7 @@ public class ChatController : SubView
 
         StaticElements.Instance.cornerLoader.SetActive(true);
 
-        ServerManager.SendForm(form, "http://cloud-host.example/wim/api/get?method=GetMessagesFromConversation", false, (success, data) =>
+        ServerManager.SendForm(form, "https://cloud-host.example/wim/api/get?method=GetMessagesFromConversation", false, (success, data) =>
         {
             if (success)
             {
@@ -409,7 +410,7 @@ public class ChatUnitExpendable : MonoBehaviour, IClear
 
     public void Delete()
     {
-        ServerManager.SendField("id", message.id.ToString(), "http://www.messenger-api.example/api/get?method=ForceDeleteMessage", false, (success, data) =>
+        ServerManager.SendField("id", message.id.ToString(), "https://www.messenger-api.example/api/get?method=ForceDeleteMessage", false, (success, data) =>
         {
             if (success)
             {

@@ -35,6 +35,8 @@ public class MailComposer : SubView
     {
         base.Enable();
         sentenceImage.enabled = false;
+        plus_client.interactable = true;
+        plus_resource.interactable = true;
     }
     public void EnableWrite()
     {
@@ -344,7 +346,7 @@ public class MailComposer : SubView
         // The sentence picture is sent as JPG when a sprite exists.
         if(sentenceImage.sprite!=null)
             muh.AddBinaryData("file", sentenceImage.sprite.texture.EncodeToJPG());
-        ServerManager.SendForm(muh, "http://storage.example/api/get?method=AddMessage", false, delegate (bool success, object data)
+        ServerManager.SendForm(muh, "https://storage.example/api/get?method=AddMessage", false, delegate (bool success, object data)
         {
             if (success)
             {

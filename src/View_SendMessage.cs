@@ -54,6 +54,11 @@ public class View_SendMessage : View
     public void GetClientsCallback(bool b, object s1)
     {
         s1.ToString().Log();
+        if (!b)
+        {
+            Information.Create("Błąd", s1.ToString(), null, Information.InfoType.Info);
+            return;
+        }
         JSONObject users = new JSONObject(s1.ToString());
         List<System.Object> p = new List<object>();
 
@@ -82,7 +87,7 @@ public class View_SendMessage : View
         form.AddField("title", title.text);
         form.AddField("content", message.text);
         form.AddField("type", 1);
-        ServerManager.SendForm(form, "http://www.cloud-service.example/api/get?method=AddMessage",
+        ServerManager.SendForm(form, "https://www.cloud-service.example/api/get?method=AddMessage",
                 false, (ResponseMethod)delegate (bool success, object data)
                 {
                     if (success)
