@@ -416,10 +416,14 @@ public class ImageEditor : MonoBehaviour
 
 	private void ChangeImage(Texture2D texture)
 	{
-		if (texture != null)
+		if (texture != null && pictogram != null)
 			new ImageSetter(pictogram, texture, null, AcceptImage);
 		else
+		{
+			if (texture != null)
+				Destroy(texture);
 			DismissImage();
+		}
 	}
 
 	private void ChangeImageAndName(Texture2D texture, object pName)

@@ -76,6 +76,8 @@ namespace PELVIREX {
 			// Plane size in screen pixels; TakeColor divides by it, so sampling before this
 			// coroutine finishes divides by zero.
 			planeSize = new Vector2(plane.rect.width*myCanvas.scaleFactor, plane.rect.height*myCanvas.scaleFactor);
+			// The marker placed by Run used a zero plane size; it is placed again with the real one.
+			RefreshHSV();
 			
 		}
 
