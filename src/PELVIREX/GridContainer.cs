@@ -428,7 +428,8 @@ namespace PELVIREX
             int i;
             for (i = 0; i < initList.Count; i++)
                 if (((IInitData)initList[i]).GetID() == ID) { x = i + 1; break; }
-            int page = Mathf.CeilToInt(((float)x) / ((float)perPage));
+            int backBtnPlusOne = (backBtnAsElement.activeSelf) ? 1 : 0;
+            int page = Mathf.Max(1, Mathf.CeilToInt(((float)x) / ((float)(perPage - backBtnPlusOne))));
             return page;
         }
         private float FindPartWithElement(int ID)
@@ -438,7 +439,8 @@ namespace PELVIREX
             for (i = 0; i < initList.Count; i++)
                 if (((IInitData)initList[i]).GetID() == ID) { x = i + 1; break; }
             float c = horizontal ? rows : cols;
-            float part = (Mathf.Ceil(((float)x) / c) - 1) / ((Mathf.Ceil(((float)initList.Count) / c)) - 1);
+            float lastLine = (Mathf.Ceil(((float)initList.Count) / c)) - 1;
+            float part = lastLine > 0 ? (Mathf.Ceil(((float)x) / c) - 1) / lastLine : 0;
             return part;
         }
         public void SetBackwards(List<BackParams> backwards)
@@ -795,7 +797,7 @@ namespace PELVIREX
                     PrevNextInteractable(pageNumber);
                     if (paginationStyle != PaginationStyle.none)
                     {
-                        buttons[currentPage - 1].interactable = true;
+                        if (currentPage <= buttons.Count) buttons[currentPage - 1].interactable = true;
                         buttons[pageNumber - 1].interactable = false;
                     }
                 }

@@ -55,11 +55,11 @@ namespace PELVIREX
             self.colsSlider.value = int.Parse(parameters["colsNumber"]);
             self.rowsSlider.value = int.Parse(parameters["rowsNumber"]);
             self.rowsValueTxt.text = parameters["rowsNumber"];
-            // This recentres colsSlider to the middle of its allowed range, so the saved
-            // colsNumber set just above is overwritten; for example a range of 2..6 yields 4.
+            // This clamps colsSlider into its allowed range, so the saved colsNumber set just
+            // above is kept when it fits; for example 8 in a range of 2..6 yields 6.
             self.PrepareColsForRows();
             self.ChooseStyle(int.Parse(parameters["style"]));
-            // Proportion is taken after the column recentring, so linked scaling starts from the
+            // Proportion is taken after the column clamping, so linked scaling starts from the
             // displayed values rather than the stored ones.
             self.proportion = self.colsSlider.value / self.rowsSlider.value;
 
@@ -161,7 +161,7 @@ namespace PELVIREX
             // min and max collapse to one value and the slider is locked below.
             colsSlider.minValue = Mathf.Clamp(v.x, 2, container.maxCols);
             colsSlider.maxValue = Mathf.Clamp(v.y, 2, container.maxCols);
-            colsSlider.value = (colsSlider.minValue + colsSlider.maxValue) / 2;
+            colsSlider.value = Mathf.Clamp(colsSlider.value, colsSlider.minValue, colsSlider.maxValue);
 
             // With a single possible value the handle and fill are hidden as well as disabling
             // input.
@@ -184,7 +184,7 @@ namespace PELVIREX
                 colsSlider.value = rowsSlider.value * proportion;
             rowsValueTxt.text = rowsSlider.value.ToString();
             // Runs after the linked update, so any columns set from the proportion are then
-            // reclamped and recentred to the new row range.
+            // clamped to the new row range.
             PrepareColsForRows();
         }
 
