@@ -159,7 +159,7 @@ namespace PELVIREX
             Debug.Log("Number of rows = " + count);
             // Only the root's direct children are shown at first; deeper nodes are added as their
             // folders open.
-            Init(GetInitObjectChildren(json), null);
+            Init(GetInitObjectChildren(json), onClick, elementPrefab, InitsGenerator);
         }
 
         /// <summary>
@@ -283,8 +283,9 @@ namespace PELVIREX
                     }
                     else
                     {
-                        Destroy(rowsList[i]);
-                        rowsList.RemoveAt(i);
+                        // Rows moved to the top shifted the spare rows, which stay at the end.
+                        Destroy(rowsList[rowsList.Count - 1]);
+                        rowsList.RemoveAt(rowsList.Count - 1);
                     }
                 }
             }
