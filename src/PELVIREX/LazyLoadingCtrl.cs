@@ -126,9 +126,9 @@ namespace PELVIREX
                             gridContainer.CreateTemporaryElements(null, horizontal? gridContainer.content.parent.GetComponent<ScrollRect>().GetNormalizedPosX(): gridContainer.content.parent.GetComponent<ScrollRect>().GetNormalizedPosY());
                             ClearCurrentElements();
                         }
-                        // linesPerScreen takes the cross-axis count here, so the check below finds
-                        // a mismatch and rebuilds the pool.
-                        linesPerScreen = (horizontal? gridContainer.Rows: gridContainer.Cols);
+                        // linesPerScreen takes the line count along the scroll, as Init sets it,
+                        // since rows or columns may have changed since then.
+                        linesPerScreen = (horizontal? gridContainer.Cols: gridContainer.Rows);
                     }
                 }
                 else
@@ -138,7 +138,7 @@ namespace PELVIREX
                 }
 
                 //Coroutine object reCreation. Saved as currentElements.
-                if(!reinitsMode && (horizontal? (gridContainer.Rows != linesPerScreen): (gridContainer.Cols != linesPerScreen)))
+                if(coroutinesMode && !reinitsMode && (horizontal? (gridContainer.Rows != linesPerScreen): (gridContainer.Cols != linesPerScreen)))
                 {
                     coObj.Clear();
                     coObj = new LLCoObject(this, currentElements);
