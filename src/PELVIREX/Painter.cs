@@ -88,7 +88,6 @@ namespace PELVIREX{
 		#region UNITY METHODS
 		public override void OnRun() {
 			events = new PainterEvents();
-			SetTool(0);
 			events.Set(tex, this);
 			StartCoroutine(RunCo());
 		}
@@ -98,6 +97,8 @@ namespace PELVIREX{
 			yield return null;
 			CalcCorners();
 			Painter.self.painterSheet.running = true;
+			// The pen is chosen once the sheet runs, since SetTool does nothing before.
+			SetTool(0);
 			root.SetActive(true);
 		}
 
@@ -126,8 +127,8 @@ namespace PELVIREX{
 		}
 
 		/// <summary>
-		/// Load result from camera or gallery: copy into tex, record undo, then cap height at 1000
-		/// px keeping aspect.
+		/// Load result from camera or gallery: copy into tex, cap height at 1000 px keeping aspect,
+		/// then record undo.
 		/// </summary>
 		private void DeviceCallback(Texture2D texture) {
 			
@@ -135,7 +136,6 @@ namespace PELVIREX{
 				tex.Resize(texture.width, texture.height);
 				tex.SetPixels32(texture.GetPixels32());
 				tex.Apply();
-				events.AddEvent();
 				Destroy(texture);
                 
 				// Example: a 3000x4000 image gives ratio 0.25 and is scaled to 750x1000.
@@ -143,7 +143,9 @@ namespace PELVIREX{
 					float ratio = 1000f / tex.height;
 					TextureScale.Scale(tex, Mathf.CeilToInt(tex.width * ratio), 1000, FilterMode.Bilinear);              
 				}                
+				events.AddEvent();
 				Adjust();
+				CalcCorners();
 			} else {
 				UI.Dialogs.Information.Create(MyExtensions.LangGet("information"), MyExtensions.LangGet("pickImgFailed"));
 			}
@@ -155,15 +157,16 @@ namespace PELVIREX{
 				tex.Resize(texture.width, texture.height);
 				tex.SetPixels32(texture.GetPixels32());
 				tex.Apply();
-				events.AddEvent();
 				Destroy(texture);
 
 				if(tex.height > 1000) {
 					float ratio = 1000f / tex.height;
 					TextureScale.Scale(tex, Mathf.CeilToInt(tex.width * ratio), 1000, FilterMode.Bilinear);              
 				}
+				events.AddEvent();
 	
 				Adjust();
+				CalcCorners();
 			} else {
 				UI.Dialogs.Information.Create(MyExtensions.LangGet("information"), MyExtensions.LangGet("pickImgFailed"));
 			}

@@ -129,6 +129,7 @@ public class PainterEvents
     {
         list.Clear ( );
         id = 0;
+        far = false;
         UndoMovesEnabled (false);
         RedoMovesEnabled (false);
     }

@@ -85,7 +85,7 @@ public class PainterLayer : MonoBehaviour
 
                     // A click made with the PSR mouse button grabs the layer for moving; any other
                     // click goes through to the sheet as a paint press.
-                    if (Input.GetMouseButton (psr.mouseBtnId))
+                    if (((PointerEventData)eventData).button == (PointerEventData.InputButton)psr.mouseBtnId)
                     {
                         psr.SetElement(transform,false);
                         // The sheet's trigger is turned off while the layer moves so drags don't
