@@ -39,7 +39,8 @@ namespace PELVIREX.UI.Dialogs
             titleText.text = title;
             acceptCallback = _acceptCallback;
 
-            // The back button closes the dialog, which still passes the path to acceptCallback.
+            // The back button closes the dialog, which passes the path to acceptCallback; Stop
+            // leaves it open so the recording can be played first.
             View_LeftMenu.Instance.SetReturnMethod(Disable);
         }
 
@@ -74,7 +75,6 @@ namespace PELVIREX.UI.Dialogs
         {
             enabled = false;
             End();
-            Disable();
 
             stopGO.SetActive(false);
             playGO.SetActive(true);

@@ -72,13 +72,14 @@ namespace PELVIREX.UI.Dialogs
 
         void Disable()
         {
-            // Texture and sprite are destroyed only when the caller marked the picture as not a
-            // shared asset, since destroying an asset texture would break its other users.
+            // The texture is destroyed only when the caller marked the picture as not a shared
+            // asset, since destroying an asset texture would break its other users; the sprite
+            // made in Enable is always this dialog's own.
             if (!assetPicture)
             {
                 Destroy(myTexture);
-                Destroy(image.sprite);
             }
+            Destroy(image.sprite);
             Destroy(gameObject);
         }
     }
