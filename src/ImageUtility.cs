@@ -332,7 +332,8 @@ public class ImageUtility : MonoBehaviour {
                     callback(t);
                     RemoveImage(o as ulong?);
                 },
-                    go.transform.parent.parent.GetComponent<RectTransform>(), true, RenderCanvas.Content.Destroy);
+                    // The black-and-white wrapper is rendered when there is one, else the image alone.
+                    (go.transform.parent != null ? go.transform.parent.parent : go.transform).GetComponent<RectTransform>(), true, RenderCanvas.Content.Destroy);
             } else
             {
                 Information.Create(MyExtensions.LangGet("attention"), MyExtensions.LangGet("operationFailed"), null, Information.InfoType.Info);

@@ -165,6 +165,7 @@ namespace PELVIREX
             var p = tex.GetPixels32();
             var t = new Texture2D(tex.width, tex.height);
             t.SetPixels32(p);
+            t.Apply();
             Callback.Invoke(t, nameField.text);
             Close();
         }
@@ -189,9 +190,11 @@ namespace PELVIREX
         }
         public void CallbackOpen(Texture2D texture)
         {
-            used = true;
             if (texture != null)
+            {
+                used = true;
                 self.OpenSelf(texture, false);
+            }
         }
         public void EditImageInPainter()
         {

@@ -40,7 +40,9 @@ namespace PELVIREX.UI.Dialogs
                 }
                 else
                 {
-                    colorsBtn[i].color = colors[0];
+                    Color c = colors[0];
+                    c.a = 1;
+                    colorsBtn[i].color = c;
                 }
             }
             iField.text = _textField;
