@@ -163,6 +163,45 @@ namespace App.Tests
             finally { File.Delete(config); }
         }
 
+        /// <summary>The book grid with its settings file as given, opened, then the file removed.</summary>
+        static void OpenBookWithGrid(string settings, Action shown)
+        {
+            AppFixture.EnterApp();
+            string config = Path.Combine(AppFixture.DataDir, "GridsConfig", "bookGrid");
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            File.WriteAllText(config, settings);
+            try { AppFixture.Run("click Canvas/View_Menu/ShowBook", "wait 0.5"); shown(); }
+            finally { File.Delete(config); }
+        }
+
+        [Fact]
+        public void OpeningACategoryFromALatePageShowsItsFirstPage()
+        {
+            OpenBookWithGrid("{\"rowsNumber\":\"1\",\"colsNumber\":\"2\",\"style\":\"2\",\"sorting\":\"none\"}", () =>
+            {
+                var grid = View_Book.Instance.container;
+                AppFixture.Run("click " + Book + "/container/next", "click " + Book + "/container/next", "wait 0.5");
+                Assert.Equal(3, grid.CurrentPage);
+                Tap(Cell(grid, "ludzie"));   // two pictograms beside the back button: two pages
+                Assert.Equal(1, grid.CurrentPage);
+                Assert.Equal(2, grid.PagesQuantity);
+            });
+        }
+
+        [Fact]
+        public void AcceptingUnchangedGridSettingsKeepsTheScrolledWindow()
+        {
+            OpenBookWithGrid("{\"rowsNumber\":\"1\",\"colsNumber\":\"4\",\"style\":\"5\",\"sorting\":\"none\"}", () =>
+            {
+                var grid = View_Book.Instance.container;
+                AppFixture.Run("click " + Book + "/allButton", "wait 0.5");
+                int shown = grid.Elements.Count(e => e != null);
+                Assert.True(shown < grid.initList.Count);
+                AppFixture.Run("click " + Book + "/container/settingsButton", "wait 0.5", "click Canvas/GridContainerSettings/Accept", "wait 0.5");
+                Assert.Equal(shown, grid.Elements.Count(e => e != null));
+            });
+        }
+
         [Fact]
         public void PickerReturnsTheChosenIdsUpToTheMaxAndDeclineReturnsNull()
         {
