@@ -39,8 +39,7 @@ namespace PELVIREX.UI.Dialogs
             titleText.text = title;
             acceptCallback = _acceptCallback;
 
-            // The back button closes the dialog, which passes the path to acceptCallback; Stop
-            // leaves it open so the recording can be played first.
+            // The back button closes the dialog, which still passes the path to acceptCallback.
             View_LeftMenu.Instance.SetReturnMethod(Disable);
         }
 
@@ -75,6 +74,7 @@ namespace PELVIREX.UI.Dialogs
         {
             enabled = false;
             End();
+            Disable();
 
             stopGO.SetActive(false);
             playGO.SetActive(true);
