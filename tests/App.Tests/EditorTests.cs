@@ -295,6 +295,20 @@ namespace App.Tests
             AppFixture.Run("click Canvas/Painter/root/Accept", "wait 0.5");
         }
 
+        [Fact]
+        public void TheColourPickerOpensWithItsMarkerOnTheCurrentColour()
+        {
+            Painter.Open(20, 20, t => { });
+            const string Picker = "Canvas/ColorPicker(Clone)/";
+            AppFixture.Run("wait 0.5", "click Canvas/Painter/root/ColorChange", "wait 0.5", "type " + Picker + "rField 0",
+                "type " + Picker + "gField 255", "type " + Picker + "bField 0", "click " + Picker + "Done", "wait 0.5",
+                "click Canvas/Painter/root/ColorChange", "wait 0.5");
+            var point = UnityEngine.Object.FindObjectOfType<ColorPicker>().point;
+            Assert.True(point.anchoredPosition.x > 0);   // green lies a third across the plane, not at its corner
+            AppFixture.Run("click " + Picker + "Done", "wait 0.5");
+            Painter.Close();
+        }
+
             static void ChoosePictogramColours(string variant)
         {
             AppFixture.Run("click Canvas/View_LeftMenu/GoHome", "wait 0.5", "click Canvas/View_Menu/GoToSettings", "wait 1");
