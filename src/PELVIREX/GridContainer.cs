@@ -798,7 +798,7 @@ namespace PELVIREX
                     if (paginationStyle != PaginationStyle.none)
                     {
                         if (currentPage <= buttons.Count) buttons[currentPage - 1].interactable = true;
-                        buttons[pageNumber - 1].interactable = false;
+                        if (pageNumber <= buttons.Count) buttons[pageNumber - 1].interactable = false;
                     }
                 }
                 else

@@ -189,6 +189,23 @@ namespace App.Tests
         }
 
         [Fact]
+        public void DeletingTheOnlyPictogramOfTheLastPageShowsThePageBefore()
+        {
+            OpenBookWithGrid("{\"rowsNumber\":\"1\",\"colsNumber\":\"2\",\"style\":\"2\",\"sorting\":\"none\"}", () =>
+            {
+                var grid = View_Book.Instance.container;
+                Data.pictograms[Data.AddPictogram(0)].name = "nowy";   // a ninth pictogram, alone on the last page
+                AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "wait 0.5");
+                while (grid.CurrentPage < grid.PagesQuantity) AppFixture.Run("click " + Book + "/container/next", "wait 0.2");
+                Tap(Cell(grid, "nowy").transform.Find("checkPlace").gameObject);
+                AppFixture.Run("click " + Book + "/deleteButton", "wait 0.5", "click Canvas/PopUpYesNo(Clone)/Yes", "wait 0.5");
+                Assert.False(Data.pictograms.Values.Any(p => p.GetName() == "nowy"));
+                Assert.Equal(grid.PagesQuantity, grid.CurrentPage);   // the page before, now the last
+                AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "wait 0.5");
+            });
+        }
+
+        [Fact]
         public void AcceptingUnchangedGridSettingsKeepsTheScrolledWindow()
         {
             OpenBookWithGrid("{\"rowsNumber\":\"1\",\"colsNumber\":\"4\",\"style\":\"5\",\"sorting\":\"none\"}", () =>
