@@ -124,6 +124,8 @@ namespace App.Tests
                 "click Canvas/View_PickElements/container/Scroll/content/PickElement(Clone)", "click Canvas/View_PickElements/Complete",
                 "type " + Input + " Ja chcę", "click Canvas/PopUpText(Clone)/Accept", "click Canvas/PopUpYesNo(Clone)/Yes",
                 "click Canvas/PopUpMicrophone(Clone)/recordGO", "wait 0.5", "click Canvas/PopUpMicrophone(Clone)/stopGO");
+            // The stopped recorder stays open for its play button; the back button closes it and hands on the take.
+            Assert.Contains("[sound] play", AppFixture.Printed("click Canvas/PopUpMicrophone(Clone)/playGO", "key Escape"));
             var command = UserConfig.GetCommunicationTables()[0].commands.Single();
             Assert.Equal("Ja chcę", command.command);
             Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(command.audioPath), 0, 4));

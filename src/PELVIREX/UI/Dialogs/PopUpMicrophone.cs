@@ -74,7 +74,6 @@ namespace PELVIREX.UI.Dialogs
         {
             enabled = false;
             End();
-            Disable();
 
             stopGO.SetActive(false);
             playGO.SetActive(true);

@@ -36,18 +36,18 @@ namespace PELVIREX.UI.Dialogs
         public void AcceptAction()
         {
             // Called without a null check, so acceptCallback must be set; backCallback may be
-            // null.
-            acceptCallback();
+            // null. The dialog closes first, so a dialog the callback opens keeps its back handler.
             Disable();
+            acceptCallback();
         }
 
         public void BackAction()
         {
+            Disable();
             if (backCallback != null)
             {
                 backCallback();
             }
-            Disable();
         }
 
         private void Disable()
