@@ -55,7 +55,7 @@ public class Config_CYRORIX : MonoBehaviour
 
     public static string GetExternalPath()
     {
-        string path = null;
+        string path = Application.persistentDataPath;
         if (Directory.Exists(AndroidJavaUti.ExternalStorage))
         {
             path = AndroidJavaUti.ExternalStorage;
@@ -399,6 +399,10 @@ public class Config_CYRORIX : MonoBehaviour
         if (headerParams.ContainsKey("USER_FK"))
         {
             PlayerPrefs.SetString("USER_FK", headerParams["USER_FK"].ToString());
+        }
+        if (headerParams.ContainsKey("USER_ID"))
+        {
+            PlayerPrefs.SetString("USER_ID", headerParams["USER_ID"].ToString());
         }
         if (headerParams.ContainsKey("authorization"))
         {

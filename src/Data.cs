@@ -646,7 +646,9 @@ public class Data : MonoBehaviour
 					{
 						string audioPath = String.IsNullOrEmpty(auds.list[i].str) ? null : GetImportFilePath(importPath, auds.list[i].str);
 
-						if (audioPath != null)
+						// A recording that several commands share is listed once per command and
+						// moved only the first time.
+						if (audioPath != null && !renewAudioPaths.ContainsKey(IO.GetFileName(auds.list[i].str)))
 						{
 							string newAuddiofilename = CommonManager.GetUniqueString() + ".wav";
 							string newAudiofilepath = Path.Combine(destPath, newAuddiofilename);

@@ -165,7 +165,7 @@ public class DataReferenceTree
 	{
 		if (references.ContainsKey(id))
 		{
-			return references[id].GetPictogram().GetName();
+			return references[id].GetName() ?? "unnamed";
 		}
 		return "unnamed";
 	}
@@ -286,7 +286,7 @@ public class DataReferenceTree
 		if (!string.IsNullOrEmpty(strData))
 		{
 			JSONObject json = new JSONObject(strData);
-			if (json != null)
+			if (!json.IsNull)
 			{
 				references.Clear();
 				LoadJson(json);

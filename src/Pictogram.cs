@@ -339,7 +339,7 @@ using System.Linq;
         // this child was really removed, the parent has no image of its own, and it was showing
         // this child's image.
         if (Data.pictograms.ContainsKey(parent) && Data.pictograms[parent].Children.Remove(id) &&
-            Data.pictograms[parent].GetImage() == null && Data.pictograms[parent].AltImagePic == id)
+            string.IsNullOrEmpty(Data.pictograms[parent].image) && Data.pictograms[parent].AltImagePic == id)
         {
             Data.pictograms[parent].FindImageInChildren();
         }
@@ -671,7 +671,9 @@ using System.Linq;
 
     public bool RemoveSynonym(string synonym)
     {
-        if (Synonyms != null)
+        // As in AddSynonym: custom symbols hold the synonym themselves, built-in ones in local
+        // changes.
+        if (Data.IsCustom(id))
         {
             version = PELVIREX.CommonManager.GetUniqueString();
             Data.Save();

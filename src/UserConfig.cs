@@ -136,8 +136,7 @@ public class UserConfig : MonoBehaviour
         CheckDirectory(chatsGroupsPath);
         #endregion
 
-        // Runs after CheckFile, so the favourites file exists. Entries are appended to the static
-        // list, so a second call duplicates them.
+        // Runs after CheckFile, so the favourites file exists.
         LoadFavourites();
         LoadStatistics();
 
@@ -608,6 +607,8 @@ public class UserConfig : MonoBehaviour
 
     public static void LoadFavourites()
     {
+        // The list is static, so what an earlier start loaded is dropped before reading.
+        favourites.Clear();
         using (TextReader tr = new StreamReader(favouritesPath))
         {
             JSONObject file = new JSONObject(tr.ReadToEnd());

@@ -164,33 +164,44 @@ public class View_Backups : MonoBehaviourPELVIREX {
         LoadCallback = callback;
         if (File.Exists(filePath))
         {
-            // Current data for every part is removed before unpacking, so a failed unpack leaves
-            // those parts empty.
-            for (int i = 0; i < Data.customData.AllParts.Length; i++)
-            {
-                var currPath = Path.Combine(Application.persistentDataPath, Data.customData.AllParts[i]);
-                if (Directory.Exists(currPath))
-                {
-                    Directory.Delete(currPath, true);
-                }
-                else if (File.Exists(currPath))
-                {
-                    File.Delete(currPath);
-                }
-            }
-
             LoadBar.Run(Lang.Get("loading") + ": " + Lang.Get("bckpFile"));
             
             var userID = PlayerPrefs.GetString("USER_ID");
 
-            Archivizer.UnpackArchive(filePath, Application.persistentDataPath, LoadProgress, Loaded, (parameters) =>
+            Archivizer.HeaderCondMeth notOwner = (parameters) =>
             {
                 // The check returns true when the archive's USER_ID is present and differs from
                 // the current user; an archive with no USER_ID returns false.
                 var urs = (parameters.ContainsKey("USER_ID") && parameters["USER_ID"].ToString() != userID);
                 Debug.Log("Am I this package owner? : " + urs);
                 return urs;
-            });
+            };
+
+            // The header is read and checked first; only an archive that passes has the current
+            // data of every part removed before unpacking.
+            Archivizer.GetArchiveHeader(filePath, null, (header) =>
+            {
+                if (header == null)
+                {
+                    Loaded(null);
+                    return;
+                }
+
+                for (int i = 0; i < Data.customData.AllParts.Length; i++)
+                {
+                    var currPath = Path.Combine(Application.persistentDataPath, Data.customData.AllParts[i]);
+                    if (Directory.Exists(currPath))
+                    {
+                        Directory.Delete(currPath, true);
+                    }
+                    else if (File.Exists(currPath))
+                    {
+                        File.Delete(currPath);
+                    }
+                }
+
+                Archivizer.UnpackArchive(filePath, Application.persistentDataPath, LoadProgress, Loaded, notOwner);
+            }, notOwner);
         }
     }
 

@@ -382,7 +382,8 @@ public static class Extensions
     // The app's own binary form (BinaryFormatter is not available): one tag byte per value, then
     // the value. Numbers are little-endian, texts are an Int32 byte count and UTF-8. Lists and
     // dictionaries store their type name and count; other objects store their type name and their
-    // fields by name. For example the text "ab" is 01 02 00 00 00 61 62.
+    // fields by name. For example the text "ab" is 01 02 00 00 00 61 62. Given allowedTypes, reading
+    // refuses data that names any other type.
     private enum Tag : byte
     {
         Null = 0, String = 1, Int = 2, Long = 3, Float = 4, Double = 5, Bool = 6, Bytes = 7,
@@ -401,14 +402,14 @@ public static class Extensions
         }
     }
 
-    public static object ToObjectDeserialize(this byte[] bytes)
+    public static object ToObjectDeserialize(this byte[] bytes, params Type[] allowedTypes)
     {
         if (bytes == null || bytes.Length == 0)
             return null;
         using (MemoryStream ms = new MemoryStream(bytes))
         using (BinaryReader r = new BinaryReader(ms, Encoding.UTF8))
         {
-            return ReadValue(r);
+            return ReadValue(r, allowedTypes);
         }
     }
 
@@ -492,7 +493,7 @@ public static class Extensions
         }
     }
 
-    private static object ReadValue(BinaryReader r)
+    private static object ReadValue(BinaryReader r, Type[] allowed)
     {
         Tag tag = (Tag)r.ReadByte();
         switch (tag)
@@ -513,40 +514,40 @@ public static class Extensions
             case Tag.Bytes: return r.ReadBytes(r.ReadInt32());
             case Tag.Enum:
                 {
-                    Type t = FindType(ReadText(r));
+                    Type t = FindType(ReadText(r), allowed);
                     return Enum.ToObject(t, r.ReadInt64());
                 }
             case Tag.Array:
                 {
-                    Type et = FindType(ReadText(r));
+                    Type et = FindType(ReadText(r), allowed);
                     int n = r.ReadInt32();
                     Array a = Array.CreateInstance(et, n);
                     for (int i = 0; i < n; i++)
-                        a.SetValue(ReadValue(r), i);
+                        a.SetValue(ReadValue(r, allowed), i);
                     return a;
                 }
             case Tag.Dictionary:
                 {
-                    IDictionary d = (IDictionary)Activator.CreateInstance(FindType(ReadText(r)));
+                    IDictionary d = (IDictionary)Activator.CreateInstance(FindType(ReadText(r), allowed));
                     int n = r.ReadInt32();
                     for (int i = 0; i < n; i++)
                     {
-                        object k = ReadValue(r);
-                        d[k] = ReadValue(r);
+                        object k = ReadValue(r, allowed);
+                        d[k] = ReadValue(r, allowed);
                     }
                     return d;
                 }
             case Tag.List:
                 {
-                    IList l = (IList)Activator.CreateInstance(FindType(ReadText(r)));
+                    IList l = (IList)Activator.CreateInstance(FindType(ReadText(r), allowed));
                     int n = r.ReadInt32();
                     for (int i = 0; i < n; i++)
-                        l.Add(ReadValue(r));
+                        l.Add(ReadValue(r, allowed));
                     return l;
                 }
             case Tag.Object:
                 {
-                    Type t = FindType(ReadText(r));
+                    Type t = FindType(ReadText(r), allowed);
                     object o = RuntimeHelpers.GetUninitializedObject(t);
                     Dictionary<string, FieldInfo> fields = new Dictionary<string, FieldInfo>();
                     foreach (FieldInfo f in GetFields(t))
@@ -555,7 +556,7 @@ public static class Extensions
                     for (int i = 0; i < n; i++)
                     {
                         string name = ReadText(r);
-                        object value = ReadValue(r);
+                        object value = ReadValue(r, allowed);
                         FieldInfo f;
                         if (fields.TryGetValue(name, out f))
                             f.SetValue(o, value);
@@ -581,11 +582,13 @@ public static class Extensions
         return result;
     }
 
-    private static Type FindType(string name)
+    private static Type FindType(string name, Type[] allowed)
     {
         Type t = Type.GetType(name);
         if (t == null)
             throw new InvalidDataException("Unknown type " + name);
+        if (allowed.Length > 0 && Array.IndexOf(allowed, t) < 0)
+            throw new InvalidDataException("Type not allowed " + name);
         return t;
     }
     #endregion

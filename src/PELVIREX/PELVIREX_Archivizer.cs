@@ -123,6 +123,7 @@ namespace PELVIREX
                 catch (Exception e)
                 {
                     Debug.LogError(e.ToString());
+                    throw;
                 }
             }
             else
@@ -195,7 +196,7 @@ namespace PELVIREX
             while (true)
             {
                 byte[] buffer = new byte[4];
-                if (stream.Read(buffer, 0, 4) < 4)
+                if (stream.ReadAtLeast(buffer, 4, false) < 4)
                 {
                     break;
                 }
@@ -205,7 +206,7 @@ namespace PELVIREX
                 StringBuilder relFilePath = new StringBuilder();
                 for (int i = 0; i < rowCount; i++)
                 {
-                    stream.Read(buffer, 0, 2);
+                    stream.ReadAtLeast(buffer, 2, false);
                     char ch = BitConverter.ToChar(buffer, 0);
                     relFilePath.Append(ch);
                 }
@@ -220,10 +221,10 @@ namespace PELVIREX
                 progressText = relFilePathString;
 
                 buffer = new byte[4];
-                stream.Read(buffer, 0, 4);
+                stream.ReadAtLeast(buffer, 4, false);
                 int contentLength = BitConverter.ToInt32(buffer, 0);
                 buffer = new byte[contentLength];
-                stream.Read(buffer, 0, buffer.Length);
+                stream.ReadAtLeast(buffer, buffer.Length, false);
 
                 string rootPath = Path.GetFullPath(string.IsNullOrEmpty(writingPath) ? "." : writingPath);
                 string fullPath = Path.GetFullPath(Path.Combine(rootPath, relFilePathString));
@@ -295,14 +296,14 @@ namespace PELVIREX
         {
             object result = null;
             byte[] buffer = new byte[4];
-            stream.Read(buffer, 0, 4);
+            stream.ReadAtLeast(buffer, 4, false);
 
             int headerContentLength = BitConverter.ToInt32(buffer, 0);
             if (headerContentLength > 0)
             {
                 buffer = new byte[headerContentLength];
-                stream.Read(buffer, 0, buffer.Length);
-                result = buffer.ToObjectDeserialize();
+                stream.ReadAtLeast(buffer, buffer.Length, false);
+                result = buffer.ToObjectDeserialize(typeof(ArchiveHeader), typeof(Dictionary<string, object>));
                 ArchiveHeader header = (ArchiveHeader)result;
                 if (headerConditions != null && headerConditions(header.parameters))
                 {

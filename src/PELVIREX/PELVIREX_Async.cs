@@ -41,6 +41,12 @@ namespace PELVIREX
             };
             bgWorker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs e)
             {
+                // A method that threw has no result: the callback then receives null.
+                if (e.Error != null)
+                {
+                    asyncResult.isDone = true;
+                    return;
+                }
                 List<object> args = e.Result as List<object>;
                 AsyncResult completedResult = args[2] as AsyncResult;
                 completedResult.result = args[3];

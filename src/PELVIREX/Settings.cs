@@ -403,11 +403,14 @@ namespace PELVIREX
                         Destroy(catPanels[categoryName].gameObject);    // Destroy cat panel
                     if (catBtns.ContainsKey(categoryName))
                         Destroy(catBtns[categoryName].gameObject);    // Destroy cat btn
+                    catPanels.Remove(categoryName);
+                    catBtns.Remove(categoryName);
 
-                    currentCategory = null;
                     if (currentCategory == categoryName)
                     {
-                        ShowCategory(categories.Keys.First());
+                        currentCategory = null;
+                        if (catPanels.Count > 0)
+                            ShowCategory(catPanels.Keys.First());
                     }
                 }
                 
@@ -1066,8 +1069,8 @@ namespace PELVIREX
                                 }
                                 
                                 // When no variant text matches, a number is taken as the variant
-                                // index. It goes into current without any range check here.
-                                if(int.TryParse(value, out int newValue))
+                                // index when it names one of the variants.
+                                if(int.TryParse(value, out int newValue) && newValue >= 0 && newValue < obj.variants.Count)
                                 {
                                     obj.current = newValue;
                                     AddVariantsObj(obj, cat, true, -1);
@@ -1330,13 +1333,15 @@ namespace PELVIREX
 
             // Find first category
             string firstCat = string.Empty;
-            // The first category is the dictionary's first key, taken before empty categories are
-            // removed below. If that category turns out to be empty and is removed, ShowCategory
-            // is still called with its name.
+            // The first category is the dictionary's first key that gets a panel below: not the
+            // hidden or control one, and not an empty one.
             foreach(var c in categories)
             {
-                firstCat = c.Key;
-                break;
+                if (c.Key != Settings.hiddenCatName && c.Key != Settings.controlCatName && c.Value.list.Count > 0)
+                {
+                    firstCat = c.Key;
+                    break;
+                }
             }
 
             // Empty categories are queued and removed after the loop, because removing entries
@@ -1393,7 +1398,8 @@ namespace PELVIREX
             }
 
             // Show first category
-            ShowCategory(firstCat);
+            if (!string.IsNullOrEmpty(firstCat))
+                ShowCategory(firstCat);
             
             initialized = true;
             

@@ -25,7 +25,7 @@ namespace PELVIREX {
         /// </summary>
         private static bool DecompressFile(string sourceDirectory, GZipStream zipStream, StringMethod progress) {
             byte[] bytes = new byte[4];
-            int Readed = zipStream.Read(bytes, 0, 4);
+            int Readed = zipStream.ReadAtLeast(bytes, 4, false);
             if(Readed < 4) return false;
 
             int NameLength = BitConverter.ToInt32(bytes, 0);
@@ -36,7 +36,7 @@ namespace PELVIREX {
             int x;
             for(x = 0; x < NameLength; x++) {
                 // Each char takes two bytes, so a name of 5 chars consumes 10 bytes here.
-                zipStream.Read(bytes, 0, 2);
+                zipStream.ReadAtLeast(bytes, 2, false);
                 char Char = BitConverter.ToChar(bytes, 0);
                 FileNames.Append(Char);
             }
@@ -46,18 +46,20 @@ namespace PELVIREX {
             if(progress != null) progress(FileName);
 
             bytes = new byte[4];
-            zipStream.Read(bytes, 0, 4);
+            zipStream.ReadAtLeast(bytes, 4, false);
 
             int FileLength = BitConverter.ToInt32(bytes, 0);
 
             bytes = new byte[FileLength];
-            // A single Read may return fewer bytes than requested from a GZipStream; the return
-            // value is not checked, so the buffer is assumed full.
-            zipStream.Read(bytes, 0, bytes.Length);
+            // A single Read may return fewer bytes than requested from a GZipStream, so reads go
+            // on until the buffer is full or the stream ends.
+            zipStream.ReadAtLeast(bytes, bytes.Length, false);
 
             // The stored name is relative, so it may hold subfolders, and the parent directory is
-            // created before writing.
-            string ExportPath = Path.Combine(sourceDirectory, FileName);
+            // created before writing. A name that leads outside the folder is skipped.
+            string root = Path.GetFullPath(sourceDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string ExportPath = Path.GetFullPath(Path.Combine(sourceDirectory, FileName));
+            if(!ExportPath.StartsWith(root, StringComparison.Ordinal)) return true;
             string ExportPath2 = Path.GetDirectoryName(ExportPath);
             if(!Directory.Exists(ExportPath2)) Directory.CreateDirectory(ExportPath2);
 
@@ -84,7 +86,7 @@ namespace PELVIREX {
                                     ZipTool.CompressFile(filePartsDirectory, filePath, zipStream);
                                     if(progress != null) progress(filePath);
                                 } else if(Directory.Exists(path)) {
-                                    ZipTool.CompressDirectory(path, zipStream, progress);
+                                    ZipTool.CompressDirectory(filePartsDirectory, path, zipStream, progress);
                                 }
                             }
                         }
@@ -97,22 +99,21 @@ namespace PELVIREX {
             }, null, callback, null);
         }
 
-        private static void CompressDirectory(string directory, GZipStream zipStream, StringMethod progress) {
+        private static void CompressDirectory(string rootDirectory, string directory, GZipStream zipStream, StringMethod progress) {
             DirectoryInfo folder = new DirectoryInfo(directory);
-            // GetFiles returns only files, so the directory branch below is not reached and
-            // subfolders are not included.
-            FileInfo[] folders = folder.GetFiles();
+            // Files and subfolders are both listed, and subfolders are packed in turn.
+            FileSystemInfo[] folders = folder.GetFileSystemInfos();
 
-            foreach(FileInfo sFolder in folders) {
+            foreach(FileSystemInfo sFolder in folders) {
                 if(File.Exists(sFolder.FullName)) {
-                    // Entries from a folder are stored by bare file name, without the folder path,
-                    // so same-named files in different folders produce duplicate names.
-                    ZipTool.CompressFile(directory, sFolder.Name, zipStream);
+                    // Entries from a folder are stored by their path relative to the parts folder,
+                    // as CompressFile stores the parts themselves.
+                    ZipTool.CompressFile(rootDirectory, Path.GetRelativePath(rootDirectory, sFolder.FullName), zipStream);
                     if(progress != null) progress(sFolder.Name);
                     continue;
                 }
                 if(Directory.Exists(sFolder.FullName)) {
-                    ZipTool.CompressDirectory(sFolder.FullName, zipStream, progress);
+                    ZipTool.CompressDirectory(rootDirectory, sFolder.FullName, zipStream, progress);
                     continue;
                 }
             }

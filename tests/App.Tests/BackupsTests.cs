@@ -86,9 +86,11 @@ namespace App.Tests
             Directory.CreateDirectory(Path.Combine(Root, "1504"));
             File.Copy(theirs, Path.Combine(Root, "1504", Path.GetFileName(theirs)));
             AppFixture.EnterApp("Ola", 1504);
+            Passport("moje");
             string shown = AppFixture.Run("call " + Screen + " OpenSelf", "call " + Row + " Load", "click Canvas/PopUpYesNo(Clone)/Yes", "wait 1", "tree Canvas");
             Assert.Contains("Nie udało się wczytać pliku.", shown);
             Assert.Equal("1504", PlayerPrefs.GetString("USER_ID"));
+            Assert.Contains("\"moje\"", File.ReadAllText(UserConfig.passportPath));   // the user's own data stays
         }
 
         [Fact]

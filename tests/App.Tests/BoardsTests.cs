@@ -153,6 +153,21 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ABoardWhoseCommandsShareARecordingIsExportedAndImportedWithIt()
+        {
+            string clip = Clip(), package = Path.Combine(AppFixture.DataDir, "shared.gzip");
+            Open(Board("A"));
+            object imported = null;
+            Data.ExportCmdPackage(Board("Echo", new CommandPictogram(3, "a") { audioPath = clip }, new CommandPictogram(4, "b") { audioPath = clip }), package,
+                o => Data.ImportCmdPackage(package, i => imported = i));
+            AppFixture.Run("wait 2");
+            Assert.NotNull(imported);
+            var echo = UserConfig.GetCommunicationTables().Single(v => v.name == "Echo").commands;
+            Assert.Equal(echo[0].audioPath, echo[1].audioPath);
+            Assert.True(File.Exists(echo[0].audioPath));
+        }
+
+        [Fact]
         public void OtherPartsAddBoardsToTheStoredOnes()
         {
             Open(Board("A"));

@@ -163,6 +163,15 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ASynonymAddedToABuiltInPictogramCanBeRemovedAgain()
+        {
+            var word = Data.pictograms.Values.First(p => p.id > 0 && !p.IsCustom());
+            word.AddSynonym("zapas");
+            Assert.True(word.RemoveSynonym("zapas"));
+            Assert.False(Data.customData.changes.ContainsKey(word.id) && Data.customData.changes[word.id].Synonyms.Contains("zapas"));
+        }
+
+        [Fact]
         public void ClosingTheNewPictogramChoicesOrTheEditorReturnsToTheBook()
         {
             OpenNewPictogram();

@@ -131,6 +131,9 @@ namespace App.Tests
             AppFixture.Run("click Canvas/Information(Clone)/Accept");
             Assert.Contains("już istnieje", AppFixture.Run("click " + Bar + "/AddToFavourites", "tree Canvas/Information(Clone)"));
             AppFixture.Run("click Canvas/Information(Clone)/Accept");
+            Config_CYRORIX.ReloadScene();
+            AppFixture.Run("wait 3");
+            Assert.Equal(UserConfig.favourites.Count, UserConfig.favourites.Select(f => f.GetContent()).Distinct().Count());   // read once per start
         }
 
         [Fact]

@@ -208,6 +208,32 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AnEmptiedCategoryGivesWayAndComesBackWithANewSetting_AndSetRefusesAMissingVariant()
+        {
+            AppFixture.EnterApp();
+            AppFixture.Run("click Canvas/View_Menu/GoToSettings", "wait 0.5");
+            Settings.AddVariantsObj(new VariantsObj("testPick", new List<string> { "no", "yes" }, 0), "testCat");
+            try
+            {
+                Settings.self.Set("testPick 5");
+                Assert.Equal(0, Settings.GetVariantsObj("testPick").current);
+                Settings.ShowCategory("testCat");
+                Settings.RemoveObj("testPick");
+                AppFixture.Run("wait 0.3");
+                Assert.NotEmpty(StandIn.RootObjects().SelectMany(r => r.GetComponentsInChildren<CatPanel>()));   // another category is shown
+                Settings.AddVariantsObj(new VariantsObj("testPick", new List<string> { "no", "yes" }, 0), "testCat");
+                Settings.ShowCategory("testCat");
+                Assert.NotNull(Shown("testPick"));
+            }
+            finally
+            {
+                Settings.RemoveObj("testPick");
+                Settings.Save();
+                AppFixture.Run("click Canvas/View_Settings/Decline", "wait 0.5");
+            }
+        }
+
+        [Fact]
         public void LanguageFilesComeFromTheResourceOnFirstStartOrANewerVersion()
         {
             AppFixture.EnterApp();

@@ -44,6 +44,22 @@ namespace App.Tests
             Assert.Equal("TIKON", PlayerPrefs.GetString("besafepack"));
         }
 
+        [Fact]
+        public void AnUnreadableViewFileIsSavedEmptyAndTheStartGoesOn()
+        {
+            AppFixture.EnterApp();
+            string file = Path.Combine(Data.customData.viewsPath, "zepsuty");
+            File.WriteAllText(file, "{\"Counter\":");
+            try
+            {
+                AppFixture.EnterApp();
+                Assert.True(Data.customData.views.ContainsKey("zepsuty"));
+                AppFixture.Run("wait 1.5");
+                Assert.Contains("\"Counter\"", File.ReadAllText(file));
+            }
+            finally { File.Delete(file); AppFixture.EnterApp(); }
+        }
+
         /// <summary>Starts anew with a stored registration (AppFixture.EnterApp) less the named settings.</summary>
         static void StartWithout(params string[] settings)
         {
