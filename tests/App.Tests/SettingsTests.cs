@@ -223,6 +223,7 @@ namespace App.Tests
                 Assert.NotEmpty(StandIn.RootObjects().SelectMany(r => r.GetComponentsInChildren<CatPanel>()));   // another category is shown
                 Settings.AddVariantsObj(new VariantsObj("testPick", new List<string> { "no", "yes" }, 0), "testCat");
                 Settings.ShowCategory("testCat");
+                AppFixture.Run("wait 0.3");
                 Assert.NotNull(Shown("testPick"));
             }
             finally
