@@ -265,10 +265,10 @@ namespace PELVIREX
                     {
                         if (Path.GetExtension(packPath) == ".gzip")
                         {
-                            using (GZipStream unzip = new GZipStream(fsInput, CompressionMode.Decompress))
-                            {
-                                result = GetHeader(unzip, headerConditions);
-                            }
+                            // Only the header is read, and closing a gzip stream read in part fails
+                            // on its checksum, so this one is left to close with the file.
+                            GZipStream unzip = new GZipStream(fsInput, CompressionMode.Decompress);
+                            result = GetHeader(unzip, headerConditions);
                         }
                         else
                         {
