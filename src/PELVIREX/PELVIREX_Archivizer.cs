@@ -248,7 +248,7 @@ namespace PELVIREX
             return result;
         }
 
-        private static bool IsInsideFolder(string rootPath, string fullPath)
+        internal static bool IsInsideFolder(string rootPath, string fullPath)
         {
             string prefix = rootPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return fullPath.StartsWith(prefix, StringComparison.Ordinal);

@@ -57,9 +57,8 @@ namespace PELVIREX {
 
             // The stored name is relative, so it may hold subfolders, and the parent directory is
             // created before writing. A name that leads outside the folder is skipped.
-            string root = Path.GetFullPath(sourceDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string ExportPath = Path.GetFullPath(Path.Combine(sourceDirectory, FileName));
-            if(!ExportPath.StartsWith(root, StringComparison.Ordinal)) return true;
+            if(!Archivizer.IsInsideFolder(Path.GetFullPath(sourceDirectory), ExportPath)) return true;
             string ExportPath2 = Path.GetDirectoryName(ExportPath);
             if(!Directory.Exists(ExportPath2)) Directory.CreateDirectory(ExportPath2);
 
