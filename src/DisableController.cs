@@ -12,9 +12,9 @@ public class DisableController : MonoBehaviour {
 
 	public void OnDisable()
 	{
-		// When this object is disabled it forces itself back to enableOnParentDisable, which is on
-		// by default.
-		if(gameObject.activeSelf != enableOnParentDisable)
+		// When a parent is disabled (this object itself stays active) it forces itself to
+		// enableOnParentDisable, which is on by default; its own deactivation is left alone.
+		if(gameObject.activeSelf && gameObject.activeSelf != enableOnParentDisable)
 		{
 			gameObject.SetActive(enableOnParentDisable);
 		}

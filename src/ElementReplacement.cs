@@ -91,6 +91,8 @@ public class ElementReplacement : MonoBehaviour, IDragHandler, IBeginDragHandler
 
 	public void OnEndDrag(PointerEventData data)
 	{
+		// The hovered target gets its hover end before the drop, and the next drag starts afresh.
+		CompareLists(new List<IMovable>());
 		var results = new List<RaycastResult>();
 		EventSystem.current.RaycastAll(data, results);
 

@@ -38,9 +38,9 @@ public class PercentageLoader : MonoBehaviour
     public void Actualize(string msg, int current, int all)
     {
         message.text = msg;
-        // Integer division, so all must be above zero. With current 3 and all 8 this shows "37%"
+        // Integer division; with all 0 it shows "0%". With current 3 and all 8 this shows "37%"
         // and a fill of 0.375.
-        percentage.text = current * 100 / all + "%";
+        percentage.text = (all > 0 ? current * 100 / all : 0) + "%";
 
         // When current is 0 the previous fill stays as it is.
         if (current > 0 && all > 0)

@@ -57,9 +57,8 @@ public class PermissionsAN : MonoBehaviour {
             GoToMain();
         }
         else {
-            // Find returns null when no phrase matches the system language, so the next lines need
-            // an entry for every language the app may run in.
-            var phrase = phrases.Find(x => x.language == Application.systemLanguage);
+            // A system language with no phrase of its own gets the first phrase.
+            var phrase = phrases.Find(x => x.language == Application.systemLanguage) ?? phrases[0];
 
             popup.SetActive(true);
             titleTxt.text = phrase.title;

@@ -49,12 +49,13 @@ public class SuggestionsController : MonoBehaviour {
 				if (Data.pictograms.ContainsKey(id))
                 {
 					GameObject elementGO;
-					if (Data.pictograms[id].GetImage() != string.Empty)
+					// A pictogram without an image is shown by its name.
+					if (Data.pictograms[id].GetImage() != null)
 						elementGO = Instantiate(PictogramTypes.Instance.onlyImage);
 					else {
-						elementGO = Instantiate(PictogramTypes.Instance.onlyImage);
+						elementGO = Instantiate(PictogramTypes.Instance.imageText);
 					}
-					elementGO.GetComponent<ContainerElement>().textIsHidden = true;
+					elementGO.GetComponent<ContainerElement>().textIsHidden = Data.pictograms[id].GetImage() != null;
 					elementGO.GetComponent<ContainerElement>().respectHierarchy = false;
 					elementGO.GetComponent<ContainerElement>().Init(Data.pictograms[id],null,OnClickMethod);
 					// Suggestions are shown at 60% opacity to set them apart from the chosen

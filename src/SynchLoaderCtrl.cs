@@ -30,9 +30,9 @@ public class SynchLoaderCtrl : MonoBehaviour
             Instance.gameObject.SetActive(true);
         }
         Instance.message.text = msg;
-        // Integer division gives a floored percent; for example 7 of 9 gives 77%. all must be
-        // nonzero or this throws.
-        Instance.percentage.text = string.Format("{0}%", count*100/all);
+        // Integer division gives a floored percent; for example 7 of 9 gives 77%, and 0 of 0
+        // gives 0%.
+        Instance.percentage.text = string.Format("{0}%", all > 0 ? count*100/all : 0);
         if(count > 0 && all > 0)
         {
             float fill = (float)(count)/(float)(all);

@@ -34,8 +34,9 @@ public class TasksManager : SubView
             todayTasks.Add(t);
         }
 
-        // Weighted keys: done state weighs 3, start time 2, scheduled state 1.
-        todayTasks.Sort((x, y) => (3 * x.IsDone().CompareTo(y.IsDone()) + x.IsScheduled().CompareTo(y.IsScheduled()) + 2* x.startTime.CompareTo(y.startTime)));
+        // Weighted keys: done state weighs 4, start time 2, scheduled state 1, so a heavier key
+        // always outweighs the lighter ones together.
+        todayTasks.Sort((x, y) => (4 * x.IsDone().CompareTo(y.IsDone()) + x.IsScheduled().CompareTo(y.IsScheduled()) + 2* x.startTime.CompareTo(y.startTime)));
 
         ScrollRect sr = container.parent.GetComponent<ScrollRect>();
         foreach (Task t in todayTasks)

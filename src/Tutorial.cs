@@ -132,7 +132,7 @@ public class Tutorial : View
         player.Stop();
         List<object> objs = new List<object>();
         
-        GameObject created = new GameObject();
+        GameObject created = null;
 
         int counter = 0;
         foreach (TutorialUnit tu in tutorials)

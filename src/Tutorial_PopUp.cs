@@ -142,6 +142,13 @@ public class Tutorial_PopUp : SubView
 
     void TakeScreenshotCallback(Texture2D tex)
     {
+        // A late screenshot for a chapter left meanwhile for one without a screenshot is dropped,
+        // so the shared sprite is kept.
+        if (!imageCreated)
+        {
+            Destroy(tex);
+            return;
+        }
         // Frees the previous sprite and texture before replacing them, since each screenshot makes
         // new ones.
         if (currentLayout.img.sprite != null)

@@ -138,7 +138,8 @@ public class View_Book : ViewContainer
 
 	public void SelectAll()
 	{
-		if (catalogsMode)
+		// A search shows the flat list in category mode too, so it selects from that list.
+		if (catalogsMode && string.IsNullOrEmpty(searchInput.text))
 		{
 			// In category mode "select all" toggles against the current container's children; it
 			// clears only when the counts match exactly, so a partial selection is extended rather
@@ -163,13 +164,14 @@ public class View_Book : ViewContainer
 				}
 			}
 		}
-		else if (selectedUnits.Count == Data.pictograms.Count)
+		else if (selectedUnits.Count == MyReturnList(container.GetCurrentID()).Count)
 		{
 			selectedUnits.Clear();
 		}
 		else
 		{
-			foreach (Pictogram value in Data.pictograms.Values)
+			// Only what the flat list shows is selected: pictograms in a category, matching the search.
+			foreach (Pictogram value in MyReturnList(container.GetCurrentID()))
 			{
 				if (!selectedUnits.Contains(value))
 				{

@@ -139,6 +139,8 @@ public class View_Communicate : ViewContainer
 		// at all, leaves for the home screen without touching the grid.
 		StopCoroutine("ReadStoryCoroutine");
 		currentView = id;
+		// The selection belongs to the board shown: commands of another board are dropped from it.
+		selected.RemoveAll(cp => !views[id].commands.Contains(cp));
 		viewTitleText.text = views[currentView].name;
 		viewTitleTextSpecial.text = views[currentView].name;
 		container.Clear();

@@ -150,9 +150,9 @@ public class View_EditElement : View
 				}
 			}
 		}
-		// Saving runs before the new dictionary is assigned.
-		UserConfig.SaveSuggestions();
+		// Saving runs after the new dictionary is assigned, so the new suggestions are stored.
 		currentPictogram.Suggestions = new Dictionary<int, int>(newDictionary);
+		UserConfig.SaveSuggestions();
 		suggestionText.text = currentPictogram.Suggestions.Count + " Sugestie";
 		Enable();
 	}
@@ -263,8 +263,8 @@ public class View_EditElement : View
 		foreach (var p in currentPictogram.Children)
 		{
 			GameObject lvseGO = Instantiate(listVerticalPrefab);
-			// Child rows get the synonym delete callback.
-			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(Data.pictograms[p].GetName(), DeleteSynimCallback, null);
+			// Child rows are read-only, as parent rows are: a child is not a synonym to delete.
+			lvseGO.GetComponent<ListVerticalTextElement>().Initialize(Data.pictograms[p].GetName());
 			list.Add(lvseGO);
 		}
 		ListController.Create("Dzieci", list, null, true, false, null, false, 6f);

@@ -186,9 +186,9 @@ public class View_Login : View
 		}
 		else
 		{
-			// If the request fails, start-up continues offline with the stored id and placeholder
-			// login and name.
-			UserConfig.USER_ID = int.Parse(PlayerPrefs.GetString("USER_ID"));
+			// If the request fails, start-up continues offline with the stored id (0 when none is
+			// stored yet) and placeholder login and name.
+			int.TryParse(PlayerPrefs.GetString("USER_ID"), out UserConfig.USER_ID);
 			UserConfig.USER_LOGIN = "LOGIN";
 			UserConfig.USER_NAME = "NAME";
 			UserConfig.USER_FRIEND_KEY = PlayerPrefs.GetString("USER_FK");

@@ -89,6 +89,7 @@ public class View_NewPictogramType: SubView {
         }
       }else{
         this.Enable();
+        View_LeftMenu.Instance.SetReturnMethod(InvokeAndDisable);
       }
     }, false, false, true, "Wybierz piktogram");
     // Hidden while the picker is open; the callback either re-enables or closes it.

@@ -209,36 +209,36 @@ public class View_Passport : View {
 
   private void PickLikeCallback(object o){
     this.Show();
-    // The bar is always emptied, so the picker result replaces the whole list; a null or empty
-    // result leaves it empty.
-    Extensions.CompleteClear(contentLike, true);
+    // The picker result replaces the whole list, and an empty result leaves it empty; a null
+    // result (the picker cancelled) keeps it.
     if(o != null){
+      Extensions.CompleteClear(contentLike, true);
       List<int> choosenIDs = o as List<int>;
 
       if(choosenIDs != null && choosenIDs.Count > 0){
         foreach(int id in choosenIDs){
           AddToLikeBar(Data.pictograms[id]);
         }
-        ActualizeIntList(actualListLike, contentLike);
-        Config_CYRORIX.MarkChanges();
       }
+      ActualizeIntList(actualListLike, contentLike);
+      Config_CYRORIX.MarkChanges();
     }
     View_LeftMenu.Instance.SetActiveMenu(this);
     SaveContent();
   }
   private void PickNotLikeCallback(object o){
     this.Show();
-    Extensions.CompleteClear(contentNotLike, true);
     if(o != null){
+      Extensions.CompleteClear(contentNotLike, true);
       List<int> choosenIDs = o as List<int>;
 
       if(choosenIDs != null && choosenIDs.Count > 0){
         foreach(int id in choosenIDs){
           AddToNotLikeBar(Data.pictograms[id]);
         }
-        ActualizeIntList(actualListNotLike, contentNotLike);
-        Config_CYRORIX.MarkChanges();
       }
+      ActualizeIntList(actualListNotLike, contentNotLike);
+      Config_CYRORIX.MarkChanges();
     }
     View_LeftMenu.Instance.SetActiveMenu(this);
     SaveContent();

@@ -47,7 +47,8 @@ public class View_TaskManager : View
 
     /// <summary>
     /// Counts today's unfinished, non-empty templates straight from the file, so it works before
-    /// the view is loaded. days is indexed by DayOfWeek with Sunday as 0.
+    /// the view is loaded; a template last reset on another day counts as unfinished, as loading
+    /// resets it. days is indexed by DayOfWeek with Sunday as 0.
     /// </summary>
     public int GetTodaysTasks()
     {
@@ -64,7 +65,7 @@ public class View_TaskManager : View
                 {
                     Task t2 = new Task(item);
 
-                    if (t2.days[(Int32)System.DateTime.Now.DayOfWeek] && t2.pictograms.Count > 0 && !t2.IsDone())
+                    if (t2.days[(Int32)System.DateTime.Now.DayOfWeek] && t2.pictograms.Count > 0 && (t2.currentDay != DateTime.Now.Day || !t2.IsDone()))
                     {
                         t++;
                     }

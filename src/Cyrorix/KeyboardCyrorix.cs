@@ -638,16 +638,25 @@ namespace Cyrorix
                         bt[i].interactable = true;
                     }
                 }
+                // Switch scanning takes the suggestion buttons that have a word, so it is given
+                // the keys again when that set changed.
+                if (change)
+                    UpdateKeys();
             }, 0);
         }
 
         void ClearMatches()
         {
+            bool change = false;
             for (int i = 0; i < bt.Length; i++)
             {
+                change = change || bt[i].interactable;
                 su[i].text = string.Empty;
                 bt[i].interactable = false;
             }
+            // Scanning must not keep suggestion buttons that no longer have a word.
+            if (change)
+                UpdateKeys();
         }
 
         /// <summary>

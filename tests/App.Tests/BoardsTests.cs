@@ -153,6 +153,18 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ASelectionIsOfTheBoardShownSoDeletingKeepsAnotherBoardsCommandAndClip()
+        {
+            string clip = Clip();
+            Open(Board("A", new CommandPictogram(3, "x") { audioPath = clip }), Board("B", new CommandPictogram(4, "y")));
+            string check = Screen + "/container/Scroll/content/PCommand(Clone)/checkPlace";
+            AppFixture.Run("click Canvas/View_LeftMenu/editIcon", "click " + check, "click " + Screen + "/SwitchRight", "click " + check,
+                "click " + Screen + "/deleteButton", "click Canvas/PopUpYesNo(Clone)/Yes");
+            Assert.Equal(new[] { "A:x", "B:" }, Stored());
+            Assert.True(File.Exists(clip));
+        }
+
+        [Fact]
         public void OtherPartsAddBoardsToTheStoredOnes()
         {
             Open(Board("A"));
