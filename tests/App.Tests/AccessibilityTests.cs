@@ -85,6 +85,23 @@ namespace App.Tests
         }
 
         [Fact]
+        public void SwitchModeScansASuggestionOnceTypingOffersIt()
+        {
+            AppFixture.EnterApp();
+            var mode = Settings.GetVariantsObj("virtualMouse");
+            try
+            {
+                mode.current = 2;   // switchCtrl
+                Settings.self.ValueChanged("virtualMouse");
+                AppFixture.Run("click Canvas/View_Menu/keyboardButton", "wait 0.2");
+                Press("k", "o", "t", "e", "k", " ", "k", "o");
+                Assert.Equal("suggestion0", UnityEngine.Object.FindObjectOfType<OutlineObject>().name);
+                AppFixture.Run("click Canvas/modulesParent/KeyboardT(Clone)/Cancel", "wait 0.2");
+            }
+            finally { mode.current = 0; Settings.self.ValueChanged("virtualMouse"); TimeButtonsSelector.Instance.Clear(); }
+        }
+
+        [Fact]
         public void PointerModeMovesThePointerByBleFramesAndActsOnWhatIsUnderIt()
         {
             AppFixture.EnterApp();

@@ -114,6 +114,16 @@ namespace App.Tests
         }
 
         [Fact]
+        public void SelectAllInTheSearchedFlatListSelectsOnlyWhatItShows()
+        {
+            OpenBook();
+            AppFixture.Run("click " + Book + "/allButton", "wait 0.5", "click Canvas/View_LeftMenu/editIcon", "type " + Book + "/searchInput mleko", "wait 0.5",
+                "click " + Book + "/SelectAll");
+            Assert.Equal(Names(View_Book.Instance.container).Length, View_Book.Instance.selectedUnits.Count);
+            AppFixture.Run("click Canvas/View_LeftMenu/editIcon");
+        }
+
+        [Fact]
         public void MovingInTheFlatListOrWithNothingSelectedIsRefused()
         {
             OpenBook();

@@ -108,6 +108,29 @@ namespace App.Tests
         }
 
         [Fact]
+        public void PickedSuggestionsAreSavedAndTheChildrenListOffersNoDelete()
+        {
+            OpenNewPictogram();
+            string name = "pic" + Environment.TickCount % 10000;
+            NameIt("AddMyPictogram", name);
+            AppFixture.Run("click Canvas/View_EditElement/AddSugestions", "wait 0.5",
+                "click Canvas/View_PickElements/container/Scroll/content/PickElement(Clone)[1]", "click Canvas/View_PickElements/Complete", "wait 0.5");
+            Assert.Contains("\"ID\":" + Made(name).id + ",", File.ReadAllText(Path.Combine(AppFixture.DataDir, "CONFIG", "suggestions.cfg")));
+            AppFixture.Run("click Canvas/View_EditElement/Close", "wait 0.5", "click Canvas/View_LeftMenu/editIcon", "wait 0.5",
+                "click Canvas/View_Book/container/Scroll/content/BookElement(Clone)[1]/checkPlace", "click Canvas/View_Book/editButton", "wait 0.5");
+            Assert.DoesNotContain("deleteButton", AppFixture.Run("click Canvas/View_EditElement/ShowChildrens", "wait 0.5", "tree Canvas/ListController(Clone)"));
+        }
+
+        [Fact]
+        public void ACancelledDuplicatePickLeavesTheBackButtonClosingTheChoices()
+        {
+            OpenNewPictogram();
+            AppFixture.Run("click Canvas/View_NewPictogramType/Duplicate", "wait 0.5", "click Canvas/View_PickElements/Decline", "wait 0.5", "key Escape", "wait 0.5");
+            Assert.False(View_NewPictogramType.Instance.gameObject.activeSelf);
+            Assert.True(View_Book.Instance.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void ACancelledPickRemovesThePlaceholderPictogram()
         {
             OpenNewPictogram();

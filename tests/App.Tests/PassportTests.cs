@@ -68,6 +68,22 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ACancelledPickKeepsTheBarAndAnEmptiedPickLeavesNothingToRead()
+        {
+            AppFixture.EnterApp("Ola", 1203);
+            File.Delete(UserConfig.passportPath);
+            Open();
+            string first = Pictograms()[0].GetName();
+            AppFixture.Run("call " + Screen + " AddLikeElement", "click Canvas/View_PickElements/container/Scroll/content/PickElement(Clone)",
+                "click Canvas/View_PickElements/Complete", "call " + Screen + " AddLikeElement", "click Canvas/View_PickElements/Decline");
+            Assert.Contains(first, AppFixture.Run("tree " + Screen + "/containerLike"));
+            AppFixture.Run("call " + Screen + " AddLikeElement");
+            Start.CommandConsole.Click(View_PickElements.Instance.choosenContainer.GetChild(0).gameObject);
+            AppFixture.Run("click Canvas/View_PickElements/Complete");
+            Assert.Contains("Brak tekstu do przeczytania.", AppFixture.Run("call " + Screen + " ReadTopBar", "tree Canvas"));
+        }
+
+        [Fact]
         public void ANewNameIsCutTo40CharactersKeptAndInTheFullVersionSentToTheServer()
         {
             var user = CloudServerFixture.Enter("Ola");

@@ -53,6 +53,15 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ATemplateDoneOnAnotherDayCountsAsUnfinishedInTheMenu()
+        {
+            var stale = Task("Mycie", "07:00", "08:00", new[] { Today }, (1, true));
+            stale.currentDay = DateTime.Now.Day == 1 ? 2 : 1;
+            Store(new[] { stale });
+            Assert.Contains("taskCount \"1\"", AppFixture.Run("tree Canvas/View_Menu"));
+        }
+
+        [Fact]
         public void TodayShowsTheTimeBarsAndTappingTheLastStepOfAOneOffTaskRemovesIt()
         {
             Store(new[] { Task("Zły", "10:00", "09:00", new[] { Today }, (3, false)), Task("Gotowe", "06:00", "07:00", new[] { Today }, (4, true)) },
