@@ -108,7 +108,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void PickedSuggestionsAreSavedAndTheChildrenListOffersNoDelete()
+        public void PickedSuggestionsAreSaved()
         {
             OpenNewPictogram();
             string name = "pic" + Environment.TickCount % 10000;
@@ -116,9 +116,16 @@ namespace App.Tests
             AppFixture.Run("click Canvas/View_EditElement/AddSugestions", "wait 0.5",
                 "click Canvas/View_PickElements/container/Scroll/content/PickElement(Clone)[1]", "click Canvas/View_PickElements/Complete", "wait 0.5");
             Assert.Contains("\"ID\":" + Made(name).id + ",", File.ReadAllText(Path.Combine(AppFixture.DataDir, "CONFIG", "suggestions.cfg")));
-            AppFixture.Run("click Canvas/View_EditElement/Close", "wait 0.5", "click Canvas/View_LeftMenu/editIcon", "wait 0.5",
-                "click Canvas/View_Book/container/Scroll/content/BookElement(Clone)[1]/checkPlace", "click Canvas/View_Book/editButton", "wait 0.5");
-            Assert.DoesNotContain("deleteButton", AppFixture.Run("click Canvas/View_EditElement/ShowChildrens", "wait 0.5", "tree Canvas/ListController(Clone)"));
+        }
+
+        [Fact]
+        public void TheChildrenListOffersNoDelete()
+        {
+            string children = AppFixture.Run("click Canvas/View_Menu/ShowBook", "wait 1", "click Canvas/View_LeftMenu/editIcon", "wait 0.5",
+                "click Canvas/View_Book/container/Scroll/content/BookElement(Clone)[3]/checkPlace", "click Canvas/View_Book/editButton", "wait 0.5",
+                "click Canvas/View_EditElement/ShowChildrens", "wait 0.5", "tree Canvas/ListController(Clone)");   // "jeść"
+            Assert.Contains("\"jabłko\"", children);
+            Assert.DoesNotContain("deleteButton", children);
         }
 
         [Fact]
