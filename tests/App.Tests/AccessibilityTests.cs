@@ -63,8 +63,9 @@ namespace App.Tests
             finally { choice.current = 1; Settings.self.ValueChanged("cyrorixKeyboard"); }
         }
     
-        [Fact]
-        public void SwitchModeScansTheKeyboardKeysInTurnAndTheSwitchTypesTheOutlinedOne()
+        /// <summary>Opens the keyboard in switch mode (setting virtualMouse: switchCtrl), runs the checks, then closes it and
+        /// turns the mode off.</summary>
+        static void WithSwitchKeyboard(Action checks)
         {
             AppFixture.EnterApp();
             var mode = Settings.GetVariantsObj("virtualMouse");
@@ -73,32 +74,34 @@ namespace App.Tests
                 mode.current = 2;   // switchCtrl
                 Settings.self.ValueChanged("virtualMouse");
                 AppFixture.Run("click Canvas/View_Menu/keyboardButton", "wait 0.2");
-                Func<string> outlined = () => UnityEngine.Object.FindObjectOfType<OutlineObject>().GetComponent<Key>().textfield.text;
-                Assert.Equal("q", outlined());
-                AppFixture.Run("wait 1");
-                Assert.Equal("w", outlined());
-                AppFixture.Run("key KeypadEnter", "wait 0.2");
-                Assert.Contains("[input \"w\"]", AppFixture.Run("tree Canvas/modulesParent/KeyboardT(Clone)"));
+                checks();
                 AppFixture.Run("click Canvas/modulesParent/KeyboardT(Clone)/Cancel", "wait 0.2");
             }
             finally { mode.current = 0; Settings.self.ValueChanged("virtualMouse"); TimeButtonsSelector.Instance.Clear(); }
         }
 
         [Fact]
+        public void SwitchModeScansTheKeyboardKeysInTurnAndTheSwitchTypesTheOutlinedOne()
+        {
+            WithSwitchKeyboard(() =>
+            {
+                Func<string> outlined = () => UnityEngine.Object.FindObjectOfType<OutlineObject>().GetComponent<Key>().textfield.text;
+                Assert.Equal("q", outlined());
+                AppFixture.Run("wait 1");
+                Assert.Equal("w", outlined());
+                AppFixture.Run("key KeypadEnter", "wait 0.2");
+                Assert.Contains("[input \"w\"]", AppFixture.Run("tree Canvas/modulesParent/KeyboardT(Clone)"));
+            });
+        }
+
+        [Fact]
         public void SwitchModeScansASuggestionOnceTypingOffersIt()
         {
-            AppFixture.EnterApp();
-            var mode = Settings.GetVariantsObj("virtualMouse");
-            try
+            WithSwitchKeyboard(() =>
             {
-                mode.current = 2;   // switchCtrl
-                Settings.self.ValueChanged("virtualMouse");
-                AppFixture.Run("click Canvas/View_Menu/keyboardButton", "wait 0.2");
                 Press("k", "o", "t", "e", "k", " ", "k", "o");
                 Assert.Equal("suggestion0", UnityEngine.Object.FindObjectOfType<OutlineObject>().name);
-                AppFixture.Run("click Canvas/modulesParent/KeyboardT(Clone)/Cancel", "wait 0.2");
-            }
-            finally { mode.current = 0; Settings.self.ValueChanged("virtualMouse"); TimeButtonsSelector.Instance.Clear(); }
+            });
         }
 
         [Fact]
