@@ -171,6 +171,8 @@ namespace PELVIREX
             enabled = true;
             gear.gameObject.SetActive(true);
             openBtn.interactable = false;
+            // One run at a time: the runs would share the collectors, renderers and page count.
+            generateBtn.interactable = false;
             filePathInputField.gameObject.SetActive(false);
             //print sample
             Color backColor = cells[0].GetComponent<Image>().color;
@@ -288,6 +290,7 @@ namespace PELVIREX
                 // Clear runs even if PDF creation failed, releasing renderers and textures either
                 // way.
                 Clear();
+                generateBtn.interactable = true;
             }
         }
         public void Close()

@@ -47,8 +47,8 @@ namespace PELVIREX
         }
 
         /// <summary>
-        /// Stores plain text; a Password is stored encrypted. Settings and InputFieldSet also hand
-        /// back a stored value (already encrypted, e.g. on Cancel); that is kept as it is.
+        /// Stores plain text; a Password is stored encrypted. Settings also hands back a stored
+        /// value (already encrypted); that is kept as it is.
         /// </summary>
         public void SetValue(string text)
         {

@@ -28,9 +28,9 @@ namespace PELVIREX
 
             var ltu = nameText.gameObject.AddComponent<LanguageTextUnit>();
             ltu.parameters.Add(new LanguageTextUnitParam(inputFieldObj.name));
-            // The entry value comes from value while the field shows GetValue(), so the two can
-            // differ.
-            this.entryValue = inputFieldObj.value;
+            // The entry value is the text the field shows (GetValue(), a Password decrypted), so
+            // Accept and Cancel compare and restore what the user saw.
+            this.entryValue = inputFieldObj.GetValue();
             ltu = placeholderText.gameObject.AddComponent<LanguageTextUnit>();
             ltu.parameters.Add(new LanguageTextUnitParam(inputFieldObj.placeholder));
 
