@@ -40,7 +40,7 @@ namespace PELVIREX {
 		float						hw;
 		float						hh;
 		Vector2						delta;
-		Vector2						p0;
+		Vector2						dragStart;
 		Vector2						point;
 
 		bool						initialized = false;
@@ -124,73 +124,64 @@ namespace PELVIREX {
 		IEnumerator CutActionAccepted() {
 			// Waits until the current frame is drawn before copying the UI for rendering.
 			yield return new WaitForEndOfFrame(); //If we don't wait any action then we'll recieve a ghost in texture
-			GameObject renderer = Instantiate(rendererPrefab) as GameObject;
-			RenderCanvas s = renderer.GetComponent<RenderCanvas>();
+			GameObject renderer = Instantiate(rendererPrefab);
+			RenderCanvas renderCanvas = renderer.GetComponent<RenderCanvas>();
 
-			RectTransform frameCopyRT = s.CopyRectTransformNoChildren(frame.GetComponent<RectTransform>());
-			RectTransform sheetCopyRT = s.CopyRectTransform(sheet.parent.GetComponent<RectTransform>(), frameCopyRT, sheet.parent.position - frame.transform.position);
+			RectTransform frameCopyRT = renderCanvas.CopyRectTransformNoChildren(frame.GetComponent<RectTransform>());
+			RectTransform sheetCopyRT = renderCanvas.CopyRectTransform(sheet.parent.GetComponent<RectTransform>(), frameCopyRT, sheet.parent.position - frame.transform.position);
 
-			s.RectTransformChildrenOptions(sheetCopyRT, new RenderCanvasOption("E", whiteBackground ? RenderCanvasOption.Option.enable : RenderCanvasOption.Option.disable), new RenderCanvasOption("D", RenderCanvasOption.Option.destroyGameObject));
+			renderCanvas.RectTransformChildrenOptions(sheetCopyRT, new RenderCanvasOption("E", whiteBackground ? RenderCanvasOption.Option.enable : RenderCanvasOption.Option.disable), new RenderCanvasOption("D", RenderCanvasOption.Option.destroyGameObject));
 			frameCopyRT.transform.SetParent(renderer.transform);
 			frameCopyRT.transform.localPosition = Vector3.zero;
 
 			// Renders the copy at height 1000, scaling width to match, and passes the texture to
 			// Callback.
-			s.Render(RenderCanvas.Dimension.Height, 1000, Callback, frameCopyRT);
+			renderCanvas.Render(RenderCanvas.Dimension.Height, 1000, Callback, frameCopyRT);
 			gameObject.SetActive(false);
 		}
 
 
 		public void MoveRightTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(r);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(r));
 		}
 
 		public void MoveLeftTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(l);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(l));
 		}
 
 		public void MoveUpTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(u);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(u));
 		}
 
 		public void MoveBottomTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(b);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(b));
 		}
 
 		public void MoveLeftBottomTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(lb);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(lb));
 		}
 
 		public void MoveRightBottomTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(rb);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(rb));
 		}
 
 		public void MoveLeftUpTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(lu);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(lu));
 		}
 
 		public void MoveRightUpTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(ru);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(ru));
 		}
 		
 		public void MoveAllTriggerStart() {
-			Vector2 p0 = UICalc.UItoScreenPosition(c);
-			CalcDelta(p0);
+			CalcDelta(UICalc.UItoScreenPosition(c));
 		}
 
-		void CalcDelta(Vector2 p0) {
-			Vector2 p1 = VirtualMouse.Position;
+		void CalcDelta(Vector2 handle) {
+			Vector2 pointer = VirtualMouse.Position;
 			// Offset from the pointer to the grabbed handle, so the edge does not jump to the
 			// pointer when a drag starts.
-			delta = new Vector2(p0.x-p1.x, p0.y-p1.y);
+			delta = new Vector2(handle.x-pointer.x, handle.y-pointer.y);
 			used = true;
 		}
 
@@ -198,47 +189,47 @@ namespace PELVIREX {
 			if ( initialized ) {
 				used = true;
 				gameObject.SetActive(true);
-				Vector2 p0;
+				Vector2 local;
 				Vector2 p = VirtualMouse.Position;
-				RectTransformUtility.ScreenPointToLocalPointInRectangle(frameContainer, p, null, out p0);	
+				RectTransformUtility.ScreenPointToLocalPointInRectangle(frameContainer, p, null, out local);	
 				// Local point is centred on the container; adding half the size and dividing gives
 				// a 0-1 fraction, for example x = -150 in a 600-wide container gives 0.25.
-				this.p0 = new Vector2((hw+p0.x)/frameContainer.rect.width, (hh+p0.y)/frameContainer.rect.height);
+				dragStart = new Vector2((hw+local.x)/frameContainer.rect.width, (hh+local.y)/frameContainer.rect.height);
 				PointerDrag();
 			}
 		}
 
 		public void PointerDrag() {
-			Vector2 v;
+			Vector2 local;
 			Vector2 p = VirtualMouse.Position;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(frameContainer, p, null, out v);				
-			Vector2 p0 = new Vector2((hw+v.x)/frameContainer.rect.width, (hh+v.y)/frameContainer.rect.height);
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(frameContainer, p, null, out local);				
+			Vector2 current = new Vector2((hw+local.x)/frameContainer.rect.width, (hh+local.y)/frameContainer.rect.height);
 			// The drag start and current point can be on either side; the lower one becomes min,
 			// and the size never falls below minValues.
-			if ( this.p0.x > p0.x )  {
-				xMax = this.p0.x;
-				xMin = p0.x;
+			if ( dragStart.x > current.x )  {
+				xMax = dragStart.x;
+				xMin = current.x;
 				if ( xMax - xMin < minValues.x ) {
 					xMin = xMax - minValues.x;
 				}
 			}
 			else {
-				xMax = p0.x;
-				xMin = this.p0.x;
+				xMax = current.x;
+				xMin = dragStart.x;
 				if ( xMax - xMin < minValues.x ) {
 					xMax = xMin + minValues.x;
 				}
 			}
-			if ( this.p0.y > p0.y ) {
-				yMax = this.p0.y;
-				yMin = p0.y;	
+			if ( dragStart.y > current.y ) {
+				yMax = dragStart.y;
+				yMin = current.y;	
 				if ( yMax - yMin < minValues.y ) {
 					yMin = yMax - minValues.y;
 				}
 			}
 			else {
-				yMax = p0.y;
-				yMin = this.p0.y;
+				yMax = current.y;
+				yMin = dragStart.y;
 				if ( yMax - yMin < minValues.y ) {
 					yMax = yMin + minValues.y;
 				}
