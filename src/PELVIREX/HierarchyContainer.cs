@@ -330,7 +330,7 @@ namespace PELVIREX
         {
             // The sibling index must match the index in rowsList, because VerticalLayoutGroup
             // positions children by sibling order.
-            GameObject go = Instantiate(rowPrefab) as GameObject;
+            GameObject go = Instantiate(rowPrefab);
             go.transform.SetParent(content);
             go.transform.SetSiblingIndex(rowPos);
             rowsList.Insert(rowPos, go);
@@ -368,8 +368,7 @@ namespace PELVIREX
         /// </summary>
         public void ReinitRow(object obj, int rowPos, int rowLvl, int oldPos)
         {
-            GameObject go;
-            go = rowsList[oldPos];
+            GameObject go = rowsList[oldPos];
             rowsList.RemoveAt(oldPos);
             rowsList.Insert(rowPos, go);
             go.transform.SetSiblingIndex(rowPos);
@@ -384,7 +383,7 @@ namespace PELVIREX
         {
             // Children are inserted right after the opened node, one level deeper. The filter, if
             // set, applies only to this directly opened level.
-            int id = FindMyInitPos(GetInitObjectID(row.Element.initObject));
+            int index = FindMyInitPos(GetInitObjectID(row.Element.initObject));
             List<object> childrenList;
             if (jsonMode)
             {
@@ -408,7 +407,7 @@ namespace PELVIREX
                     childrenList = (row.Element.initObject as IInitData).GetChildrenInits(true);
                 }
             }
-            int pos = id + 1;
+            int pos = index + 1;
             InsertRows(pos, childrenList, row.Level + 1);
             Refresh();
         }
@@ -416,17 +415,17 @@ namespace PELVIREX
         /// <summary>
         /// Adds new rows. Checks what row should be opened
         /// </summary>
-        private void InsertRows (int id, List<object> initList, int rowLevel)
+        private void InsertRows (int index, List<object> initList, int rowLevel)
         {
-            levels.InsertRange(id, GenerateIntList(rowLevel, initList.Count));
-            currentInitList.InsertRange(id, initList);
+            levels.InsertRange(index, GenerateIntList(rowLevel, initList.Count));
+            currentInitList.InsertRange(index, initList);
             // Goes backwards so that inserting a previously opened child's subtree does not shift
-            // the positions still to be processed, keeping id + i + 1 correct.
+            // the positions still to be processed, keeping index + i + 1 correct.
             for (int i = (initList.Count - 1); i >= 0; i--)
             {
                 if (openedDictionary.Contains(GetInitObjectID(initList[i])))
                 {
-                    InsertRows(id + i + 1, GetInitObjectChildren(initList[i]), rowLevel + 1);
+                    InsertRows(index + i + 1, GetInitObjectChildren(initList[i]), rowLevel + 1);
                 }
             }
         }
@@ -436,11 +435,11 @@ namespace PELVIREX
         /// </summary>
         public void RemoveRows(HierarchyContainerRow row)
         {
-            int id = FindMyInitPos(GetInitObjectID(row.Element.initObject));
+            int index = FindMyInitPos(GetInitObjectID(row.Element.initObject));
             // Removes the direct children, then keeps removing every following entry whose level
             // is deeper than the row's, which covers nested open subtrees.
             int destroyCount = row.Children.Count;
-            for (int i = (id + 1 + destroyCount); i < currentInitList.Count; i++)
+            for (int i = (index + 1 + destroyCount); i < currentInitList.Count; i++)
             {
                 if (row.Level < levels[i])
                 {
@@ -451,8 +450,8 @@ namespace PELVIREX
                     break;
                 }
             }
-            levels.RemoveRange(id + 1, destroyCount);
-            currentInitList.RemoveRange(id + 1, destroyCount);
+            levels.RemoveRange(index + 1, destroyCount);
+            currentInitList.RemoveRange(index + 1, destroyCount);
             Refresh();
         }
 
@@ -576,14 +575,14 @@ namespace PELVIREX
         /// </summary>
         private List<int> GenerateIntList (int value, int length)
         {
-            List<int> leList = new List<int>();
+            List<int> list = new List<int>();
             // Sets the capacity up front so AddRange does not have to grow the list.
-            if (length > leList.Capacity)
+            if (length > list.Capacity)
             {
-                leList.Capacity = length;
+                list.Capacity = length;
             }
-            leList.AddRange(Enumerable.Repeat<int>(value, length));
-            return leList;
+            list.AddRange(Enumerable.Repeat<int>(value, length));
+            return list;
         }
 
         /// <summary>

@@ -200,8 +200,7 @@ namespace PELVIREX
                 {
                     clear.Clear();
                 }
-                var go = element.gameObject;
-                Destroy(go);
+                Destroy(element.gameObject);
             } 
             if (panel != null)
             {
