@@ -429,7 +429,7 @@ namespace PELVIREX
             for (i = 0; i < initList.Count; i++)
                 if (((IInitData)initList[i]).GetID() == ID) { x = i + 1; break; }
             int backBtnPlusOne = (backBtnAsElement.activeSelf) ? 1 : 0;
-            int page = Mathf.Max(1, Mathf.CeilToInt(((float)x) / ((float)(perPage - backBtnPlusOne))));
+            int page = Mathf.Max(1, Mathf.CeilToInt((float)x / (perPage - backBtnPlusOne)));
             return page;
         }
         private float FindPartWithElement(int ID)
@@ -439,8 +439,8 @@ namespace PELVIREX
             for (i = 0; i < initList.Count; i++)
                 if (((IInitData)initList[i]).GetID() == ID) { x = i + 1; break; }
             float c = horizontal ? rows : cols;
-            float lastLine = (Mathf.Ceil(((float)initList.Count) / c)) - 1;
-            float part = lastLine > 0 ? (Mathf.Ceil(((float)x) / c) - 1) / lastLine : 0;
+            float lastLine = (Mathf.Ceil(initList.Count / c)) - 1;
+            float part = lastLine > 0 ? (Mathf.Ceil(x / c) - 1) / lastLine : 0;
             return part;
         }
         public void SetBackwards(List<BackParams> backwards)
@@ -562,8 +562,8 @@ namespace PELVIREX
             if (!scrollStyle)
             {
                 if (IsBackBtnActive())
-                    toPage = Mathf.CeilToInt(((float)initList.Count) / ((float)(perPage - 1)));
-                else toPage = Mathf.CeilToInt(((float)initList.Count) / ((float)perPage));
+                    toPage = Mathf.CeilToInt((float)initList.Count / (perPage - 1));
+                else toPage = Mathf.CeilToInt((float)initList.Count / perPage);
             }
             currentPage = toPage;
             if (!RefreshParameters()) SetPage(toPage, true, true);
@@ -602,8 +602,8 @@ namespace PELVIREX
             }
             else backBtnAsElement.SetActive(backBtnShow);
 
-            if (backBtnShow) pagesQuantity = Mathf.CeilToInt(((float)initList.Count) / ((float)(perPage - 1)));
-            else pagesQuantity = Mathf.CeilToInt(((float)initList.Count) / ((float)perPage));
+            if (backBtnShow) pagesQuantity = Mathf.CeilToInt((float)initList.Count / (perPage - 1));
+            else pagesQuantity = Mathf.CeilToInt((float)initList.Count / perPage);
             if (CheckIfScrollStyle(paginationStyle)) { ButtonsPanelSet(false); return false; }
             if (pagesQuantity <= 1)
             {
@@ -632,8 +632,7 @@ namespace PELVIREX
                         gp.transform.SetParent(numbersParent, false);
                         gp.transform.SetSiblingIndex(i);
 
-                        Button so = gp.GetComponent<Button>();
-                        buttons.Add(so);
+                        buttons.Add(gp.GetComponent<Button>());
                     }
                 }
                 return true;
