@@ -91,11 +91,11 @@ namespace PELVIREX
         public void ChangeSortingOrder()
         {
             List<object> data = new List<object>();
-            foreach(var ip in container.SortingFunctions)
+            foreach(var sorting in container.SortingFunctions)
             {
                 GameObject go = Instantiate(StaticElements.Instance.listVerticalPrefab);
-                go.GetComponent<ListVerticalTextElement>().Initialize(ip.Key.LangGet(), null, ChangeSortingOrderDone, ip.Key);
-                if (ip.Key == currentSortingKey)
+                go.GetComponent<ListVerticalTextElement>().Initialize(sorting.Key.LangGet(), null, ChangeSortingOrderDone, sorting.Key);
+                if (sorting.Key == currentSortingKey)
                     go.GetComponent<Image>().color= ColorsController.Instance.picotgramColor;
 
                 data.Add(go);
@@ -156,11 +156,11 @@ namespace PELVIREX
         }
         private void PrepareColsForRows()
         {
-            Vector2int v = container.GetColsForRowsMinMax((int)rowsSlider.value);
+            Vector2int range = container.GetColsForRowsMinMax((int)rowsSlider.value);
             // Both ends are clamped to 2..maxCols; if the container's range lies fully outside,
             // min and max collapse to one value and the slider is locked below.
-            colsSlider.minValue = Mathf.Clamp(v.x, 2, container.maxCols);
-            colsSlider.maxValue = Mathf.Clamp(v.y, 2, container.maxCols);
+            colsSlider.minValue = Mathf.Clamp(range.x, 2, container.maxCols);
+            colsSlider.maxValue = Mathf.Clamp(range.y, 2, container.maxCols);
             colsSlider.value = Mathf.Clamp(colsSlider.value, colsSlider.minValue, colsSlider.maxValue);
 
             // With a single possible value the handle and fill are hidden as well as disabling
@@ -225,19 +225,19 @@ namespace PELVIREX
 
         /// <summary>
         /// Static variant for saving a grid's parameters without opening the dialog; builds the
-        /// same path as Open. The variable named dir is the file path and innerDir its folder.
+        /// same path as Open.
         /// </summary>
         public static void Save(string gridName, Dictionary<string,string> parameters)
         {
             if (parameters.Count > 0)
             {
-                string dir = Path.Combine(Path.Combine(Application.persistentDataPath, "GridsConfig"), gridName);
-                string innerDir = Path.GetDirectoryName(dir);
-                if (!Directory.Exists(innerDir))
+                string path = Path.Combine(Path.Combine(Application.persistentDataPath, "GridsConfig"), gridName);
+                string dir = Path.GetDirectoryName(path);
+                if (!Directory.Exists(dir))
                 {
-                    Directory.CreateDirectory(innerDir);
+                    Directory.CreateDirectory(dir);
                 }
-                IO.SaveToFile(dir, new JSONObject(parameters).ToString());
+                IO.SaveToFile(path, new JSONObject(parameters).ToString());
             }
         }
     }
