@@ -161,7 +161,7 @@ namespace PELVIREX
             perpage = rows * cols;
             // Rounds up so a partial last page is kept; for example 23 items at 5x4=20 per page
             // gives 2 pages.
-            pagesNumber = Mathf.CeilToInt((float)initList.Count / (float)perpage);
+            pagesNumber = Mathf.CeilToInt((float)initList.Count / perpage);
             pagesTxt.text = pagesNumber.ToString();
 
         }
@@ -185,7 +185,7 @@ namespace PELVIREX
 
             // Render target height is fixed at pixels; width follows the screen aspect. The page
             // is fitted inside and centred, and rect is what each collector renders.
-            float width = (float)Screen.width / (float)Screen.height * pixels;
+            float width = (float)Screen.width / Screen.height * pixels;
             Vector2 size = UICalc.MatchAspectUpTo(samplePage.rect.width, samplePage.rect.height, width, pixels);
             rect = new Rect((width - size.x) / 2, (pixels - size.y) / 2, size.x, size.y);
 
@@ -198,11 +198,11 @@ namespace PELVIREX
             int diff = (int)Mathf.Abs(res[0] - min);
             for(int i=1;i<res.Length;i++)
             {
-                int po = (int)Mathf.Abs(res[i] - min);
-                if (po < diff)
+                int currentDiff = (int)Mathf.Abs(res[i] - min);
+                if (currentDiff < diff)
                 {
                     select = i;
-                    diff = po;
+                    diff = currentDiff;
                 }
             }
             ImageUtility.ImageSize imRes = (ImageUtility.ImageSize)select;
