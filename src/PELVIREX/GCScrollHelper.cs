@@ -34,7 +34,7 @@ namespace PELVIREX {
         public GameObject arrowLeft;
         public GameObject arrowRight;
 
-        private float value;
+        private float speed;
 
         private Transform firstParent;
 
@@ -109,13 +109,13 @@ namespace PELVIREX {
         /// The active state doubles as the "already showing" flag: when inactive, the first call
         /// places the indicator; once active, each call adds a frame's time to boundTimer.
         /// </summary>
-        private void Run(float v) {
+        private void Run(float speed) {
             if(!gameObject.activeSelf && (verticalsScrolls.Count > 0 || horizontalScrolls.Count > 0)) {
                     bestScroll = this.GetNearestScroll();
                     if(bestScroll != null) {
                         this.firstParent = transform.parent;
 
-                        this.value = v;
+                        this.speed = speed;
                         // The indicator is parented to the scroll only to be centred on it, then
                         // returned to its original parent, keeping its world position.
                         transform.SetParent(bestScroll.transform, false);
@@ -127,10 +127,10 @@ namespace PELVIREX {
                         rectTransform.localPosition = Vector3.zero;
 
                         gameObject.SetActive(true);
-                        this.arrowUp.SetActive(v > 0 && horizontal == false);
-                        this.arrowDown.SetActive(v < 0 && horizontal == false);
-                        this.arrowRight.SetActive(v > 0 && horizontal == true);
-                        this.arrowLeft.SetActive(v < 0 && horizontal == true);
+                        this.arrowUp.SetActive(speed > 0 && horizontal == false);
+                        this.arrowDown.SetActive(speed < 0 && horizontal == false);
+                        this.arrowRight.SetActive(speed > 0 && horizontal == true);
+                        this.arrowLeft.SetActive(speed < 0 && horizontal == true);
 
                         transform.SetParent(firstParent);
                     }
@@ -142,11 +142,11 @@ namespace PELVIREX {
             // this frame, the pointer has left the bound, and with b set the indicator stops.
             if(boundTimer > lastTimer && bestScroll != null) {
                 // With SelectTime 2 and 1 s of dwell, the fill is 0.5; from then on, it scrolls by
-                // value (UI units a second) on every frame the timer keeps advancing.
+                // speed (UI units a second) on every frame the timer keeps advancing.
                 float percentage = boundTimer / VirtualMouse.SelectTime;
                 if(percentage >= 1) {
-                    if(horizontal) bestScroll.ScrollHorizontally(value);
-                    else bestScroll.ScrollVertically(value);
+                    if(horizontal) bestScroll.ScrollHorizontally(speed);
+                    else bestScroll.ScrollVertically(speed);
                     fillImage.fillAmount = 1;
                 } else fillImage.fillAmount = percentage;
                 lastTimer = boundTimer;
@@ -171,7 +171,7 @@ namespace PELVIREX {
 
             int i = 0;
             ScrollRect scroll = null;
-            float x = 0;
+            float nearestDistance = 0;
             int level = 0;
             List<Level> values = scrollRects.Values.ToList();
             for(int j = 0; j < scrollRects.Count; j++) {
@@ -180,7 +180,7 @@ namespace PELVIREX {
                 if(values[j].scroll.gameObject.activeInHierarchy) {
                     scroll = values[j].scroll;
                     level = values[j].level;
-                    x = Vector3.Distance(VirtualMouse.VirtualPosition, scroll.transform.position);
+                    nearestDistance = Vector3.Distance(VirtualMouse.VirtualPosition, scroll.transform.position);
                     i = j + 1;
                     break;
                 }
@@ -188,13 +188,13 @@ namespace PELVIREX {
 
             for(int j = i; j < scrollRects.Count; j++) {
                 if(values[j].scroll.gameObject.activeInHierarchy) {
-                    float dis = Vector3.Distance(VirtualMouse.VirtualPosition, values[j].scroll.transform.position);
+                    float distance = Vector3.Distance(VirtualMouse.VirtualPosition, values[j].scroll.transform.position);
                     // Level takes priority; distance only breaks ties between scrolls of equal
                     // level.
-                    if(values[j].level > level || (values[j].level == level && dis < x)) {
+                    if(values[j].level > level || (values[j].level == level && distance < nearestDistance)) {
                         scroll = values[j].scroll;
                         level = values[j].level;
-                        x = dis;
+                        nearestDistance = distance;
                     }
                 }
             }
