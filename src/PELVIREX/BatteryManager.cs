@@ -13,13 +13,13 @@ namespace PELVIREX
         public float interval = 1;
         public string format = "{0} %";
         bool alertDisplayed;
-        float div;
+        float percentPerSprite;
         bool started;
 
         IEnumerator Start()
         {
             yield return null;
-            div = 100f / (sprites.Length - 1);
+            percentPerSprite = 100f / (sprites.Length - 1);
             StartCoroutine(CheckLevel());
 
             started = true;
@@ -50,8 +50,8 @@ namespace PELVIREX
         {
             float lvl = GetBatteryLevel();
 
-            int spr = Mathf.RoundToInt(lvl / div);
-            batteryImg.sprite = sprites[spr];
+            int spriteIndex = Mathf.RoundToInt(lvl / percentPerSprite);
+            batteryImg.sprite = sprites[spriteIndex];
 
             if (lvl <= 10)
             {
@@ -81,17 +81,17 @@ namespace PELVIREX
             {
                 try
                 {
-                    using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                    using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                     {
-                        if (jc != null)
+                        if (unityPlayer != null)
                         {
-                            using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+                            using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
                             {
-                                if (jo != null)
+                                if (activity != null)
                                 {
                                     using (AndroidJavaObject ifilter = new AndroidJavaObject("android.content.IntentFilter", new object[1] { "android.intent.action.BATTERY_CHANGED" }))
                                     {
-                                        using (AndroidJavaObject battery = jo.Call<AndroidJavaObject>("registerReceiver", new object[2] { null, ifilter }))
+                                        using (AndroidJavaObject battery = activity.Call<AndroidJavaObject>("registerReceiver", new object[2] { null, ifilter }))
                                         {
                                             int level = battery.Call<int>("getIntExtra", new object[2] { "level", -1 });
                                             int scale = battery.Call<int>("getIntExtra", new object[2] { "scale", -1 });
@@ -99,7 +99,7 @@ namespace PELVIREX
                                             if (level == -1 || scale == -1)
                                                 return 50f;
 
-                                            return ((float)level / (float)scale) * 100f;
+                                            return ((float)level / scale) * 100f;
                                         }
                                     }
                                 }
