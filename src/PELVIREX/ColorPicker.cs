@@ -207,7 +207,6 @@ namespace PELVIREX {
 	}
 
 	IEnumerator ITakeColor() {
-		Vector3 memLastPos = point.position;
 		yield return new WaitForEndOfFrame();
 		TakeColor();
 	}
@@ -226,7 +225,7 @@ namespace PELVIREX {
 			// The anchored position is measured down from the plane's top edge and is negative, so
 			// adding the texture height gives the row from the bottom; for example y =
 			// -planeSize.y/4 on a 256-high texture gives row 192.
-			Color c = colorsPlane.GetPixel((int)(point.anchoredPosition.x/planeSize.x*colorsPlane.width*1f / myCanvasScale.x), colorsPlane.height+(int)(point.anchoredPosition.y/planeSize.y*colorsPlane.height*1f / myCanvasScale.y)); 
+			Color c = colorsPlane.GetPixel((int)(point.anchoredPosition.x/planeSize.x*colorsPlane.width / myCanvasScale.x), colorsPlane.height+(int)(point.anchoredPosition.y/planeSize.y*colorsPlane.height / myCanvasScale.y)); 
 			// Only opaque pixels count, so transparent parts of the plane image are ignored.
 			if ( c.a == 1 ) {
 				// Grey pixels have no hue and are skipped; the pointer stays where it is.
