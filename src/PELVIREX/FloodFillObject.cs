@@ -10,7 +10,7 @@ namespace PELVIREX {
 		public Queue 		dirX;
 		public Queue 		dirY;
 		public Color32[]	colors32;
-		public bool[]		bools;
+		public bool[]		visited;
 		public int 			width;
 		public int			height;
 
@@ -20,7 +20,7 @@ namespace PELVIREX {
 			dirX = new Queue();
 			dirY = new Queue();
 			colors32 = tex.GetPixels32();
-			bools = new bool[colors32.Length];
+			visited = new bool[colors32.Length];
 		}
 		public Color32 GetFFC(int x, int y) {
 			return colors32[width*y+x];
@@ -32,7 +32,7 @@ namespace PELVIREX {
 		/// </summary>
 		public bool FillFFC(int x, int y, Color32 newColor, Color32 oldColor) {
 			int i = width*y+x;
-			if ( bools[i] ) {
+			if ( visited[i] ) {
 				return false;
 			}
 			if ( colors32[i].r == oldColor.r &&
@@ -40,7 +40,7 @@ namespace PELVIREX {
 				 colors32[i].b == oldColor.b
 				) {
 					colors32[i] = newColor;					
-					bools[i] = true;
+					visited[i] = true;
 					return true;
 			}
 			return false;
@@ -49,7 +49,7 @@ namespace PELVIREX {
 		public void SetFFC(int x, int y, Color32 color) {
 			int i = width*y+x;
 			colors32[i] = color;
-			bools[i] = true;
+			visited[i] = true;
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace PELVIREX {
 		/// again.
 		/// </summary>
 		public void Clear() {
-			bools = null;
+			visited = null;
 			colors32 = null;
 			dirX.Clear();
 			dirY.Clear();
