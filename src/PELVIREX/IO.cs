@@ -155,7 +155,7 @@ namespace PELVIREX
             while (node != null)
             {
                 LinkedListNode<Request> next = node.Next;
-                if (Equals(node.Value.MyObject, (object)obj))
+                if (Equals(node.Value.MyObject, obj))
                 {
                     requests.Remove(node);
                     node.Value.Cancel();

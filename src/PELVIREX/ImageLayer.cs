@@ -39,11 +39,10 @@ namespace PELVIREX
         {
             // Uses whatever element the PSR last edited, not this instance; that element must
             // carry an ImageLayer.
-            var l = psr.element.GetComponent<ImageLayer>();
-            var go = (int)l.SibID;
-            l.transform.GetChild(0).GetComponent<Image>().color = Color.black;
-            l.listElement.GetComponent<Image>().color = Color.black;
-            psr.element.SetSiblingIndex(go);
+            var layer = psr.element.GetComponent<ImageLayer>();
+            layer.transform.GetChild(0).GetComponent<Image>().color = Color.black;
+            layer.listElement.GetComponent<Image>().color = Color.black;
+            psr.element.SetSiblingIndex(layer.SibID);
         }
         public void CheckPSR()
         {
@@ -53,7 +52,6 @@ namespace PELVIREX
             if (psrs.Length == 0)
             {
                 var go = new GameObject("PSR");
-                var goTransform = go.transform;
                 go.transform.SetParent(transform.parent);
                 psr = go.AddComponent<PSR>();
                 psr.OnPSRStop = new UnityEvent();
