@@ -86,7 +86,7 @@ namespace PELVIREX
         /// <summary>
         /// Both overloads do the same; each matches one event signature.
         /// </summary>
-        void ActivityCtrl(bool aa)
+        void ActivityCtrl(bool parentVisible)
         {
             bool newActive = IsActive(settingObj);
             if (gameObject.activeSelf != newActive)

@@ -21,7 +21,7 @@ namespace PELVIREX
         private float spacing;
         private int rowsPerScreen;
         private int maxRowsNumber;
-        private float h;
+        private float rowHeight;
         private LayoutGroup layout;
 
         private bool ready = false;
@@ -36,7 +36,6 @@ namespace PELVIREX
             {
                 instList = instancesGenerateMethods;
                 spacing = spacingBtwElements;
-                rowsPerScreen = this.rowsPerScreen;
                 this.layout = layout;
                 firstLine = 0;
                 firstID = 0;
@@ -56,7 +55,7 @@ namespace PELVIREX
             RectTransform contentParentRt = content.parent.GetComponent<RectTransform>();
             rowsPerScreen = Mathf.CeilToInt(contentParentRt.rect.height / delta);
             maxRowsNumber = rowsPerScreen + 3;
-            h = go.GetComponent<RectTransform>().rect.height;
+            rowHeight = go.GetComponent<RectTransform>().rect.height;
             for (int i = 1; i < maxRowsNumber; i++)
             {
                 if (i >= instList.Count)
@@ -73,11 +72,11 @@ namespace PELVIREX
         void RefreshPads()
         {
             // Padding equals the number of missing rows times the row height plus spacing.
-            // Example: firstID 10 with h 30 and spacing 5 gives a top padding of 350.
+            // Example: firstID 10 with rowHeight 30 and spacing 5 gives a top padding of 350.
             float toppad = firstID;
             float bottompad = instList.Count - lastID - 1;
-            toppad *= h + spacing;
-            bottompad *= h + spacing;
+            toppad *= rowHeight + spacing;
+            bottompad *= rowHeight + spacing;
             layout.padding.top = (int)toppad;
             layout.padding.bottom = (int)bottompad;
         }
@@ -90,11 +89,11 @@ namespace PELVIREX
                 return;
             }
             int firstVisibleLine = CalculateFirstLine(value.y);
-            int d = firstVisibleLine - firstLine;
+            int lineShift = firstVisibleLine - firstLine;
 
             // A jump bigger than the buffer rebuilds the whole window, because stepping row by row
             // would create and destroy rows that are never seen.
-            if (Mathf.Abs(d) > maxRowsNumber)
+            if (Mathf.Abs(lineShift) > maxRowsNumber)
             {
                 for (int i = firstID; i <= lastID; i++)
                 {
@@ -115,7 +114,7 @@ namespace PELVIREX
             }
             else
             {
-                Move(d);
+                Move(lineShift);
             }
             RefreshPads();
         }
