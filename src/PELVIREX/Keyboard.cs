@@ -90,12 +90,10 @@ yield return new WaitForEndOfFrame();
 LayoutRebuilder.ForceRebuildLayoutImmediate(keysrt);
 var rts = keysrt.transform.GetComponentsInChildren<RectTransform>();
 var maxW = 0f;
-var id = 0;
 for (int i=0; i<rts.Length; i++) {
 // Only direct children count, which are the lines, so maxW is the widest line.
 if (rts[i].rect.width > maxW && rts[i] != keysrt && rts[i].parent == keysrt.transform) {
-maxW = rts[i].rect.width;
-id = i;}
+maxW = rts[i].rect.width;}
 }
 
 this.keysrt.sizeDelta = UICalc.MatchAspectUpTo(maxW, keysrt.rect.height, size.rect.width, size.rect.height);

@@ -389,12 +389,12 @@ namespace PELVIREX
         }
 
         /** Dodanie obiektu text do automatycznej podmiany */
-        public static void AddUIText(LanguageTextUnit du)
+        public static void AddUIText(LanguageTextUnit textUnit)
         {
-            self.UITexts.Add(du);
+            self.UITexts.Add(textUnit);
             // Before LateInit runs, the unit is only queued; ReloadUITexts there updates it.
             if (self.started)
-                du.Reload();
+                textUnit.Reload();
         }
 
         /** Zwaraca aktualny język */

@@ -14,7 +14,7 @@ namespace PELVIREX
         public void Click()
         {
             string text = this.GetComponent<UnityEngine.UI.Text>().text;
-            string _text = string.Empty;
+            string afterSpace = string.Empty;
 
             for (int i = 0; i < text.Length; i++)
             {
@@ -24,12 +24,12 @@ namespace PELVIREX
                     // the first space.
                     for (int j = i + 1; j < text.Length; j++)
                     {
-                        _text += text[j];
+                        afterSpace += text[j];
                     }
                     break;
                 }
             }
-            ConsoleManager.InsertTextToConsole(_text);
+            ConsoleManager.InsertTextToConsole(afterSpace);
         }
 
     }
