@@ -145,7 +145,7 @@ namespace PELVIREX
                 }
 
                 initListCount = gridContainer.initList.Count;
-                lines = Mathf.CeilToInt((float)initListCount / (float)(horizontal? gridContainer.Rows: gridContainer.Cols));
+                lines = Mathf.CeilToInt((float)initListCount / (horizontal? gridContainer.Rows: gridContainer.Cols));
 
                 if(initListCount > 0)
                 {
@@ -246,8 +246,8 @@ namespace PELVIREX
                 {
                     // The saved scroll position is restored only after the content is resized,
                     // otherwise it would be clamped to the old length.
-                    float a = (float)gridContainer.ClearTemporaryElements();
-                    gridContainer.content.parent.GetComponent<ScrollRect>().normalizedPosition = horizontal ? new Vector2(a,0) : new Vector2(0, a);
+                    float savedPosition = (float)gridContainer.ClearTemporaryElements();
+                    gridContainer.content.parent.GetComponent<ScrollRect>().normalizedPosition = horizontal ? new Vector2(savedPosition,0) : new Vector2(0, savedPosition);
                 }
             }
             else
@@ -277,8 +277,8 @@ namespace PELVIREX
         {
             if(enabled)
             {
-                int r = CalculateFirstLine(horizontal? value.x: value.y);
-                int move = (r - firstLine);
+                int newFirstLine = CalculateFirstLine(horizontal? value.x: value.y);
+                int move = (newFirstLine - firstLine);
                 int move_cnt = Move(move);
                 if(move_cnt != 0)
                 {
@@ -326,7 +326,7 @@ namespace PELVIREX
                 for(int a = 1; a <= move; a++)
                 {
                     //One line movement
-                    int _cols = horizontal? gridContainer.Rows: gridContainer.Cols;
+                    int cellsPerLine = horizontal? gridContainer.Rows: gridContainer.Cols;
                     // A forward step only happens while items remain past lastID, and a backward
                     // one only while firstID is above zero; other requested steps are dropped, so
                     // the returned count can be less than asked.
@@ -335,7 +335,7 @@ namespace PELVIREX
                         int newID = lastID;
                         if(coroutinesMode)
                         {
-                            for(int b = 1; b <= _cols; b++)
+                            for(int b = 1; b <= cellsPerLine; b++)
                             {
                                 newID++;
                                 coObj.AddToList(new LLDirection(newID, true));
@@ -344,7 +344,7 @@ namespace PELVIREX
                         }
                         else
                         {
-                            for(int b = 1; b <= _cols; b++)
+                            for(int b = 1; b <= cellsPerLine; b++)
                             {
                                 newID++;
                                 MoveForward(newID);
@@ -363,7 +363,7 @@ namespace PELVIREX
                         int newID = firstID;
                         if(coroutinesMode)
                         {
-                            for(int b = 1; b <= _cols; b++)
+                            for(int b = 1; b <= cellsPerLine; b++)
                             {
                                 newID--;
                                 coObj.AddToList(new LLDirection(newID, false));
@@ -376,7 +376,7 @@ namespace PELVIREX
                         }
                         else
                         {
-                            for(int b = 1; b <= _cols; b++)
+                            for(int b = 1; b <= cellsPerLine; b++)
                             {
                                 newID--;
                                 MoveBackward(newID);
@@ -599,7 +599,7 @@ namespace PELVIREX
                 {
                     if(currentElements[a] != null)
                     {
-                        IGridElement ige = (IGridElement)currentElements[a].GetComponent<IGridElement>();
+                        IGridElement ige = currentElements[a].GetComponent<IGridElement>();
                         ige.Clear();
                         GameObject.Destroy(currentElements[a]);
                     }
@@ -655,12 +655,12 @@ namespace PELVIREX
             // when firstID is not at a line start.
             for(int a = 0; a < cnt - 1; a++)
             {
-                GameObject realyGo = new GameObject();
-                realyGo.AddComponent<RectTransform>();
-                var lgo = realyGo.transform;
+                GameObject placeholderGo = new GameObject();
+                placeholderGo.AddComponent<RectTransform>();
+                var placeholder = placeholderGo.transform;
 
-                tmps.Add(lgo);
-                lgo.SetParent(tmpParent);
+                tmps.Add(placeholder);
+                placeholder.SetParent(tmpParent);
             }
         }
 
@@ -705,7 +705,7 @@ namespace PELVIREX
 
         private void UpdateHeight()
         {
-            firstLine = (int)((float)firstID / (float)(llc.Horizontal? llc.GridContainerObject.Rows: llc.GridContainerObject.Cols));
+            firstLine = (int)((float)firstID / (llc.Horizontal? llc.GridContainerObject.Rows: llc.GridContainerObject.Cols));
             llc.UpdateHeight(firstLine);
         }
 
