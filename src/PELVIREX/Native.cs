@@ -53,9 +53,7 @@ namespace PELVIREX
                     var nongranted = new List<AN_Permission>();
                     foreach (var p in defaultPermissions)
                     {
-                        var res = PermissionsManager.IsPermissionGranted(p);
-
-                        if (!res)
+                        if (!PermissionsManager.IsPermissionGranted(p))
                             nongranted.Add(p);
                     }
 
@@ -79,8 +77,7 @@ namespace PELVIREX
             {
                 foreach (var p in nonGrantedPermissions)
                 {
-                    var res = PermissionsManager.IsPermissionGranted(p);
-                    if (!res)
+                    if (!PermissionsManager.IsPermissionGranted(p))
                         return false;
                 }
                 return true;
@@ -220,33 +217,33 @@ namespace PELVIREX
             /// </summary>
             public static void Image(UnityEngine.Texture2D texture, string message, string caption, UnityEngine.Events.UnityAction callback = null)
             {
-                var share = new Share(texture,message, caption, callback);
+                new Share(texture,message, caption, callback);
             }
 
             public Share(UnityEngine.Texture2D texture, string message ,string caption, UnityEngine.Events.UnityAction callback)
             {
                 // The same file name is used every time, so each share overwrites the previous
                 // file.
-                var _path = UnityEngine.Application.persistentDataPath + "/" + ScreenshotName;
-                IO.SaveToFile(_path, texture.EncodeToJPG());
+                var path = UnityEngine.Application.persistentDataPath + "/" + ScreenshotName;
+                IO.SaveToFile(path, texture.EncodeToJPG());
 
                 AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
                 AndroidJavaObject currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
 
                 // Authority of the FileProvider; it must match the provider declared in the
                 // Android manifest or getUriForFile throws.
-                var IENTINEN = "com.pelvirex.cyrorix_besafe.fileprovider";
+                var fileProviderAuthority = "com.pelvirex.cyrorix_besafe.fileprovider";
 
                 AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
                 AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
                 intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
                 // Lets the receiving app read the content URI without storage permission.
-                int flagActivityNewTask = intentClass.GetStatic<int>("FLAG_GRANT_READ_URI_PERMISSION");
-                intentObject.Call<AndroidJavaObject>("addFlags", flagActivityNewTask);
+                int flagGrantReadUriPermission = intentClass.GetStatic<int>("FLAG_GRANT_READ_URI_PERMISSION");
+                intentObject.Call<AndroidJavaObject>("addFlags", flagGrantReadUriPermission);
                 AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
-                AndroidJavaObject fileObject = new AndroidJavaObject("java.io.File", _path);
+                AndroidJavaObject fileObject = new AndroidJavaObject("java.io.File", path);
                 AndroidJavaClass fileProviderClass = new AndroidJavaClass("android.support.v4.content.FileProvider");
-                AndroidJavaObject uri = fileProviderClass.CallStatic<AndroidJavaObject>("getUriForFile", currentActivity, IENTINEN, fileObject);
+                AndroidJavaObject uri = fileProviderClass.CallStatic<AndroidJavaObject>("getUriForFile", currentActivity, fileProviderAuthority, fileObject);
                 // The file holds JPEG data even though its name ends in .png.
                 intentObject.Call<AndroidJavaObject>("setType", "image/jpg");
                 intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uri);

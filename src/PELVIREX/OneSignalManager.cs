@@ -56,8 +56,6 @@ namespace PELVIREX
         {
             // The default "YOUR_ONESIGNAL_APP_ID" value must be replaced in the inspector for init
             // to reach a real app.
-            string appID = this.appID;
-
             Debug.Log("Initializing Onesignal with appid: " + appID);
 
             OneSignal.UnityBuilder result = OneSignal.StartInit(appID, null);

@@ -201,10 +201,10 @@ namespace PELVIREX
                     break;
                 }
 
-                int rowCount = BitConverter.ToInt32(buffer, 0);
+                int pathLength = BitConverter.ToInt32(buffer, 0);
                 buffer = new byte[2];
                 StringBuilder relFilePath = new StringBuilder();
-                for (int i = 0; i < rowCount; i++)
+                for (int i = 0; i < pathLength; i++)
                 {
                     stream.ReadAtLeast(buffer, 2, false);
                     char ch = BitConverter.ToChar(buffer, 0);
