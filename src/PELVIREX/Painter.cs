@@ -59,10 +59,10 @@ namespace PELVIREX{
 		public Text sizeTxt;
 
 		public void RenderCurrent(){
-			GameObject rendererObj = Instantiate(rendererPrefab) as GameObject;
+			GameObject rendererObj = Instantiate(rendererPrefab);
 			RenderCanvas rendererCanvas = rendererObj.GetComponent<RenderCanvas>();
 
-			GameObject renderSheet = Instantiate(painterSheet.gameObject) as GameObject;
+			GameObject renderSheet = Instantiate(painterSheet.gameObject);
 			renderSheet.GetComponent<RawImage>().enabled = false;
 			
 			PainterSheet painterSh = renderSheet.GetComponent<PainterSheet>();
@@ -253,10 +253,10 @@ namespace PELVIREX{
 
 		private void ClearWorkspaceAccepted(){
 			Color32[] colors = new Color32[tex.width*tex.height];
-			Color32 c255 = new Color32(255, 255, 255, 255);
+			Color32 white = new Color32(255, 255, 255, 255);
 
 			for(int i=0; i<colors.Length; i++){
-				colors[i] = c255;
+				colors[i] = white;
 			}
 			tex.SetPixels32(colors);
 			tex.Apply();
@@ -544,7 +544,7 @@ namespace PELVIREX{
 
 
 		public void ColorChange() {
-			GameObject pickerObj = Instantiate(pickerPrefab) as GameObject;
+			GameObject pickerObj = Instantiate(pickerPrefab);
 			ColorPicker picker = pickerObj.GetComponent<ColorPicker>();
 
 			picker.Run(colorButtonImg.color, canvas, ColorCallBack);
@@ -562,14 +562,14 @@ namespace PELVIREX{
 		}
 
 		public void CalcCorners() {
-			Camera cnv_cam = null;
+			Camera canvasCamera = null;
 			// The canvas camera is passed only in ScreenSpaceCamera mode; overlay canvases use
 			// none.
 			if(canvas.renderMode == RenderMode.ScreenSpaceCamera) {
-				cnv_cam = canvas.worldCamera;
+				canvasCamera = canvas.worldCamera;
 			}
-			screenShLB = UICalc.UItoScreenPosition(ShLB, cnv_cam);
-			screenShRU = UICalc.UItoScreenPosition(ShRU, cnv_cam);
+			screenShLB = UICalc.UItoScreenPosition(ShLB, canvasCamera);
+			screenShRU = UICalc.UItoScreenPosition(ShRU, canvasCamera);
 
 			sheetHeight = (int)(screenShRU.y - screenShLB.y);
 			sheetWidth = (int)(screenShRU.x - screenShLB.x);
@@ -646,7 +646,7 @@ namespace PELVIREX{
 			
 			// Angle of the stroke from up; used only by the rotated stamping for brushes wider
 			// than 20.
-			float _a = Vector2.SignedAngle(Vector2.up, (end - start));
+			float strokeAngle = Vector2.SignedAngle(Vector2.up, (end - start));
 
 			if(xx>yy) {
 				int y, x;
@@ -659,7 +659,7 @@ namespace PELVIREX{
 					if(brushWidth>20) {
 						while(x<end.x) {
 							y = Mathf.FloorToInt(start.y+(x-start.x)/dx*dy);
-							DrawRotatedLine(x, y, color, _a);
+							DrawRotatedLine(x, y, color, strokeAngle);
 							x++;
 						}
 					} else {
@@ -676,7 +676,7 @@ namespace PELVIREX{
 					if(brushWidth>20) {
 						while(x<start.x) {
 							y = Mathf.FloorToInt(end.y+(x-end.x)/dx*dy);
-							DrawRotatedLine(x, y, color, _a);
+							DrawRotatedLine(x, y, color, strokeAngle);
 							x++;
 						}
 					} else {
@@ -698,7 +698,7 @@ namespace PELVIREX{
 					if(brushWidth>20) {
 						while(y<end.y) {
 							x = Mathf.FloorToInt(start.x+(y-start.y)/dy*dx);
-							DrawRotatedLine(x, y, color, _a);
+							DrawRotatedLine(x, y, color, strokeAngle);
 							y++;
 						}
 					} else {
@@ -715,7 +715,7 @@ namespace PELVIREX{
 					if(brushWidth>20) {
 						while(y<start.y) {
 							x = Mathf.FloorToInt(end.x+(y-end.y)/dy*dx);
-							DrawRotatedLine(x, y, color, _a);
+							DrawRotatedLine(x, y, color, strokeAngle);
 							y++;
 						}
 					} else {

@@ -21,13 +21,13 @@ public class PainterEvents
     /// Set once the history has dropped its oldest snapshot, so moves still count as made even
     /// after undo reaches the start.
     /// </summary>
-    private bool far = false;
+    private bool historyTrimmed = false;
 
     private Painter painter;
 
     public bool AreThereAnyMoves ()
     {
-        return (far || undoMoves);
+        return (historyTrimmed || undoMoves);
     }
 
     public void Set (Texture2D t, Painter p)
@@ -65,7 +65,7 @@ public class PainterEvents
         if (list.Count > 50)
         {
             list.RemoveAt (0);
-            far = true;
+            historyTrimmed = true;
         }
         RedoMovesEnabled (false);
     }
@@ -129,7 +129,7 @@ public class PainterEvents
     {
         list.Clear ( );
         id = 0;
-        far = false;
+        historyTrimmed = false;
         UndoMovesEnabled (false);
         RedoMovesEnabled (false);
     }
