@@ -22,17 +22,17 @@ public class PainterLine : PainterShape
             obj.localEulerAngles = new Vector3 (0, 0,-Vector2.Angle(total,Vector2.right) );
         //UI pixel perfect adjustment
         obj.sizeDelta = new Vector2 (total.magnitude / painter.canvas.scaleFactor / sheetScaleTrans.localScale.x, 20);
-        float s;
+        float strokeWidth;
         // Stroke width is diameter*scale+1, e.g. radius 3 at scale 1 gives 7; radius 0 gives a
         // width of just the scale factor.
         if (painter.ToolRadius == 0)
-            s = painter.ScaleFactor;
+            strokeWidth = painter.ScaleFactor;
         else
-            s = painter.ToolRadius * 2 * painter.ScaleFactor + 1f;
-        Vector2 v = new Vector2 (s, s);
+            strokeWidth = painter.ToolRadius * 2 * painter.ScaleFactor + 1f;
+        Vector2 v = new Vector2 (strokeWidth, strokeWidth);
         node1.sizeDelta = v;
         node2.sizeDelta = v;
-        inter.sizeDelta = new Vector2 (inter.sizeDelta.x, s);
+        inter.sizeDelta = new Vector2 (inter.sizeDelta.x, strokeWidth);
     }
 
     public void On (Color color, Vector2 start)

@@ -19,17 +19,17 @@ public class PainterRect : PainterShape
         // Centre and absolute size, so dragging in any direction works.
         rect.position = (start + end) / 2;
         Vector2 total = new Vector2 (Mathf.Abs (start.x - end.x), Mathf.Abs (start.y - end.y));
-        float s;
+        float strokeWidth;
         if (painter.ToolRadius == 0)
-            s = painter.ScaleFactor;
+            strokeWidth = painter.ScaleFactor;
         else
-            s = painter.ToolRadius * 2 * painter.ScaleFactor + 1f;
+            strokeWidth = painter.ToolRadius * 2 * painter.ScaleFactor + 1f;
         // Each side is clamped to at least the stroke width so a tiny drag still shows a visible
         // box.
-        if (total.x < s)
-            total.x = s;
-        if (total.y < s)
-            total.y = s;
+        if (total.x < strokeWidth)
+            total.x = strokeWidth;
+        if (total.y < strokeWidth)
+            total.y = strokeWidth;
         rect.sizeDelta = total/painter.canvas.scaleFactor / sheetScaleTrans.localScale.x;
     }
 
@@ -39,18 +39,18 @@ public class PainterRect : PainterShape
         // Pixel perfect is turned off while the rectangle is shown; Off restores the value saved
         // in On.
         painter.canvas.pixelPerfect = false;
-        float s;
+        float strokeWidth;
         if (painter.ToolRadius == 0)
-            s = painter.ScaleFactor;
+            strokeWidth = painter.ScaleFactor;
         else
-            s = painter.ToolRadius * 2 * painter.ScaleFactor + 1f;
+            strokeWidth = painter.ToolRadius * 2 * painter.ScaleFactor + 1f;
 
-        lineR.sizeDelta = new Vector2 (s, 0);
-        lineRO.sizeDelta = new Vector2 (s, 0);
-        lineL.sizeDelta = new Vector2 (s, 0);
-        lineLO.sizeDelta = new Vector2 (s, 0);
-        lineU.sizeDelta = new Vector2 (0, s);
-        lineB.sizeDelta = new Vector2 (0, s);
+        lineR.sizeDelta = new Vector2 (strokeWidth, 0);
+        lineRO.sizeDelta = new Vector2 (strokeWidth, 0);
+        lineL.sizeDelta = new Vector2 (strokeWidth, 0);
+        lineLO.sizeDelta = new Vector2 (strokeWidth, 0);
+        lineU.sizeDelta = new Vector2 (0, strokeWidth);
+        lineB.sizeDelta = new Vector2 (0, strokeWidth);
 
         lineR.GetComponent <Image> ().color = color;
         lineRO.GetComponent <Image> ().color = color;

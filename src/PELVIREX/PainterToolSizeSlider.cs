@@ -20,33 +20,33 @@ public class PainterToolSizeSlider : MonoBehaviourPELVIREX
 
     public void OnClick ()
     {
-        var si=new List <System.Object> ();
+        var items=new List <System.Object> ();
         var go=GameObject.Instantiate (UniversalElements.Instance.listVerticalPrefab);
         // The data value is a radius; the label shows the diameter 2r+1, e.g. 6 gives 13px.
         go.GetComponent <ListVerticalTextElement> ().Initialize ("Bardzo cienki 3px", null, ChangeBrushSize, 1, null, null, null);
-        si.Add (go);
+        items.Add (go);
         go=GameObject.Instantiate (UniversalElements.Instance.listVerticalPrefab);
         go.GetComponent <ListVerticalTextElement> ().Initialize ("Cienki 7px", null, ChangeBrushSize, 3, null, null, null);
-        si.Add (go);
+        items.Add (go);
         go=GameObject.Instantiate (UniversalElements.Instance.listVerticalPrefab);
         go.GetComponent <ListVerticalTextElement> ().Initialize ("Średni 13px", null, ChangeBrushSize, 6, null, null, null);
-        si.Add (go);
+        items.Add (go);
         go=GameObject.Instantiate (UniversalElements.Instance.listVerticalPrefab);
         go.GetComponent <ListVerticalTextElement> ().Initialize ("Gruby 25px", null, ChangeBrushSize, 12, null, null, null);
-        si.Add (go);
+        items.Add (go);
         go=GameObject.Instantiate (UniversalElements.Instance.listVerticalPrefab);
         go.GetComponent <ListVerticalTextElement> ().Initialize ("Bardzo gruby 33px", null, ChangeBrushSize, 16, null, null, null);
-        si.Add (go);
+        items.Add (go);
 
-        UI.ListController.Create ("Grubość pędzla.", si,null,false,true,null,false,6);
+        UI.ListController.Create ("Grubość pędzla.", items,null,false,true,null,false,6);
     }
 
     void ChangeBrushSize (System.Object o)
     {
         // Unboxes data as int, so each element's data has to be a boxed int.
-        int i=(int)o.Convert<ListVerticalTextElement> ().data;
-        imageRt.sizeDelta = new Vector2 (imageRt.sizeDelta.x, onePxHeight * (i*2 + 1));
-        painter.ChangeSize (i);
+        int radius=(int)o.Convert<ListVerticalTextElement> ().data;
+        imageRt.sizeDelta = new Vector2 (imageRt.sizeDelta.x, onePxHeight * (radius*2 + 1));
+        painter.ChangeSize (radius);
         // Closes the list once a size is chosen.
         o.Convert<ListVerticalTextElement> ().listController.Clear ();
     }
