@@ -24,12 +24,12 @@ namespace PELVIREX
 
         public static ImageLayer Create(Transform sheet, Transform element, ImageLayerListElement listElement)
         {
-            var s = element.gameObject.AddComponent<ImageLayer>();
-            s.listElement = listElement;
-            s.element = element;
-            s.sheet = sheet;
-            s.Set();
-            return s;
+            var layer = element.gameObject.AddComponent<ImageLayer>();
+            layer.listElement = listElement;
+            layer.element = element;
+            layer.sheet = sheet;
+            layer.Set();
+            return layer;
         }
         /// <summary>
         /// Runs when the PSR stops: restores the black highlight and puts the edited layer back at
