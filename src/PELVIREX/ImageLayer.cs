@@ -24,12 +24,12 @@ namespace PELVIREX
 
         public static ImageLayer Create(Transform sheet, Transform element, ImageLayerListElement listElement)
         {
-            var s = element.gameObject.AddComponent<ImageLayer>();
-            s.listElement = listElement;
-            s.element = element;
-            s.sheet = sheet;
-            s.Set();
-            return s;
+            var layer = element.gameObject.AddComponent<ImageLayer>();
+            layer.listElement = listElement;
+            layer.element = element;
+            layer.sheet = sheet;
+            layer.Set();
+            return layer;
         }
         /// <summary>
         /// Runs when the PSR stops: restores the black highlight and puts the edited layer back at
@@ -39,11 +39,10 @@ namespace PELVIREX
         {
             // Uses whatever element the PSR last edited, not this instance; that element must
             // carry an ImageLayer.
-            var l = psr.element.GetComponent<ImageLayer>();
-            var go = (int)l.SibID;
-            l.transform.GetChild(0).GetComponent<Image>().color = Color.black;
-            l.listElement.GetComponent<Image>().color = Color.black;
-            psr.element.SetSiblingIndex(go);
+            var layer = psr.element.GetComponent<ImageLayer>();
+            layer.transform.GetChild(0).GetComponent<Image>().color = Color.black;
+            layer.listElement.GetComponent<Image>().color = Color.black;
+            psr.element.SetSiblingIndex(layer.SibID);
         }
         public void CheckPSR()
         {
@@ -53,7 +52,6 @@ namespace PELVIREX
             if (psrs.Length == 0)
             {
                 var go = new GameObject("PSR");
-                var goTransform = go.transform;
                 go.transform.SetParent(transform.parent);
                 psr = go.AddComponent<PSR>();
                 psr.OnPSRStop = new UnityEvent();
