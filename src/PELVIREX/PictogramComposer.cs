@@ -211,17 +211,17 @@ namespace PELVIREX
             // Example: base 500x400, layer 1000x800, cap 1000 gives max 1000, so the base is
             // scaled up to about 1000x800 first.
             int max = Mathf.Max(tex.width, tex.height);
-            int pmax = max;
+            int baseMax = max;
             foreach (var layer in layers)
             {
-                var l = layer.GetComponent<Image>();
-                if (l != null && l.sprite != null && l.sprite.texture != null)
+                var image = layer.GetComponent<Image>();
+                if (image != null && image.sprite != null && image.sprite.texture != null)
                 {
-                    max = Mathf.Max(new int[] { max, l.sprite.texture.width, l.sprite.texture.height });
+                    max = Mathf.Max(new int[] { max, image.sprite.texture.width, image.sprite.texture.height });
                 }
             }
             max = Mathf.Min(max, int.Parse(ImageUtility.ImageSizesPaths[ImageUtility.ImageSizesPaths.Length - 1]));
-            if (max > pmax)
+            if (max > baseMax)
             {
                 Vector2 size = UICalc.MatchAspectUpTo(img.texture.width, img.texture.height, max, max);
                 LoadBar.Run(MyExtensions.LangGet("scaling", Lang.CaseType.original));
@@ -239,16 +239,16 @@ namespace PELVIREX
         }
         void RenderCurrentContinue(Texture2DMethod callback)
         {
-            var before = Instantiate(rendererPrefab);
-            var be = before.GetComponent<RenderCanvas>();
+            var rendererObject = Instantiate(rendererPrefab);
+            var renderCanvas = rendererObject.GetComponent<RenderCanvas>();
             // Renders a copy of the sheet with its background image hidden and the children named
             // "E" and "D" removed, so only the layers are drawn at the tex size.
             var sh = Instantiate(sheet);
             sh.GetComponent<RawImage>().enabled = false;
             var shRTrans = sh.GetComponent<RectTransform>();
-            be.RectTransformChildrenOptions(shRTrans, new RenderCanvasOption("E", RenderCanvasOption.Option.destroyGameObject),
+            renderCanvas.RectTransformChildrenOptions(shRTrans, new RenderCanvasOption("E", RenderCanvasOption.Option.destroyGameObject),
                                             new RenderCanvasOption("D", RenderCanvasOption.Option.destroyGameObject));
-            be.Render(tex.width, tex.height, callback, shRTrans, true, RenderCanvas.Content.Destroy);
+            renderCanvas.Render(tex.width, tex.height, callback, shRTrans, true, RenderCanvas.Content.Destroy);
         }
         /// <summary>
         /// Merges the rendered layers into tex and drops the layer objects, leaving one flat image.
@@ -289,12 +289,12 @@ namespace PELVIREX
             {
                 // The picker returns a list of ids; only the first is used. The edit menu is
                 // reselected even when nothing was picked.
-                var l = o as List<int>;
-                if (l.Count > 0)
+                var ids = o as List<int>;
+                if (ids.Count > 0)
                 {
-                    var i = l[0];
-                    if (Data.pictograms.ContainsKey(i))
-                        ImageUtility.GetTextureSeparated(Data.pictograms[i], GetImageFromPicBytes, ImageUtility.ImageSize._1000);
+                    var id = ids[0];
+                    if (Data.pictograms.ContainsKey(id))
+                        ImageUtility.GetTextureSeparated(Data.pictograms[id], GetImageFromPicBytes, ImageUtility.ImageSize._1000);
                 }
             }
             View_LeftMenu.Instance.SetActiveMenu(View_EditElement.Instance);
@@ -320,11 +320,11 @@ namespace PELVIREX
         }
         void CreateLayer(Texture2D t)
         {
-            var e = Instantiate(layerPrefab);
-            e.SetActive(true);
-            e.transform.SetParent(layerPrefab.transform.parent);
-            e.transform.position = layerPrefab.transform.position;
-            var im = e.GetComponent<Image>();
+            var layerObject = Instantiate(layerPrefab);
+            layerObject.SetActive(true);
+            layerObject.transform.SetParent(layerPrefab.transform.parent);
+            layerObject.transform.position = layerPrefab.transform.position;
+            var im = layerObject.GetComponent<Image>();
             im.CreateSprite(t);
             im.color = Color.white;
             var li = Instantiate(layerListElementPrefab);
@@ -336,7 +336,7 @@ namespace PELVIREX
             li.transform.localScale = Vector3.one;
             var le = li.GetComponent<ImageLayerListElement>();
             le.img.CreateSprite(t);
-            var imageLayer = ImageLayer.Create(sheet.transform, e.transform, le);
+            var imageLayer = ImageLayer.Create(sheet.transform, layerObject.transform, le);
             layers.Add(imageLayer);
             used = true;
             SetMerged(false);
@@ -353,12 +353,12 @@ namespace PELVIREX
         }
         public void Rotate(bool clockwise)
         {
-            Color32[] t_p = tex.GetPixels32();
-            Color32[] t_p_r = new Color32[t_p.Length];
+            Color32[] pixels = tex.GetPixels32();
+            Color32[] rotated = new Color32[pixels.Length];
             int w = tex.width;
             int h = tex.height;
-            int x = 0;
-            int y = 0;
+            int rotatedIndex = 0;
+            int sourceIndex = 0;
             if (clockwise)
             {
                 for (int j = 0; j < h; j++)
@@ -367,11 +367,11 @@ namespace PELVIREX
                     {
                         // Writes source column i as destination row i of the h-wide rotated image.
                         // Example w=3,h=2: source (i=0,j=0) lands at index 1.
-                        x = (i + 1) * h - j - 1;
+                        rotatedIndex = (i + 1) * h - j - 1;
                         // Clockwise reads the source backwards from the end; counter-clockwise
                         // reads it in order.
-                        y = t_p.Length - 1 - (j * w + i);
-                        t_p_r[x] = t_p[y];
+                        sourceIndex = pixels.Length - 1 - (j * w + i);
+                        rotated[rotatedIndex] = pixels[sourceIndex];
                     }
                 }
             }
@@ -381,15 +381,15 @@ namespace PELVIREX
                 {
                     for (int i = 0; i < w; i++)
                     {
-                        x = (i + 1) * h - j - 1;
-                        y = j * w + i;
-                        t_p_r[x] = t_p[y];
+                        rotatedIndex = (i + 1) * h - j - 1;
+                        sourceIndex = j * w + i;
+                        rotated[rotatedIndex] = pixels[sourceIndex];
                     }
                 }
             }
-            // Resize swaps width and height; the pixel count is unchanged, so t_p_r fits exactly.
+            // Resize swaps width and height; the pixel count is unchanged, so rotated fits exactly.
             tex.Resize(h, w);
-            tex.SetPixels32(t_p_r);
+            tex.SetPixels32(rotated);
             tex.Apply();
             Adjust();
 
@@ -397,8 +397,8 @@ namespace PELVIREX
         }
         public void Flip(bool horizontally)
         {
-            Color32[] t_p = tex.GetPixels32();
-            Color32[] t_p_f = new Color32[t_p.Length];
+            Color32[] pixels = tex.GetPixels32();
+            Color32[] flipped = new Color32[pixels.Length];
             int w = tex.width;
             int h = tex.height;
             if (horizontally)
@@ -410,7 +410,7 @@ namespace PELVIREX
                     for (int j = 0; j < w; j++)
                     {
                         // Mirrors within each row; rows are w pixels long starting at k.
-                        t_p_f[(w - j - 1) + k] = t_p[j + k];
+                        flipped[(w - j - 1) + k] = pixels[j + k];
                     }
                 }
             }
@@ -421,11 +421,11 @@ namespace PELVIREX
                     for (int j = 0; j < w; j++)
                     {
                         // Moves row i to row h-1-i, keeping columns.
-                        t_p_f[j + (h - i - 1) * w] = t_p[j + i * w];
+                        flipped[j + (h - i - 1) * w] = pixels[j + i * w];
                     }
                 }
             }
-            tex.SetPixels32(t_p_f);
+            tex.SetPixels32(flipped);
             tex.Apply();
             Change();
         }
