@@ -45,15 +45,15 @@ namespace PELVIREX
         /// </summary>
         void Next(Texture2D tex)
         {
-            Color32[] newTex = tex.GetPixels32();
-            Texture2D nT = new Texture2D(tex.width, tex.height);
-            nT.SetPixels32(newTex);
-            nT.Apply();
+            Color32[] pixels = tex.GetPixels32();
+            Texture2D copy = new Texture2D(tex.width, tex.height);
+            copy.SetPixels32(pixels);
+            copy.Apply();
             Destroy(tex);
             frame.Close();
             gameObject.SetActive(false);
             if (Callback != null)
-                Callback.Invoke(nT);
+                Callback.Invoke(copy);
         }
         public static void Close()
         {
