@@ -265,7 +265,7 @@ namespace PELVIREX
         /// <param name="overrideIfExist">Set to true to remove existed value (with the same name)</param>
         /// <param name="instantiateID">Set to delete current settings element and instantiate a new element with this index</param>
         /// <returns>Returns true if added and false, if not added </returns>
-        public static bool AddVariantsObj(VariantsObj obj, string categoryName = "general", bool overrideIfExist = false, int instantiateID = -1)
+        public static bool AddVariantsObj(VariantsObj obj, string categoryName = Settings.generalCatName, bool overrideIfExist = false, int instantiateID = -1)
         {
             // An existing entry is kept unless its stored version is older than this component's
             // version. In that case the new definition is used, but the player's stored choice is
@@ -286,7 +286,7 @@ namespace PELVIREX
             instantiateID = self.AddSettings(instantiateID, categoryName, new SettingsOrder(obj.name, Type.Variants));
             // UI is built only after Start has finished; before that, Start builds every element
             // from the category lists. Hidden and control values never get an element.
-            if (categoryName != "hidden" && categoryName != "control" && self.initialized)
+            if (categoryName != Settings.hiddenCatName && categoryName != Settings.controlCatName && self.initialized)
             {
                 GameObject set = self.InstantiateDropdownSet(obj.name, self.catPanels[categoryName].listPanel);
                 // The element is placed at the same index as its order entry in the category list.
