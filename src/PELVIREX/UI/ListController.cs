@@ -80,7 +80,7 @@ namespace PELVIREX.UI
             go.GetComponent<LayoutElement>().preferredHeight = elementsHeight;
             myList.Add(go);
 
-            IListControllerChanger lc = (IListControllerChanger)go.GetComponent<IListControllerChanger>();
+            IListControllerChanger lc = go.GetComponent<IListControllerChanger>();
             if (lc != null)
             {
                 lc.SetList(this);
@@ -188,7 +188,7 @@ namespace PELVIREX.UI
         {
             foreach (GameObject go in myList)
             {
-                ISearchable search = (ISearchable)go.GetComponent<ISearchable>();
+                ISearchable search = go.GetComponent<ISearchable>();
                 if (search != null)
                 {
                     // Case-insensitive substring match on the title, and an empty query shows all
