@@ -13,7 +13,7 @@ namespace PELVIREX.UI.Dialogs
         public AudioClip myClip;
         public AudioSource audioSource;
         private string actualDevice;
-        private AudioClip ac;
+        private AudioClip recordedClip;
         public string fileName;
         public GameObject playGO, recordGO, stopGO;
         public Image timePan;
@@ -81,7 +81,7 @@ namespace PELVIREX.UI.Dialogs
 
         public void Play()
         {
-            audioSource.clip = ac;
+            audioSource.clip = recordedClip;
             audioSource.Play();
         }
 
@@ -92,18 +92,18 @@ namespace PELVIREX.UI.Dialogs
 
         void FindDevices()
         {
-            string[] arrayP = Microphone.devices;
+            string[] devices = Microphone.devices;
 
-            // With no device, or with the first device already recording, nothing starts and ac
+            // With no device, or with the first device already recording, nothing starts and recordedClip
             // stays unset.
-            if (arrayP.Length > 0)
+            if (devices.Length > 0)
             {
-                if (!Microphone.IsRecording(arrayP[0]))
+                if (!Microphone.IsRecording(devices[0]))
                 {
-                    actualDevice = arrayP[0];
+                    actualDevice = devices[0];
                     // A non-looping clip of recordingTime seconds at audioFrequence Hz; 10 s at
                     // 10000 Hz holds 100000 samples.
-                    ac = Microphone.Start(actualDevice, false, recordingTime, audioFrequence);
+                    recordedClip = Microphone.Start(actualDevice, false, recordingTime, audioFrequence);
                 }
             }
         }
@@ -115,7 +115,7 @@ namespace PELVIREX.UI.Dialogs
             // Each recording gets a unique file name in the Audios folder under
             // persistentDataPath.
             tempName = Path.Combine(Path.Combine(Application.persistentDataPath, "Audios"), CommonManager.GetUniqueString() + ".wav");
-            AudioRecorder.Save(tempName, ac);
+            AudioRecorder.Save(tempName, recordedClip);
         }
 
         public void Disable()
@@ -128,7 +128,7 @@ namespace PELVIREX.UI.Dialogs
             // If the dialog closes before any recording, tempName is still unset when passed on.
             acceptCallback(tempName);
             // The clip is destroyed only after End has saved it.
-            Destroy(ac);
+            Destroy(recordedClip);
             Destroy(gameObject);
             View_LeftMenu.Instance.SetReturnMethod(null);
         }
