@@ -198,16 +198,16 @@ namespace PELVIREX {
             // A stored "virtualMouse" setting with only two variants has its index swapped (0
             // becomes 1, anything else becomes 0) before being copied. With three or more variants
             // the index is copied unchanged.
-            VariantsObj set = Settings.GetVariantsObj("virtualMouse");
-            if (set != null) {
-                if (set.variants.Count == 2) {
-                    if (set.current == 0) {
+            VariantsObj stored = Settings.GetVariantsObj("virtualMouse");
+            if (stored != null) {
+                if (stored.variants.Count == 2) {
+                    if (stored.current == 0) {
                         virtualMouse.current = 1;
                     } else {
                         virtualMouse.current = 0;
                     }
                 } else {
-                    virtualMouse.current = set.current;
+                    virtualMouse.current = stored.current;
                 }
             }
             Settings.AddVariantsObj(
@@ -219,39 +219,39 @@ namespace PELVIREX {
                 1f, 10f, 5f, "0.00", "virtualMouse", new string[] { "pointerCtrl" });
             Settings.AddFloatObj(mouseSense, "control", false, 1);
 
-            List<string> variants3 = new List<string>();
-            variants3.Add("yes");
-            variants3.Add("no");
-            VariantsObj virtualMouse3 = new VariantsObj(
-                "mouseSTenabled", variants3, 0, "virtualMouse", new string[] { "pointerCtrl" });
-            Settings.AddVariantsObj(virtualMouse3, "control", false, 2);
+            List<string> yesNo = new List<string>();
+            yesNo.Add("yes");
+            yesNo.Add("no");
+            VariantsObj selectTimeEnabled = new VariantsObj(
+                "mouseSTenabled", yesNo, 0, "virtualMouse", new string[] { "pointerCtrl" });
+            Settings.AddVariantsObj(selectTimeEnabled, "control", false, 2);
 
             UnitObj mouseSelectTime = new UnitObj(
                 "mouseSelectTime", 1f, 6f, 5f, "0.00", "s", "mouseSTenabled", new string[] { "yes" });
             Settings.AddUnitObj(mouseSelectTime, "control", false, 3);
 
-            List<string> variants2 = new List<string>();
-            variants2.Add("none");
-            variants2.Add("center");
-            variants2.Add("down");
+            List<string> autoReturnVariants = new List<string>();
+            autoReturnVariants.Add("none");
+            autoReturnVariants.Add("center");
+            autoReturnVariants.Add("down");
 
-            VariantsObj virtualMouse2 = new VariantsObj(
-                "mouseAutoReturn", variants2, 0, "virtualMouse", new string[] { "pointerCtrl" });
-            Settings.AddVariantsObj(virtualMouse2, "control", false, 4);
+            VariantsObj mouseAutoReturn = new VariantsObj(
+                "mouseAutoReturn", autoReturnVariants, 0, "virtualMouse", new string[] { "pointerCtrl" });
+            Settings.AddVariantsObj(mouseAutoReturn, "control", false, 4);
 
             UnitObj mouseReturnTime = new UnitObj(
                 "mouseAutoReturnTime", 0f, 10f, 5f, "0.00", "s", new SettingObj.ExpectedParent[] { new SettingObj.ExpectedParent("mouseAutoReturn", new string[] { "center", "down" }) });
             Settings.AddUnitObj(mouseReturnTime, "control", false, 5);
 
-            List<string> variants1 = new List<string>();
-            variants1.Add("0°");
-            variants1.Add("90°");
-            variants1.Add("180°");
-            variants1.Add("270°");
+            List<string> rotations = new List<string>();
+            rotations.Add("0°");
+            rotations.Add("90°");
+            rotations.Add("180°");
+            rotations.Add("270°");
 
-            VariantsObj virtualMouse1 = new VariantsObj(
-                "mouseRotation", variants1, 0, "virtualMouse", new string[] { "pointerCtrl" });
-            Settings.AddVariantsObj(virtualMouse1, "control", false, 6);
+            VariantsObj mouseRotation = new VariantsObj(
+                "mouseRotation", rotations, 0, "virtualMouse", new string[] { "pointerCtrl" });
+            Settings.AddVariantsObj(mouseRotation, "control", false, 6);
 
             List<string> variantsCtrl = new List<string>();
             variantsCtrl.Add("joystick");
@@ -269,13 +269,13 @@ namespace PELVIREX {
             Settings.AddFloatObj(markerVertSense, "control", false, 7);
 
             // The flip settings are visible when either ctrlWith or switch_type is face or marker.
-            // variants3 is reused, so 0 means yes and default 1 means no.
+            // yesNo is reused, so 0 means yes and default 1 means no.
             VariantsObj flipCamH = new VariantsObj(
-                "flipCameraHorizontal", variants3, 1, new SettingObj.ExpectedParent[] { new SettingObj.ExpectedParent("ctrlWith", new string[] { "face", "marker" }), new SettingObj.ExpectedParent("switch_type", new string[] { "face", "marker" }) });
+                "flipCameraHorizontal", yesNo, 1, new SettingObj.ExpectedParent[] { new SettingObj.ExpectedParent("ctrlWith", new string[] { "face", "marker" }), new SettingObj.ExpectedParent("switch_type", new string[] { "face", "marker" }) });
             Settings.AddVariantsObj(flipCamH, "control", false, 8);
 
             VariantsObj flipCamV = new VariantsObj(
-                "flipCameraVertical", variants3, 1, new SettingObj.ExpectedParent[] { new SettingObj.ExpectedParent("ctrlWith", new string[] { "face", "marker" }), new SettingObj.ExpectedParent("switch_type", new string[] { "face", "marker" }) });
+                "flipCameraVertical", yesNo, 1, new SettingObj.ExpectedParent[] { new SettingObj.ExpectedParent("ctrlWith", new string[] { "face", "marker" }), new SettingObj.ExpectedParent("switch_type", new string[] { "face", "marker" }) });
             Settings.AddVariantsObj(flipCamV, "control", false, 9);
 
             UnitObj markerAcceptanceMoveEdgeHorizontal = new UnitObj("markerAcMoEdHor",
@@ -287,7 +287,7 @@ namespace PELVIREX {
             Settings.AddUnitObj(markerAcceptanceMoveEdgeVertical, "control", false, 21);
 
             VariantsObj virtualKeyboard = new VariantsObj(
-                "cyrorixKeyboard", variants3, 1, new SettingObj.ExpectedParent[0]);
+                "cyrorixKeyboard", yesNo, 1, new SettingObj.ExpectedParent[0]);
             Settings.AddVariantsObj(virtualKeyboard, "control", false, 22);
             // Applies the keyboard setting once now. The listener is cached in a static field so
             // the same delegate instance is reused if Set runs again.
@@ -385,7 +385,7 @@ namespace PELVIREX {
         }
         void ChangeSelectTimeEnabled() {
             VariantsObj obj = Settings.GetVariantsObj("mouseSTenabled");
-            // Index 0 is "yes" in variants3.
+            // Index 0 is "yes" in yesNo.
             timeSelect = obj.current == 0 ? true : false;
         }
 
