@@ -91,7 +91,7 @@ namespace PELVIREX {
                     return Input.mousePosition;
                 } else {
                     if (self.pointer != null) {
-                        return (Vector3)self.pointer.position;
+                        return self.pointer.position;
                     } else {
                         return Input.mousePosition;
                     }
@@ -470,11 +470,11 @@ namespace PELVIREX {
             // When the raycast hits nothing, the previous target is kept rather than cleared.
             if (results.Count > 0) {
                 GameObject newTarget = results[0].gameObject;
-                GameObject tmp = FindInteractive(newTarget);
+                GameObject interactive = FindInteractive(newTarget);
                 // An interactive ancestor replaces the topmost hit only if the same raycast also
                 // hit it, so a parent is never chosen from outside the pointer's footprint.
-                if (tmp != null && results.FindIndex(x => x.gameObject == tmp) >= 0) {
-                    newTarget = tmp;
+                if (interactive != null && results.FindIndex(x => x.gameObject == interactive) >= 0) {
+                    newTarget = interactive;
                 }
                 SetNewTarget(newTarget);
             }
@@ -615,9 +615,9 @@ namespace PELVIREX {
             EventSystem.current.RaycastAll(pointerEvent, results);
             if (results.Count > 0) {
                 GameObject newTarget = results[0].gameObject;
-                GameObject tmp = FindInteractive(newTarget);
-                if (tmp != null && results.FindIndex(x => x.gameObject == tmp) >= 0) {
-                    newTarget = tmp;
+                GameObject interactive = FindInteractive(newTarget);
+                if (interactive != null && results.FindIndex(x => x.gameObject == interactive) >= 0) {
+                    newTarget = interactive;
                 }
                 if (newTarget.GetComponent<IPointerDownHandler>() != null) {
                     closest.Add(newTarget);
@@ -629,9 +629,9 @@ namespace PELVIREX {
             EventSystem.current.RaycastAll(pointerEvent2, results);
             if (results.Count > 0) {
                 GameObject newTarget = results[0].gameObject;
-                GameObject tmp = FindInteractive(newTarget);
-                if (tmp != null && results.FindIndex(x => x.gameObject == tmp) >= 0) {
-                    newTarget = tmp;
+                GameObject interactive = FindInteractive(newTarget);
+                if (interactive != null && results.FindIndex(x => x.gameObject == interactive) >= 0) {
+                    newTarget = interactive;
                 }
                 if (newTarget.GetComponent<IPointerDownHandler>() != null) {
                     closest.Add(newTarget);
@@ -640,9 +640,9 @@ namespace PELVIREX {
             EventSystem.current.RaycastAll(pointerEvent3, results);
             if (results.Count > 0) {
                 GameObject newTarget = results[0].gameObject;
-                GameObject tmp = FindInteractive(newTarget);
-                if (tmp != null && results.FindIndex(x => x.gameObject == tmp) >= 0) {
-                    newTarget = tmp;
+                GameObject interactive = FindInteractive(newTarget);
+                if (interactive != null && results.FindIndex(x => x.gameObject == interactive) >= 0) {
+                    newTarget = interactive;
                 }
                 if (newTarget.GetComponent<IPointerDownHandler>() != null) {
                     closest.Add(newTarget);
@@ -651,9 +651,9 @@ namespace PELVIREX {
             EventSystem.current.RaycastAll(pointerEvent4, results);
             if (results.Count > 0) {
                 GameObject newTarget = results[0].gameObject;
-                GameObject tmp = FindInteractive(newTarget);
-                if (tmp != null && results.FindIndex(x => x.gameObject == tmp) >= 0) {
-                    newTarget = tmp;
+                GameObject interactive = FindInteractive(newTarget);
+                if (interactive != null && results.FindIndex(x => x.gameObject == interactive) >= 0) {
+                    newTarget = interactive;
                 }
                 if (newTarget.GetComponent<IPointerDownHandler>() != null) {
                     closest.Add(newTarget);
