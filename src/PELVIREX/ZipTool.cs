@@ -31,17 +31,17 @@ namespace PELVIREX {
             int NameLength = BitConverter.ToInt32(bytes, 0);
 
             bytes = new byte[2];
-            var FileNames = new System.Text.StringBuilder();
+            var FileNameBuilder = new System.Text.StringBuilder();
 
             int x;
             for(x = 0; x < NameLength; x++) {
                 // Each char takes two bytes, so a name of 5 chars consumes 10 bytes here.
                 zipStream.ReadAtLeast(bytes, 2, false);
                 char Char = BitConverter.ToChar(bytes, 0);
-                FileNames.Append(Char);
+                FileNameBuilder.Append(Char);
             }
 
-            string FileName = FileNames.ToString();
+            string FileName = FileNameBuilder.ToString();
 
             if(progress != null) progress(FileName);
 
@@ -59,8 +59,8 @@ namespace PELVIREX {
             // created before writing. A name that leads outside the folder is skipped.
             string ExportPath = Path.GetFullPath(Path.Combine(sourceDirectory, FileName));
             if(!Archivizer.IsInsideFolder(Path.GetFullPath(sourceDirectory), ExportPath)) return true;
-            string ExportPath2 = Path.GetDirectoryName(ExportPath);
-            if(!Directory.Exists(ExportPath2)) Directory.CreateDirectory(ExportPath2);
+            string ExportFolder = Path.GetDirectoryName(ExportPath);
+            if(!Directory.Exists(ExportFolder)) Directory.CreateDirectory(ExportFolder);
 
             using(FileStream fileStream = new FileStream(ExportPath, FileMode.Create, FileAccess.Write, FileShare.None)) {
                 fileStream.Write(bytes, 0, FileLength);
@@ -101,18 +101,18 @@ namespace PELVIREX {
         private static void CompressDirectory(string rootDirectory, string directory, GZipStream zipStream, StringMethod progress) {
             DirectoryInfo folder = new DirectoryInfo(directory);
             // Files and subfolders are both listed, and subfolders are packed in turn.
-            FileSystemInfo[] folders = folder.GetFileSystemInfos();
+            FileSystemInfo[] entries = folder.GetFileSystemInfos();
 
-            foreach(FileSystemInfo sFolder in folders) {
-                if(File.Exists(sFolder.FullName)) {
+            foreach(FileSystemInfo entry in entries) {
+                if(File.Exists(entry.FullName)) {
                     // Entries from a folder are stored by their path relative to the parts folder,
                     // as CompressFile stores the parts themselves.
-                    ZipTool.CompressFile(rootDirectory, Path.GetRelativePath(rootDirectory, sFolder.FullName), zipStream);
-                    if(progress != null) progress(sFolder.Name);
+                    ZipTool.CompressFile(rootDirectory, Path.GetRelativePath(rootDirectory, entry.FullName), zipStream);
+                    if(progress != null) progress(entry.Name);
                     continue;
                 }
-                if(Directory.Exists(sFolder.FullName)) {
-                    ZipTool.CompressDirectory(rootDirectory, sFolder.FullName, zipStream, progress);
+                if(Directory.Exists(entry.FullName)) {
+                    ZipTool.CompressDirectory(rootDirectory, entry.FullName, zipStream, progress);
                     continue;
                 }
             }
