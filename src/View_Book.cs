@@ -278,17 +278,17 @@ public class View_Book : ViewContainer
 				return list;
 			}
 		}
-		List<object> list2 = new List<object>();
+		List<object> children = new List<object>();
 		// Category mode with an empty search lists only the direct children of the current
 		// container; unknown child IDs are skipped, so a dangling reference never throws here.
 		foreach (int child in Data.pictograms[id].Children)
 		{
 			if (Data.pictograms.ContainsKey(child))
 			{
-				list2.Add(Data.pictograms[child]);
+				children.Add(Data.pictograms[child]);
 			}
 		}
-		return list2;
+		return children;
 	}
 
 	private List<object> MyReturnListAsc(int id)
@@ -299,8 +299,7 @@ public class View_Book : ViewContainer
 			{
 				// Sorting is by display name, using the default string comparison, before the
 				// parent and search filters run.
-				IOrderedEnumerable<Pictogram> orderedEnumerable = Enumerable.OrderBy(Data.pictograms.Values, (Pictogram x) => x.GetName());
-				foreach (Pictogram item in orderedEnumerable)
+				foreach (Pictogram item in Enumerable.OrderBy(Data.pictograms.Values, (Pictogram x) => x.GetName()))
 				{
 					if (item.Parents.Count <= 0)
 					{
@@ -321,13 +320,12 @@ public class View_Book : ViewContainer
 				return list;
 			}
 		}
-		List<object> list2 = new List<object>();
-		IOrderedEnumerable<Pictogram> orderedEnumerable2 = Enumerable.OrderBy(Data.pictograms[id].GetChildren(), (Pictogram x) => x.GetName());
-		foreach (Pictogram item2 in orderedEnumerable2)
+		List<object> children = new List<object>();
+		foreach (Pictogram child in Enumerable.OrderBy(Data.pictograms[id].GetChildren(), (Pictogram x) => x.GetName()))
 		{
-			list2.Add(item2);
+			children.Add(child);
 		}
-		return list2;
+		return children;
 	}
 
 	private List<object> MyReturnListDsc(int id)
@@ -336,8 +334,7 @@ public class View_Book : ViewContainer
 		{
 			List<object> list = new List<object>();
 			{
-				IOrderedEnumerable<Pictogram> orderedEnumerable = Enumerable.OrderByDescending(Data.pictograms.Values, (Pictogram x) => x.GetName());
-				foreach (Pictogram item in orderedEnumerable)
+				foreach (Pictogram item in Enumerable.OrderByDescending(Data.pictograms.Values, (Pictogram x) => x.GetName()))
 				{
 					if (item.Parents.Count <= 0)
 					{
@@ -358,13 +355,12 @@ public class View_Book : ViewContainer
 				return list;
 			}
 		}
-		List<object> list2 = new List<object>();
-		IOrderedEnumerable<Pictogram> orderedEnumerable2 = Enumerable.OrderByDescending(Data.pictograms[id].GetChildren(), (Pictogram x) => x.GetName());
-		foreach (Pictogram item2 in orderedEnumerable2)
+		List<object> children = new List<object>();
+		foreach (Pictogram child in Enumerable.OrderByDescending(Data.pictograms[id].GetChildren(), (Pictogram x) => x.GetName()))
 		{
-			list2.Add(item2);
+			children.Add(child);
 		}
-		return list2;
+		return children;
 	}
 
 	public void AdditionalFunctionsForSelected()
@@ -372,8 +368,8 @@ public class View_Book : ViewContainer
 		if (selectedUnits.Count == 1)
 		{
 			List<object> list = new List<object>();
-			GameObject gameObject = UnityEngine.Object.Instantiate(UniversalElements.Instance.listVerticalPrefab);
-			gameObject.GetComponent<ListVerticalTextElement>().Initialize(TextTranslationModule.GetWord("Zmień nazwę"), null, delegate(object o)
+			GameObject renameRow = UnityEngine.Object.Instantiate(UniversalElements.Instance.listVerticalPrefab);
+			renameRow.GetComponent<ListVerticalTextElement>().Initialize(TextTranslationModule.GetWord("Zmień nazwę"), null, delegate(object o)
 			{
 				// Renaming is offered for any single selection but applied only to custom
 				// pictograms; for built-in ones the menu just closes.
@@ -390,7 +386,7 @@ public class View_Book : ViewContainer
 				}
 				o.Convert<ListVerticalTextElement>().listController.Clear();
 			}, 1);
-			list.Add(gameObject);
+			list.Add(renameRow);
 			ListController.Create("Szybki przybornik", list, null, false, false, null, false, 6f);
 		}
 	}
@@ -455,7 +451,7 @@ public class View_Book : ViewContainer
 				if (o != null)
 				{
 					int id = (int)o;
-					bool flag = false;
+					bool skipped = false;
 					foreach (IPictogramElement selectedUnit in selectedUnits)
 					{
 						// Only custom pictograms are moved, and never into themselves. A built-in
@@ -470,10 +466,10 @@ public class View_Book : ViewContainer
 						}
 						else
 						{
-							flag = true;
+							skipped = true;
 						}
 					}
-					if (flag)
+					if (skipped)
 					{
 						Information.Create("Uwaga!", "Pominięto przeniesienie niektórych elementów.", null, Information.InfoType.Warning);
 					}
@@ -494,7 +490,7 @@ public class View_Book : ViewContainer
 		}
 		PopUpYesNo.Create(string.Format(TextTranslationModule.GetWord("Usunąć {0} element/-y?"), selectedUnits.Count), null, delegate
 		{
-			bool flag = false;
+			bool skipped = false;
 			foreach (IPictogramElement selectedUnit in selectedUnits)
 			{
 				// Built-in pictograms are never deleted; the flag collects them into a single
@@ -505,13 +501,13 @@ public class View_Book : ViewContainer
 				}
 				else
 				{
-					flag = true;
+					skipped = true;
 				}
 			}
 			selectedUnits.Clear();
 			container.Refresh();
 			ActualizeEditMenuObjects();
-			if (flag)
+			if (skipped)
 			{
 				Information.Create("Uwaga!", "Zaznaczono piktogramy podstawowe. Pominięto ich usunięcie", null, Information.InfoType.Warning);
 			}
