@@ -75,33 +75,29 @@ public class View_Main : ViewContainer
     /// </summary>
     public void button_Search()
     {
-        List<PickerCategory> list = new List<PickerCategory>();
-        List<Pictogram> list2 = new List<Pictogram>();
-        using (List<PictogramReference>.Enumerator enumerator = Data.GetCurrentView().references.Values.OrderBy((PictogramReference o) => o.GetPictogram().GetName()).ToList<PictogramReference>().GetEnumerator())
+        List<PickerCategory> categories = new List<PickerCategory>();
+        List<Pictogram> leaves = new List<Pictogram>();
+        foreach (PictogramReference reference in Data.GetCurrentView().references.Values.OrderBy((PictogramReference o) => o.GetPictogram().GetName()).ToList<PictogramReference>())
         {
-            while (enumerator.MoveNext())
+            // Only references with no children count. A pictogram used several times is listed
+            // once.
+            if (reference.Children.Count == 0 && !leaves.Contains(reference.GetPictogram()))
             {
-                PictogramReference reference = enumerator.Current;
-                // Only references with no children count. A pictogram used several times is listed
-                // once.
-                if (reference.Children.Count == 0 && !list2.Contains(reference.GetPictogram()))
-                {
-                    list2.Add(reference.GetPictogram());
-                }
+                leaves.Add(reference.GetPictogram());
             }
         }
-        list.Add(new PickerCategory(list2, "Piktogramy", ColorsController.Instance.picotgramColor));
-        View_PickElements.Instance.Enable(list, null, new ObjectMethod(delegate (object o)
+        categories.Add(new PickerCategory(leaves, "Piktogramy", ColorsController.Instance.picotgramColor));
+        View_PickElements.Instance.Enable(categories, null, new ObjectMethod(delegate (object o)
         {
             // The view is enabled again before the result is checked, so cancelling (null) also
             // returns here.
             this.Enable();
             if (o != null)
             {
-                List<int> list3 = o as List<int>;
-                if (list3.Count > 0)
+                List<int> picked = o as List<int>;
+                if (picked.Count > 0)
                 {
-                    this.sentenceBar.AddToBar(Data.pictograms[list3[0]]);
+                    this.sentenceBar.AddToBar(Data.pictograms[picked[0]]);
                 }
             }
             return;
@@ -379,33 +375,29 @@ public class View_Main : ViewContainer
         List<object> list = new List<object>();
         // The category is remembered so that AddViewCallback can file the new book under it.
         this.tempCattegoryName = (row.data as string);
-        using (List<string>.Enumerator enumerator = Data.customData.viewsCategories[row.data as string].GetEnumerator())
+        foreach (string viewID in Data.customData.viewsCategories[row.data as string])
         {
-            while (enumerator.MoveNext())
+            if (Data.ContainsView(viewID))
             {
-                string viewID = enumerator.Current;
-                if (Data.ContainsView(viewID))
+                GameObject viewRow = GameObject.Instantiate(UniversalElements.Instance.listVerticalPrefab);
+                Pictogram avatar = Data.GetView(viewID).GetAvatar();
+                viewRow.GetComponent<ListVerticalTextElement>().Initialize(Data.GetView(viewID).Name, new ObjectMethod(this.DeleteViewCallback), new ObjectMethod(this.ClickViewCallback), viewID, null, null, delegate (object o1)
                 {
-                    GameObject row2 = GameObject.Instantiate(UniversalElements.Instance.listVerticalPrefab);
-                    Pictogram avatar = Data.GetView(viewID).GetAvatar();
-                    row2.GetComponent<ListVerticalTextElement>().Initialize(Data.GetView(viewID).Name, new ObjectMethod(this.DeleteViewCallback), new ObjectMethod(this.ClickViewCallback), viewID, null, null, delegate (object o1)
+                    PopUpText.Create("Zmień nazwę widoku", "Podaj nazwę widoku", null, delegate (string text)
                     {
-                        PopUpText.Create("Zmień nazwę widoku", "Podaj nazwę widoku", null, delegate (string text)
-                        {
-                            Data.GetView(viewID).Name = text;
-                            ListVerticalTextElement row3 = o1 as ListVerticalTextElement;
-                            row3.listController.Clear();
-                            this.ActualizeTitles();
-                            return;
-                        }, Data.GetView(viewID).Name, 0, 20, InputField.ContentType.Standard);
+                        Data.GetView(viewID).Name = text;
+                        ListVerticalTextElement renamedRow = o1 as ListVerticalTextElement;
+                        renamedRow.listController.Clear();
+                        this.ActualizeTitles();
                         return;
-                    }, false);
-                    if (viewID == Data.CurrentView)
-                    {
-                        row2.GetComponent<Image>().color = ColorsController.Instance.selectedButton;
-                    }
-                    list.Add(row2);
+                    }, Data.GetView(viewID).Name, 0, 20, InputField.ContentType.Standard);
+                    return;
+                }, false);
+                if (viewID == Data.CurrentView)
+                {
+                    viewRow.GetComponent<Image>().color = ColorsController.Instance.selectedButton;
                 }
+                list.Add(viewRow);
             }
         }
         row.listController.Clear();
@@ -423,11 +415,11 @@ public class View_Main : ViewContainer
                 Information.Create("Uwaga!", "Widok o podanej nazwie już istnieje.", null, Information.InfoType.Info);
                 return;
             }
-            DataReferenceTree NewView = Data.AddView(text, this.tempCattegoryName);
-            Pictogram avatar = NewView.GetAvatar();
+            DataReferenceTree newView = Data.AddView(text, this.tempCattegoryName);
+            Pictogram avatar = newView.GetAvatar();
             ListController optionList = o as ListController;
             GameObject row = GameObject.Instantiate(UniversalElements.Instance.listVerticalPrefab);
-            row.GetComponent<ListVerticalTextElement>().Initialize(text, new ObjectMethod(this.DeleteViewCallback), new ObjectMethod(this.ClickViewCallback), NewView.StructID, null, null, null, false);
+            row.GetComponent<ListVerticalTextElement>().Initialize(text, new ObjectMethod(this.DeleteViewCallback), new ObjectMethod(this.ClickViewCallback), newView.StructID, null, null, null, false);
             optionList.AddElement(row);
             return;
         }, string.Empty, 0, 20, InputField.ContentType.Standard);
@@ -650,13 +642,7 @@ public class View_Main : ViewContainer
                 {
                     if (Data.pictograms[UserConfig.lastPictogram].Suggestions.ContainsKey(ge.pictogram.GetPictogramID()))
                     {
-                        Dictionary<int, int> sugg;
-                        Dictionary<int, int> dict = sugg = Data.pictograms[UserConfig.lastPictogram].Suggestions;
-                        int key;
-                        // This is the same as Suggestions[id]++ on the previous pictogram.
-                        int key2 = key = ge.pictogram.GetPictogramID(); 
-                        int num = sugg[key];
-                        dict[key2] = num + 1;
+                        Data.pictograms[UserConfig.lastPictogram].Suggestions[ge.pictogram.GetPictogramID()]++;
                     }
                     else
                     {
