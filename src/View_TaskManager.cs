@@ -52,28 +52,28 @@ public class View_TaskManager : View
     /// </summary>
     public int GetTodaysTasks()
     {
-        int t = 0;
-        string t1 = IO.ReadFromFile(Application.persistentDataPath + templatesPath);
+        int count = 0;
+        string templatesText = IO.ReadFromFile(Application.persistentDataPath + templatesPath);
 
-        if (!string.IsNullOrEmpty(t1))
+        if (!string.IsNullOrEmpty(templatesText))
         {
-            JSONObject j = new JSONObject(t1);
+            JSONObject j = new JSONObject(templatesText);
 
             if (j.list != null)
             {
                 foreach (JSONObject item in j.list)
                 {
-                    Task t2 = new Task(item);
+                    Task template = new Task(item);
 
-                    if (t2.days[(Int32)System.DateTime.Now.DayOfWeek] && t2.pictograms.Count > 0 && (t2.currentDay != DateTime.Now.Day || !t2.IsDone()))
+                    if (template.days[(Int32)System.DateTime.Now.DayOfWeek] && template.pictograms.Count > 0 && (template.currentDay != DateTime.Now.Day || !template.IsDone()))
                     {
-                        t++;
+                        count++;
                     }
                 }
             }
         }
 
-        return t;
+        return count;
     }
 
     public override void Enable()
@@ -129,34 +129,32 @@ public class View_TaskManager : View
 
     public void LoadFromFile()
     {
-        string t = IO.ReadFromFile(Application.persistentDataPath + templatesPath);
+        string templatesText = IO.ReadFromFile(Application.persistentDataPath + templatesPath);
 
-        if (!string.IsNullOrEmpty(t))
+        if (!string.IsNullOrEmpty(templatesText))
         {
-            JSONObject j = new JSONObject(t);
+            JSONObject j = new JSONObject(templatesText);
 
             if (j.list != null)
             {
                 foreach (JSONObject item in j.list)
                 {
-                    Task t2 = new Task(item);
-                    templates.Add(t2);
+                    templates.Add(new Task(item));
                 }
             }
         }
 
-        string t1 = IO.ReadFromFile(Application.persistentDataPath + tasksPath);
+        string tasksText = IO.ReadFromFile(Application.persistentDataPath + tasksPath);
 
-        if (!string.IsNullOrEmpty(t1))
+        if (!string.IsNullOrEmpty(tasksText))
         {
-            JSONObject j = new JSONObject(t1);
+            JSONObject j = new JSONObject(tasksText);
 
             if (j.list != null)
             {
                 foreach (JSONObject item in j.list)
                 {
-                    Task t2 = new Task(item);
-                    tasks.Add(t2);
+                    tasks.Add(new Task(item));
                 }
             }
         }
@@ -179,20 +177,20 @@ public class View_TaskManager : View
 
     public void SaveToFile(bool first = false)
     {
-        JSONObject result = new JSONObject();
+        JSONObject templatesJson = new JSONObject();
         foreach (Task item in templates)
         {
-            result.Add(item.GetJson());
+            templatesJson.Add(item.GetJson());
         }
 
-        IO.SaveToFile(Application.persistentDataPath + templatesPath, result.ToString());
+        IO.SaveToFile(Application.persistentDataPath + templatesPath, templatesJson.ToString());
 
-        JSONObject result2 = new JSONObject();
+        JSONObject tasksJson = new JSONObject();
         foreach (Task item in tasks)
         {
-            result2.Add(item.GetJson());
+            tasksJson.Add(item.GetJson());
         }
-        IO.SaveToFile(Application.persistentDataPath + tasksPath, result2.ToString());
+        IO.SaveToFile(Application.persistentDataPath + tasksPath, tasksJson.ToString());
 
         if (!first)
         {
@@ -380,8 +378,8 @@ public class Task
         string result = string.Empty;
 
         // Names follow DayOfWeek order, Sunday first, to match days.
-        String[] s = new String[7] { "Niedziela", "Poniedziałek", "Wtorek", "Środa", "Czwartek", "Piątek", "Sobota" };
-        String[] s1 = new String[7] { "Ndz", "Pon", "Wt", "Śr", "Czw", "Pt", "Sbt" };
+        String[] dayNames = new String[7] { "Niedziela", "Poniedziałek", "Wtorek", "Środa", "Czwartek", "Piątek", "Sobota" };
+        String[] shortDayNames = new String[7] { "Ndz", "Pon", "Wt", "Śr", "Czw", "Pt", "Sbt" };
 
         for (int i = 0; i < days.Length; i++)
         {
@@ -389,11 +387,11 @@ public class Task
             {
                 if (shortNames)
                 {
-                    result += s1[i] + " | ";
+                    result += shortDayNames[i] + " | ";
                 }
                 else
                 {
-                    result += s[i] + " | ";
+                    result += dayNames[i] + " | ";
                 }
             }
         }
