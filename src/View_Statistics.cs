@@ -31,7 +31,7 @@ public class View_Statistics : View
         base.Enable();
 
         int index = 0;
-        string t = "<b>Używane piktogramy.</b> ";
+        string report = "<b>Używane piktogramy.</b> ";
 
         // Removals are gathered first because a dictionary cannot be changed while it is
         // enumerated.
@@ -52,7 +52,7 @@ public class View_Statistics : View
 
         UserConfig.SaveStatistics();
 
-        t += "\n\n<b>Wybierane do układania wyrażeń:</b> ";
+        report += "\n\n<b>Wybierane do układania wyrażeń:</b> ";
         index = 0;
 
         foreach (int key in UserConfig.statistics.Keys)
@@ -63,38 +63,38 @@ public class View_Statistics : View
 
             if (size > 0 && Data.pictograms.ContainsKey(key))
             {
-                t += "\n" + " - " + Data.pictograms[key].GetName() + " (" + size + " x razy), ";
+                report += "\n" + " - " + Data.pictograms[key].GetName() + " (" + size + " x razy), ";
                 index++;
             }
         }
 
         index = 0;
-        t += "\n\n<b>Wybierane do tablic komunikacyjnych:</b> ";
+        report += "\n\n<b>Wybierane do tablic komunikacyjnych:</b> ";
         foreach (int key in UserConfig.statistics.Keys)
         {
-            int size = UserConfig.statistics[key].FindAll(obj => obj.source == 2).Count;
+            int size = UserConfig.statistics[key].FindAll(obj => obj.source == UserConfig.StatisticType.fromPictograms).Count;
 
             if (size > 0 && Data.pictograms.ContainsKey(key))
             {
-                t += "\n" + " - " + Data.pictograms[key].GetName() + " (" + size + " x razy), ";
+                report += "\n" + " - " + Data.pictograms[key].GetName() + " (" + size + " x razy), ";
                 index++;
             }
         }
 
         index = 0;
-        t += "\n\n<b>Wybierane do gier:</b> ";
+        report += "\n\n<b>Wybierane do gier:</b> ";
         foreach (int key in UserConfig.statistics.Keys)
         {
             int size = UserConfig.statistics[key].FindAll(obj => obj.source == 3).Count;
 
             if (size > 0 && Data.pictograms.ContainsKey(key))
             {
-                t += "\n" + " - " + Data.pictograms[key].GetName() + " (" + size + " x razy), ";
+                report += "\n" + " - " + Data.pictograms[key].GetName() + " (" + size + " x razy), ";
                 index++;
             }
         }
 
-        mainText.text = t;
+        mainText.text = report;
         // Forces the layout to grow to the new text length straight away.
         LayoutRebuilder.ForceRebuildLayoutImmediate(mainText.transform.parent.GetComponent<RectTransform>());
     }
