@@ -51,24 +51,24 @@ public class View_SendMessage : View
     /// Each list entry carries the client id as its data, and choosing an entry calls SendMessage
     /// with it.
     /// </summary>
-    public void GetClientsCallback(bool b, object s1)
+    public void GetClientsCallback(bool success, object answer)
     {
-        s1.ToString().Log();
-        if (!b)
+        answer.ToString().Log();
+        if (!success)
         {
-            Information.Create("Błąd", s1.ToString(), null, Information.InfoType.Info);
+            Information.Create("Błąd", answer.ToString(), null, Information.InfoType.Info);
             return;
         }
-        JSONObject users = new JSONObject(s1.ToString());
-        List<System.Object> p = new List<object>();
+        JSONObject users = new JSONObject(answer.ToString());
+        List<System.Object> rows = new List<object>();
 
         foreach (JSONObject item in users.GetField("Data").list)
         {
-            GameObject t = Instantiate(View_EditElement.Instance.listVerticalPrefab);
-            t.GetComponent<ListVerticalTextElement>().Initialize(item.GetField("name").str, null, SendMessage, item["id"].str, null, null, null, false);
-            p.Add(t);
+            GameObject row = Instantiate(View_EditElement.Instance.listVerticalPrefab);
+            row.GetComponent<ListVerticalTextElement>().Initialize(item.GetField("name").str, null, SendMessage, item["id"].str, null, null, null, false);
+            rows.Add(row);
         }
-        ListController.Create("Klienci", p, null);
+        ListController.Create("Klienci", rows, null);
     }
 
     public void SendMessage(System.Object o)
@@ -88,7 +88,7 @@ public class View_SendMessage : View
         form.AddField("content", message.text);
         form.AddField("type", 1);
         ServerManager.SendForm(form, "https://www.cloud-service.example/api/get?method=AddMessage",
-                false, (ResponseMethod)delegate (bool success, object data)
+                false, delegate (bool success, object data)
                 {
                     if (success)
                     {
