@@ -69,7 +69,7 @@ public class View_Resources : View
             form.AddField("resourceSize", size);
 
             ServerManager.SendForm(form, UserConfig.serverURL + "api/get?method=AddComplexResource",
-                false, (ResponseMethod)delegate (bool success, object data) { resultCallback(success); }, "cloud", 0, false, null);
+                false, delegate (bool success, object data) { resultCallback(success); }, "cloud", 0, false, null);
         }
     }
 
@@ -101,7 +101,7 @@ public class View_Resources : View
                 form.AddField("fileType", fileType);
                 form.AddField("resourceSize", size);
                 ServerManager.SendForm(form, UserConfig.serverURL + "api/get?method=AddSingleResource",
-                    false, (ResponseMethod)delegate (bool success, object data) { resultCallback(success); }, "cloud", 0, false, null);
+                    false, delegate (bool success, object data) { resultCallback(success); }, "cloud", 0, false, null);
             }
         }
     }
@@ -129,7 +129,7 @@ public class View_Resources : View
                                 LoadBar.Run(tempText);
 
                                 ServerManager.GetBytesFromServer(UserConfig.serverURL + resource.files[0].url,
-                                    (BoolBytesMethod)delegate (bool success, byte[] data)
+                                    delegate (bool success, byte[] data)
                                     {
 
                                         if (success)
@@ -140,7 +140,6 @@ public class View_Resources : View
                                             if (resource.files[0].type == 4)
                                             {
                                                 ServerManager.CreateNetworkStream(UserConfig.serverURLwww, "/wim/" + resource.files[0].url, (Application.persistentDataPath + Path.DirectorySeparatorChar + "tempTableDownload.gzip"),
-                                                (ResponseMethod)
                                                 delegate (bool success1, System.Object filePathObj1)
                                                 {
                                                     if (success1)
@@ -153,7 +152,7 @@ public class View_Resources : View
                                                             // filePath1, so both must name the same file.
                                                             string path = Application.persistentDataPath + Path.DirectorySeparatorChar + "tempTableDownload.gzip";
 
-                                                            Data.ImportCmdPackage(path, (ObjectMethod)delegate (System.Object o)
+                                                            Data.ImportCmdPackage(path, delegate (System.Object o)
                                                             {
                                                                 if (o == null)
                                                                 {
@@ -225,7 +224,7 @@ public class View_Resources : View
                             LoadBar.Run(tempText);
 
                             ServerManager.GetBytesFromServer(UserConfig.serverURL + resource.files[0].url,
-                                (BoolBytesMethod)delegate (bool success, byte[] data)
+                                delegate (bool success, byte[] data)
                                 {
                                     if (success)
                                     {
@@ -235,7 +234,7 @@ public class View_Resources : View
                                             // board and a phrase structure download do not
                                             // overwrite each other.
                                             ServerManager.CreateNetworkStream(UserConfig.serverURLwww, "/wim/" + resource.files[0].url, (Application.persistentDataPath + Path.DirectorySeparatorChar + "tempBookDownload.gzip"),
-                                            (ResponseMethod)delegate (bool success1, System.Object filePathObj1)
+                                            delegate (bool success1, System.Object filePathObj1)
                                             {
                                                 if (success1)
                                                 {
@@ -245,7 +244,7 @@ public class View_Resources : View
                                                     {
                                                         string path = Application.persistentDataPath + Path.DirectorySeparatorChar + "tempBookDownload.gzip";
 
-                                                        Data.ImportDrtPackage(path, (ObjectMethod)delegate (System.Object o)
+                                                        Data.ImportDrtPackage(path, delegate (System.Object o)
                                                         {
                                                             if (o == null)
                                                             {
@@ -306,7 +305,7 @@ public class View_Resources : View
                         if (resource.files.Count > 0)
                         {
                             ServerManager.GetBytesFromServer(UserConfig.serverURL + resource.files[0].url,
-                                (BoolBytesMethod)delegate (bool success, byte[] data)
+                                delegate (bool success, byte[] data)
                                 {
                                     if (success)
                                     {
@@ -342,7 +341,7 @@ public class View_Resources : View
                             foreach (ResourceFile rf in resource.files)
                             {
                                 ServerManager.GetBytesFromServer(UserConfig.serverURL + rf.url,
-                                    (BoolBytesMethod)delegate (bool success, byte[] data)
+                                    delegate (bool success, byte[] data)
                                     {
                                         if (success)
                                         {
