@@ -9,7 +9,7 @@ public class View_PickElements : ViewContainer
 {
     public GameObject switchButtonsContainer, switchButtonPrefab;
     public GameObject fromGalleryButton, fromCameraButton;
-    private List<GameObject> trash = new List<GameObject>();
+    private List<GameObject> categoryButtons = new List<GameObject>();
     public InputField searchInput;
     public Button showSelectedBtton, editButton, deleteButton;
     public Transform choosenContainer;
@@ -67,7 +67,7 @@ public class View_PickElements : ViewContainer
         fromCameraButton.SetActive(pictogramMode);
         fromGalleryButton.SetActive(pictogramMode);
 
-        // With a single category no aggregate is added; an empty list makes trash[0] and
+        // With a single category no aggregate is added; an empty list makes categoryButtons[0] and
         // categories[0] below throw.
         if (categories.Count > 1)
         {
@@ -91,12 +91,12 @@ public class View_PickElements : ViewContainer
             // inserted at position 0.
             g.GetComponent<Button>().onClick.AddListener(delegate { SwitchCategory(categories.IndexOf(p)); });
             g.transform.SetParent(switchButtonsContainer.transform, false);
-            trash.Add(g);
+            categoryButtons.Add(g);
         }
 
         // Only the first button is highlighted; the others keep the prefab colour, reset to white
         // when the view is disabled.
-        trash[0].GetComponent<Button>().image.color = categories[0].activeColor;
+        categoryButtons[0].GetComponent<Button>().image.color = categories[0].activeColor;
         currentCategory = 0;
 
         searchInput.text = string.Empty;
@@ -331,8 +331,8 @@ public class View_PickElements : ViewContainer
         if (currentCategory != i)
         {
             // Every category button is reset to white before the chosen one gets its colour.
-            trash.ForEach(ChangeButtonColor); // wyłacza inne kategorie
-            trash[i].GetComponent<Button>().image.color = categories[i].activeColor;//wlacza aktywną kategorie
+            categoryButtons.ForEach(ChangeButtonColor); // wyłacza inne kategorie
+            categoryButtons[i].GetComponent<Button>().image.color = categories[i].activeColor;//wlacza aktywną kategorie
             currentCategory = i;
             container.Clear();
             Initialize(categories[i].myGroup);
@@ -409,7 +409,7 @@ public class View_PickElements : ViewContainer
         // white buttons.
         switchButtonPrefab.GetComponent<Button>().image.color = Color.white;
         switchButtonPrefab.SetActive(false);
-        trash.CompleteClear(false);
+        categoryButtons.CompleteClear(false);
         ClearGOs();
         base.Disable();
     }
