@@ -63,16 +63,16 @@ public class View_PlacePicker : ViewContainer {
             {
                 // Children are copied first so the projection does not depend on the live
                 // collection.
-                List<IPictogramElement> q = new List<int>(Data.pictograms[o].Children).ConvertAll((o2) => { return (IPictogramElement)Data.pictograms[o2]; });
-                foreach (IPictogramElement p in q)
+                List<IPictogramElement> children = new List<int>(Data.pictograms[o].Children).ConvertAll((childID) => { return (IPictogramElement)Data.pictograms[childID]; });
+                foreach (IPictogramElement p in children)
                 {
                     result.Add(p);
                 }
             }
             else
             {
-                List<IPictogramElement> q = new List<int>(Data.GetCurrentView().references[o].Children).ConvertAll((o2) => { return (IPictogramElement)Data.GetCurrentView().references[o2]; });
-                foreach (IPictogramElement p in q)
+                List<IPictogramElement> children = new List<int>(Data.GetCurrentView().references[o].Children).ConvertAll((childID) => { return (IPictogramElement)Data.GetCurrentView().references[childID]; });
+                foreach (IPictogramElement p in children)
                 {
                     result.Add(p);
                 }
