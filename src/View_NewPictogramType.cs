@@ -69,19 +69,19 @@ public class View_NewPictogramType: SubView {
       // A null result means the picker was cancelled, so this view is shown again instead of
       // closing.
       if(o != null){
-        List<int> l = o as List<int>;
+        List<int> picked = o as List<int>;
         // Only the first picked ID is duplicated; an empty selection just closes the view.
-        if(l.Count > 0){
-          if(Data.pictograms[l[0]].Children.Count > 0){
+        if(picked.Count > 0){
+          if(Data.pictograms[picked[0]].Children.Count > 0){
             PopUpYesNo.Create("Skopiować z zawartością?", ()=>{
-              Data.pictograms[l[0]].DuplicatePictogram(cID, false);
+              Data.pictograms[picked[0]].DuplicatePictogram(cID, false);
               InvokeAndDisable();
             }, ()=>{
-              Data.pictograms[l[0]].DuplicatePictogram(cID, true);
+              Data.pictograms[picked[0]].DuplicatePictogram(cID, true);
               InvokeAndDisable();
             });
           }else{
-            Data.pictograms[l[0]].DuplicatePictogram(cID, true);
+            Data.pictograms[picked[0]].DuplicatePictogram(cID, true);
             InvokeAndDisable();
           }
         }else{
