@@ -241,17 +241,17 @@ public class View_Login : View
 			{
 				MessangerService.Instance.Enable();
 				ServerManager.self.defaultProgSMStream = DownloadUploadStatus.Instance.Actualize;
-				UnityAction<float> onD = delegate (float arg0)
+				UnityAction<float> onDownload = delegate (float progress)
 				{
 					DownloadUploadStatus.Instance.SetImage(true);
-					DownloadUploadStatus.Instance.Actualize(arg0);
+					DownloadUploadStatus.Instance.Actualize(progress);
 				};
-				UnityAction<float> onU = delegate (float arg0)
+				UnityAction<float> onUpload = delegate (float progress)
 				{
 					DownloadUploadStatus.Instance.SetImage(false);
-					DownloadUploadStatus.Instance.Actualize(arg0);
+					DownloadUploadStatus.Instance.Actualize(progress);
 				};
-				ServerManager.SetStatusMethods(onD, onU);
+				ServerManager.SetStatusMethods(onDownload, onUpload);
 			}
 		}
 		else
