@@ -74,12 +74,12 @@ public class View_Communicate : ViewContainer
 		if (!PlayerPrefs.HasKey("sampleCommunicationTables"+curentLangLower))
 		{
 			PlayerPrefs.SetString("sampleCommunicationTables"+curentLangLower, string.Empty);
-			sampleMaterials.ForEach(s1=>{
+			sampleMaterials.ForEach(sample=>{
 				// The sample file's asset name is matched to the current language code,
 				// case-insensitively.
-				if(s1.json.name.ToLower() == Lang.GetCurrentLanguage().ToLower())
+				if(sample.json.name.ToLower() == Lang.GetCurrentLanguage().ToLower())
 				{
-					AddLanguageTables(s1.json);
+					AddLanguageTables(sample.json);
 					Extensions.Log("adding sample for" + curentLangLower);
 				}
 			});
