@@ -401,7 +401,7 @@ public class View_Communicate : ViewContainer
 
 
 			go.GetComponent<ListVerticalTextElement>().Initialize(cv.name,
-			DeleteCallback,ClickCattegoryCallback,
+			DeleteCallback,ClickViewCallback,
 			views.IndexOf(cv),
 			moveUp,moveDown,(o)=>{
 				ListVerticalTextElement listElement= (ListVerticalTextElement)o;
@@ -541,7 +541,7 @@ public class View_Communicate : ViewContainer
 		}
 	}
 
-	void ClickCattegoryCallback(object o)
+	void ClickViewCallback(object o)
 	{
 		ListVerticalTextElement listElement = (ListVerticalTextElement)o;
 		int index = (int)listElement.data;
