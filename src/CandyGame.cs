@@ -311,8 +311,7 @@ public class CandyGame : View, IEntertiment {
         for (int i = 0; i < list.Count; i++) {
             list[i] = new Vector2(list[i].x - vm.x, list[i].y - hm.y);
         }
-        var count1 = first.Count * 10;
-        points += count1;
+        points += first.Count * 10;
         if (list.Count == 3) {
             foreach (var element in first) {
                 elements[element].Vanish(10);
@@ -332,7 +331,7 @@ public class CandyGame : View, IEntertiment {
                 elements[element].Sign(cross4);
             }
             // Four in a group also clears the whole row or column through one random member, but
-            // only if it holds the same x as ve[1].
+            // only if it holds the same x as first[1].
             Get4Cross(first, 10);
             //Pion|
             if (list.Contains(new Vector2(0, 0)) && list.Contains(new Vector2(0, 1)) && list.Contains(new Vector2(0, 2)) && list.Contains(new Vector2(0, 3))) {
@@ -403,11 +402,11 @@ public class CandyGame : View, IEntertiment {
     /// remains until every marked cell is processed.
     /// </summary>
     void DeleteValidator() {
-        var dList = new List<Vector2>(GetSet(validateList));
-        FindPattern(new List<Vector2>(dList));
+        var matched = new List<Vector2>(GetSet(validateList));
+        FindPattern(new List<Vector2>(matched));
 
-        foreach (var dl in dList) {
-            validateList.Remove(dl);
+        foreach (var cell in matched) {
+            validateList.Remove(cell);
         }
         if (validateList.Count > 0) {
             DeleteValidator();
@@ -417,22 +416,22 @@ public class CandyGame : View, IEntertiment {
     /// <summary>
     /// Cells already marked duringClear are skipped so they are not cleared or tinted twice.
     /// </summary>
-    void Get4Cross (List<Vector2> ve, int points) {
-        int rand = UnityEngine.Random.Range(0, ve.Count);
-        if (ve[0].x == ve[1].x) {
+    void Get4Cross (List<Vector2> matched, int points) {
+        int rand = UnityEngine.Random.Range(0, matched.Count);
+        if (matched[0].x == matched[1].x) {
             for (int i = 0; i < columns; i++) {
-                if (!elements[new Vector2(ve[rand].x, i)].duringClear) {
-                    elements[new Vector2(ve[rand].x, i)].Vanish(points);
-                    elements[new Vector2(ve[rand].x, i)].Sign(cross4);
+                if (!elements[new Vector2(matched[rand].x, i)].duringClear) {
+                    elements[new Vector2(matched[rand].x, i)].Vanish(points);
+                    elements[new Vector2(matched[rand].x, i)].Sign(cross4);
                     this.points += points;
                 }          
             }
         }
         else {
             for (int i = 0; i < rows; i++) {
-                if (!elements[new Vector2(i, ve[rand].y)].duringClear) {
-                    elements[new Vector2(i, ve[rand].y)].Vanish(points);
-                    elements[new Vector2(i, ve[rand].y)].Sign(cross4);
+                if (!elements[new Vector2(i, matched[rand].y)].duringClear) {
+                    elements[new Vector2(i, matched[rand].y)].Vanish(points);
+                    elements[new Vector2(i, matched[rand].y)].Sign(cross4);
                     this.points += points;
                 } 
             }
@@ -441,30 +440,30 @@ public class CandyGame : View, IEntertiment {
     /// <summary>
     /// Clears every tile on the board with the same ID as the group, at 10 points each.
     /// </summary>
-    void Get5Cross(List<Vector2> ve) {
-        int pt = 0;
-        int hm = elements[ve[0]].GetID();
+    void Get5Cross(List<Vector2> matched) {
+        int cleared = 0;
+        int groupID = elements[matched[0]].GetID();
         foreach (var v in elements.Values) {
-            if (v.GetID() == hm && !v.duringClear) {
-                pt += 1;
+            if (v.GetID() == groupID && !v.duringClear) {
+                cleared += 1;
                 v.Vanish(10);
                 v.Sign(cross5);
             }
         }
-        points += pt * 10;
+        points += cleared * 10;
     }
     void Get5LCross(Vector2 startVector) {
-        int ten = 0;
+        int cleared = 0;
         for (var row = startVector.x; row < startVector.x + 3; row++) {
             for (var column = startVector.y; column < startVector.y + 3; column++) {
                 if (!elements[new Vector2(row, column)].duringClear) {
                     elements[new Vector2(row, column)].Vanish(10);
                     elements[new Vector2(row, column)].Sign(cross5);
-                    ten += 1;
+                    cleared += 1;
                 }              
             }
         }
-        points += ten * 10;
+        points += cleared * 10;
     }
 
     void ActualizeMovesText () {
@@ -476,11 +475,11 @@ public class CandyGame : View, IEntertiment {
     void ActualizePointsText () {
 		pointsText.text = "Wynik: " + points.ToString();
         
-        var xDD = (float)points / 6000f;
-        if (xDD > 1) {
-            xDD = 1;
+        var fill = points / 6000f;
+        if (fill > 1) {
+            fill = 1;
         }
-        scoreState.fillAmount = xDD;
+        scoreState.fillAmount = fill;
     }
 
     /// <summary>
@@ -489,8 +488,8 @@ public class CandyGame : View, IEntertiment {
     /// largest same-ID group.
     /// </summary>
     public bool FindMoves () {
-        foreach (var object_ in elements.Values) {
-            object_.Sign(Color.white);
+        foreach (var element in elements.Values) {
+            element.Sign(Color.white);
         }
 
         List<Vector2> findings = new List<Vector2>();
@@ -505,16 +504,16 @@ public class CandyGame : View, IEntertiment {
         for (int i = 0; i < rows; i++) {
             for (int j = 0; j < columns; j++) {
                 foreach (var change in changes) {
-                    var vC = new Vector2(i + change.x, j + change.y);
+                    var neighbour = new Vector2(i + change.x, j + change.y);
 
                     var newStates = new Dictionary<Vector2, int>(states);
 
                     // Swaps that would leave the board are skipped.
                     if (newStates.ContainsKey(new Vector2(i + change.x, j + change.y))) {
                         var tempState = newStates[new Vector2(i, j)];
-                        var nextState = newStates[vC];
+                        var nextState = newStates[neighbour];
                         newStates[new Vector2(i, j)] = nextState;
-                        newStates[vC] = tempState;
+                        newStates[neighbour] = tempState;
                     }
                     else {
                         continue;
@@ -550,8 +549,8 @@ public class CandyGame : View, IEntertiment {
                             if (!foundMoves.Contains(new Vector2(i, j))) {
                                 foundMoves.Add(new Vector2(i, j));
                             }
-                            if (!foundMoves.Contains(vC)) {
-                                foundMoves.Add(vC);
+                            if (!foundMoves.Contains(neighbour)) {
+                                foundMoves.Add(neighbour);
                             }
                             gossipMove = new List<Vector2>(GetSet(foundMoves));
                             foundMoves.Clear();
@@ -591,8 +590,8 @@ public class CandyGame : View, IEntertiment {
                             if (!foundMoves.Contains(new Vector2(i, j))) {
                                 foundMoves.Add(new Vector2(i, j));
                             }
-                            if (!foundMoves.Contains(vC)) {
-                                foundMoves.Add(vC);
+                            if (!foundMoves.Contains(neighbour)) {
+                                foundMoves.Add(neighbour);
                             }
                             gossipMove = new List<Vector2>(GetSet(foundMoves));
                             foundMoves.Clear();
@@ -623,8 +622,7 @@ public class CandyGame : View, IEntertiment {
                 collection[state].Add(vector);
             }
         }
-        var theSet = new List<Vector2>(collection.Values.OrderByDescending(o => o.Count).ToList()[0]);
-        return theSet;
+        return new List<Vector2>(collection.Values.OrderByDescending(o => o.Count).ToList()[0]);
     }
 
     /// <summary>
@@ -787,7 +785,7 @@ public class CandyGame : View, IEntertiment {
 public class Vector2Valid {
     public bool isSet;
     public Vector2 vector;
-    public Vector2Valid(Vector2 v1) {
-        this.vector = v1;
+    public Vector2Valid(Vector2 vector) {
+        this.vector = vector;
     }
 }

@@ -107,17 +107,17 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
         maxPoints = 5 * difficulty;
         colorsToUse.Clear();
         // przygotować obrazy na kolory do wyboru w zaleźności od stopnia trudności - ilość kolorów i level
-        int i1 = 0;
-        // The first difficulty groups are shown and their buttons joined into colorsToUse; i1
+        int group = 0;
+        // The first difficulty groups are shown and their buttons joined into colorsToUse; group
         // carries on into the next loop so every remaining group is hidden.
-        for (; i1 < difficulty; i1++)
+        for (; group < difficulty; group++)
         {
-            colorsUsableParents[i1].SetActive(true);
-            colorsToUse.AddRange(colorsUsable[i1].images);
+            colorsUsableParents[group].SetActive(true);
+            colorsToUse.AddRange(colorsUsable[group].images);
         }
-        for (; i1 < colorsUsableParents.Count; i1++)
+        for (; group < colorsUsableParents.Count; group++)
         {
-            colorsUsableParents[i1].SetActive(false);
+            colorsUsableParents[group].SetActive(false);
         }
 
         // przygotować obrazy - losowanie, zliczanie, rozdzielanie
@@ -127,10 +127,10 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
             {
                 break;
             }
-            int id = UnityEngine.Random.Range(0, ids.Count);
-            Pictogram piktogram = Data.pictograms[ids[id]];
+            int index = UnityEngine.Random.Range(0, ids.Count);
+            Pictogram piktogram = Data.pictograms[ids[index]];
             // Removing the drawn id prevents the same pictogram from appearing twice in one game.
-            ids.RemoveAt(id);
+            ids.RemoveAt(index);
             if(piktogram.image != null && System.IO.File.Exists(ImageUtility.GetImagePath(piktogram.image, ImageUtility.ImageSize._400)))
             {
                 pictogramsList.Add(piktogram.id);
@@ -520,7 +520,7 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
                                 (byte)(ColorCalc.ToDec(colorsToUse[i].color.r) + UnityEngine.Random.Range(-20f, 20f)),
                                 (byte)(ColorCalc.ToDec(colorsToUse[i].color.g) + UnityEngine.Random.Range(-20f, 20f)),
                                 (byte)(ColorCalc.ToDec(colorsToUse[i].color.b) + UnityEngine.Random.Range(-20f, 20f)),
-                                (byte)255);
+                                255);
                             colorsToUse[i].color = color;
                         }
 
@@ -740,17 +740,17 @@ public class ColoringGame : MonoBehaviourPELVIREX, IEntertiment
         planes.Add(0);
         for(int i = 1; i < pixelsCounter.Count; i++)
         {
-            bool notAddedYet = false;
+            bool inserted = false;
             for(int j = 0; j < planes.Count; j++)
             {
                 if (pixelsCounter[i] < pixelsCounter[planes[j]])
                 {
                     planes.Insert(j, i);
-                    notAddedYet = true;
+                    inserted = true;
                     break;
                 }
             }
-            if(!notAddedYet)
+            if(!inserted)
             {
                 planes.Add(i);
             }

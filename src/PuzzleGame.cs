@@ -38,9 +38,9 @@ public class PuzzleGame : View, IEntertiment
     private void PuzzleLevel(int value)
     {
         puzzleLevel = value;
-        List<PickerCategory> pc = new List<PickerCategory>();
-        pc.Add(new PickerCategory(Data.pictograms.Values.ToList().FindAll(x => x.GetImage() != null), "Piktogramy", ColorsController.Instance.picotgramColor));
-        View_PickElements.Instance.Enable(pc, null, PickCallback, false, false, true, "Wybierz piktogram", false, true);
+        List<PickerCategory> categories = new List<PickerCategory>();
+        categories.Add(new PickerCategory(Data.pictograms.Values.ToList().FindAll(x => x.GetImage() != null), "Piktogramy", ColorsController.Instance.picotgramColor));
+        View_PickElements.Instance.Enable(categories, null, PickCallback, false, false, true, "Wybierz piktogram", false, true);
     }
 
     void PickCallback(object o)
@@ -125,25 +125,25 @@ public class PuzzleGame : View, IEntertiment
     {
         Color32[] bg = background.GetPixels32();
         Color32[] tex = texture.GetPixels32();
-        int x, y, ID, ID_bg;
+        int x, y, index, bgIndex;
         float a;
         for (x = 0; x < texture.width; x++)
         {
             for (y = 0; y < texture.height; y++)
             {
-                ID = y * texture.width + x;
-                ID_bg = y * background.width + x;
-                a = tex[ID].a / 255f;
-                tex[ID].r = (byte)(tex[ID].r * a + bg[ID_bg].r * (1f - a));
-                tex[ID].g = (byte)(tex[ID].g * a + bg[ID_bg].g * (1f - a));
-                tex[ID].b = (byte)(tex[ID].b * a + bg[ID_bg].b * (1f - a));
-                tex[ID].a = 255;
+                index = y * texture.width + x;
+                bgIndex = y * background.width + x;
+                a = tex[index].a / 255f;
+                tex[index].r = (byte)(tex[index].r * a + bg[bgIndex].r * (1f - a));
+                tex[index].g = (byte)(tex[index].g * a + bg[bgIndex].g * (1f - a));
+                tex[index].b = (byte)(tex[index].b * a + bg[bgIndex].b * (1f - a));
+                tex[index].a = 255;
             }
         }
-        Texture2D nT = new Texture2D(texture.width, texture.height);
-        nT.SetPixels32(tex);
-        nT.Apply();
+        Texture2D flattened = new Texture2D(texture.width, texture.height);
+        flattened.SetPixels32(tex);
+        flattened.Apply();
         Destroy(texture);
-        return nT;
+        return flattened;
     }
 }

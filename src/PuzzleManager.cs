@@ -84,21 +84,21 @@ public class PuzzleManager : MonoBehaviour
         sRow = rows;
         // Tile size in texture pixels, e.g. a 400x300 texture with 4 columns and 3 rows gives
         // 100x100 tiles.
-        float partWidth = (float)myTexture.width / (float)columns;
-        float partHeight = (float)myTexture.height / (float)rows;
+        float partWidth = (float)myTexture.width / columns;
+        float partHeight = (float)myTexture.height / rows;
         int k = 0;
         for (int i = 0; i < rows; i++)
 		{
 			for(int j = 0; j < columns; j++)
 			{
-				GameObject p = (GameObject)Instantiate(place);
+				GameObject p = Instantiate(place);
 				p.transform.SetParent(placeContainer);
 				p.GetComponent<PuzzlePlace>().myColumn = j;
 				p.GetComponent<PuzzlePlace>().myRow = i;
 				p.transform.localScale = Vector3.one;
 				places.Add(p);
 
-				GameObject g = (GameObject)Instantiate(puzzle);
+				GameObject g = Instantiate(puzzle);
 				g.transform.SetParent(puzzlesContainer);
 				// Scatters pieces at least 100 units inside each edge of the container; a
 				// container narrower than 200 units turns the range around.
@@ -117,8 +117,7 @@ public class PuzzleManager : MonoBehaviour
                 puzzles.Add(g);
 
 				// One pixel is trimmed from each tile's width and height.
-				Sprite s = Sprite.Create(myTexture, new Rect(j * partWidth, i * partHeight, partWidth - 1, partHeight - 1), new Vector2(0.0f, 0.0f));
-                piece._image.sprite = s;
+				piece._image.sprite = Sprite.Create(myTexture, new Rect(j * partWidth, i * partHeight, partWidth - 1, partHeight - 1), new Vector2(0.0f, 0.0f));
 				k++;
             }
 		}
