@@ -253,8 +253,7 @@ public class ChatController : SubView
 
                     if(answer.data.list.Count>0)
                     {
-                        var list = answer.data.list;
-                        var last = list[0];
+                        var last = answer.data.list[0];
 
                         MessangerService.Instance.AddState(currentAddress["id"].str, last["id"].str);
                     }
@@ -389,7 +388,6 @@ public class ChatUnitExpendable : MonoBehaviour, IClear
 
         if (mainPanel.transform.GetComponent<RectTransform>().sizeDelta.x > transform.parent.GetComponent<RectTransform>().rect.width)
         {
-            var current = mainPanel.transform.GetComponent<RectTransform>().sizeDelta;
             mainPanel.GetComponent<LayoutElement>().preferredWidth = transform.parent.GetComponent<RectTransform>().rect.width * maxPercentageWidth;
 
         }

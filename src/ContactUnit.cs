@@ -57,7 +57,7 @@ public class ContactUnit : MonoBehaviour, IClear, IMessangerUnit
                         var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
                         texture.LoadImage(bytes);
 
-                        avatar.sprite = Sprite.Create(texture, new Rect(0f, 0f, (float)texture.width, (float)texture.height),
+                        avatar.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height),
                             new Vector2(0.5f, 0.5f));
                     }
                 }, null);
@@ -128,11 +128,11 @@ public class ContactUnit : MonoBehaviour, IClear, IMessangerUnit
         }, 0);
     }
 
-    private void DeleteCallback(bool b, object o)
+    private void DeleteCallback(bool success, object data)
     {
-        if (b)
+        if (success)
         {
-            JSONObject j = new JSONObject(o.ToString());
+            JSONObject j = new JSONObject(data.ToString());
             if (j["Code"].i == 200)
             {
                 Information.Create("Sukces", "Usunięto przyjaciela");
@@ -144,7 +144,7 @@ public class ContactUnit : MonoBehaviour, IClear, IMessangerUnit
         }
         else
         {
-            Information.Create("Błąd serwera!", o.ToString());
+            Information.Create("Błąd serwera!", data.ToString());
         }
     }
 

@@ -176,20 +176,20 @@ public class MailComposer : SubView
                         go.GetComponent<ListVerticalTextElement>().Initialize(j["name"].str, null,
                                                                               delegate (object x)
                                                                               {
-                                                                                  string u = j["id"].str;
+                                                                                  string contactID = j["id"].str;
                                                                                   // Picking a contact already in the list adds no
                                                                                   // second chip, so contacts holds no duplicates.
-                                                                                  if (!contacts.Contains(u))
+                                                                                  if (!contacts.Contains(contactID))
                                                                                   {
                                                                                       GameObject ub = Instantiate(universalPrefab, clientsContainer);
                                                                                       Garbage.Instance.AddTrash("mailComposer", ub.GetComponent<IClear>());
                                                                                       ub.GetComponent<UniversalBreak>().Init(j["name"].str,
                                                                                                                              delegate
                                                                                       {
-                                                                                          contacts.Remove(u);
+                                                                                          contacts.Remove(contactID);
                                                                                           Destroy(ub);
                                                                                       });
-                                                                                      contacts.Add(u);
+                                                                                      contacts.Add(contactID);
                                                                                   }
                                                                                   ListVerticalTextElement li = x as ListVerticalTextElement;
                                                                                   // Closing happens here because the rows were created
@@ -225,7 +225,7 @@ public class MailComposer : SubView
                 return;
             case "4":
                 string path = string.Empty;
-                Extensions.Log((object)sr.files.Count, "Files: ");
+                Extensions.Log(sr.files.Count, "Files: ");
                 // When several files have type 3, the last one wins.
                 foreach (var file in sr.files)
                     if (file.type == 3)
@@ -293,7 +293,7 @@ public class MailComposer : SubView
                 sentenceImage.sprite = t.ToSprite();
                 // Example: a 400x100 texture gives an aspect ratio of 4, so the fitter keeps the
                 // row shape.
-                float aspect = (float)t.width / (float)t.height;
+                float aspect = (float)t.width / t.height;
                 sentenceImage.GetComponent<AspectRatioFitter>().aspectRatio = aspect;                
             }
 
@@ -318,35 +318,35 @@ public class MailComposer : SubView
             PELVIREX.UI.Dialogs.Information.Create("Uwaga", "Wiadomość jest pusta.", null, Information.InfoType.Info);
             return;
         }
-        string cc = contentIF.text;
+        string body = contentIF.text;
         if( sentenceList.Count > 0)
         {
             // Pictogram names are added after a blank line as plain text, each prefixed by a
             // space.
-            cc += "\n\n";
+            body += "\n\n";
             foreach(int i in sentenceList)
             {
-                cc += " "+Data.pictograms[i].GetName();
+                body += " "+Data.pictograms[i].GetName();
             }
         }
-        WWWForm muh = new WWWForm();
-        muh.AddField("title", titleIF.text);
-        muh.AddField("content", cc);
-        muh.AddField("from_user", UserConfig.USER_ID);
+        WWWForm form = new WWWForm();
+        form.AddField("title", titleIF.text);
+        form.AddField("content", body);
+        form.AddField("from_user", UserConfig.USER_ID);
         foreach (string s in contacts)
         {
             // Ids are stored as strings and parsed here, so a non-numeric id throws before the
             // form is sent.
-            muh.AddField("to_user[]", int.Parse(s));
+            form.AddField("to_user[]", int.Parse(s));
         }
         foreach (string s in resources)
         {
-            muh.AddField("resources[]", int.Parse(s));
+            form.AddField("resources[]", int.Parse(s));
         }
         // The sentence picture is sent as JPG when a sprite exists.
         if(sentenceImage.sprite!=null)
-            muh.AddBinaryData("file", sentenceImage.sprite.texture.EncodeToJPG());
-        ServerManager.SendForm(muh, "https://storage.example/api/get?method=AddMessage", false, delegate (bool success, object data)
+            form.AddBinaryData("file", sentenceImage.sprite.texture.EncodeToJPG());
+        ServerManager.SendForm(form, "https://storage.example/api/get?method=AddMessage", false, delegate (bool success, object data)
         {
             if (success)
             {
@@ -368,34 +368,34 @@ public class MailComposer : SubView
         {
             if (success)
             {
-                ServerAnswer sa = new ServerAnswer(data.ToString());
+                ServerAnswer answer = new ServerAnswer(data.ToString());
                 // Only answer code 100 with an array payload opens the picker; any other answer
                 // does nothing.
-                if (sa.code == 100 && sa.data.IsArray)
+                if (answer.code == 100 && answer.data.IsArray)
                 {
                     List<object> ressourcesToMessage = new List<object>();
-                    foreach (JSONObject j in sa.data.list)
+                    foreach (JSONObject j in answer.data.list)
                     {
                         ServerResource sr = new ServerResource(j);
                         GameObject go = Instantiate(View_EditElement.Instance.listVerticalPrefab);
                         go.GetComponent<ListVerticalTextElement>().Initialize(sr.name, null,
                                                                               delegate (object x)
                                  {
-                                     string u = j["id"].str;
+                                     string resourceID = j["id"].str;
                                      // Each resource id can be attached once.
-                                     if (!resources.Contains(u))
+                                     if (!resources.Contains(resourceID))
                                      {
                                          GameObject rgo = Instantiate(resourcePrefab, resourcesContainter);
                                          Garbage.Instance.AddTrash("mailComposer", rgo.GetComponent<IClear>());
                                          rgo.GetComponent<UniversalResource>().Init(sr.name, sr.size,
                                                                                     delegate
                                                                                     {
-                                                                                        resources.Remove(u);
+                                                                                        resources.Remove(resourceID);
                                                                                         Destroy(rgo);
                                                                                     });
                                          GetSpriteFromResource(sr, rgo.GetComponent<UniversalResource>());
 
-                                         resources.Add(u);
+                                         resources.Add(resourceID);
                                      }
 
                                      ListVerticalTextElement li = x as ListVerticalTextElement;

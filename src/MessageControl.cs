@@ -7,7 +7,7 @@ using UnityEngine.UI;
 public class MessageControl : MonoBehaviour
 {
     private MyDelegate myCall;
-    public delegate void MyDelegate(bool i);
+    public delegate void MyDelegate(bool accepted);
 
     public Text message;
 

@@ -71,53 +71,53 @@ public class MessangerService : MonoBehaviour
         {
             if (success == true)
             {
-                ServerAnswer sa = new ServerAnswer(data.ToString());
+                ServerAnswer answer = new ServerAnswer(data.ToString());
 
-                if (sa.data.IsArray == true)
+                if (answer.data.IsArray == true)
                 {
-                    bool newM = false;
+                    bool anyNew = false;
 
-                    foreach (JSONObject ob in sa.data.list)
+                    foreach (JSONObject message in answer.data.list)
                     {
                         // The user's own messages never count as new.
-                        if (int.Parse(ob["from_user"].str) != UserConfig.USER_ID)
+                        if (int.Parse(message["from_user"].str) != UserConfig.USER_ID)
                         {
-                            if (receivedMessages.ContainsKey(ob["from_user"].str) == true)
+                            if (receivedMessages.ContainsKey(message["from_user"].str) == true)
                             {
                                 // Ids are compared as numbers, so "9" is lower than "10".
-                                if (int.Parse(receivedMessages[ob["from_user"].str]) < int.Parse(ob["id"].str))
+                                if (int.Parse(receivedMessages[message["from_user"].str]) < int.Parse(message["id"].str))
                                 {
-                                    newM = true;
+                                    anyNew = true;
 
-                                    if (newMessages.ContainsKey(ob["from_user"].str) == true)
+                                    if (newMessages.ContainsKey(message["from_user"].str) == true)
                                     {
                                         // A later item from the same sender overwrites an earlier
                                         // one, so the last one in the list wins.
-                                        newMessages[ob["from_user"].str] = ob["id"].str;
+                                        newMessages[message["from_user"].str] = message["id"].str;
                                     }
                                     else
                                     {
-                                        newMessages.Add(ob["from_user"].str, ob["id"].str);
+                                        newMessages.Add(message["from_user"].str, message["id"].str);
                                     }
                                 }
                             }
                             else
                             {
-                                newM = true;
+                                anyNew = true;
 
-                                if (newMessages.ContainsKey(ob["from_user"].str) == true)
+                                if (newMessages.ContainsKey(message["from_user"].str) == true)
                                 {
-                                    newMessages[ob["from_user"].str] = ob["id"].str;
+                                    newMessages[message["from_user"].str] = message["id"].str;
                                 }
                                 else
                                 {
-                                    newMessages.Add(ob["from_user"].str, ob["id"].str);
+                                    newMessages.Add(message["from_user"].str, message["id"].str);
                                 }
                             }
                         }
                     }
 
-                    if (newM == true)
+                    if (anyNew == true)
                     {
                         // An open mailer is told directly; otherwise the new-message button is
                         // shown.
@@ -141,26 +141,26 @@ public class MessangerService : MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps only the highest id per friend. The unseen entry is cleared only when key matches it
+    /// Keeps only the highest id per friend. The unseen entry is cleared only when messageID matches it
     /// exactly, and state is saved on every call.
     /// </summary>
-    public void AddState(string friend, string key)
+    public void AddState(string friend, string messageID)
     {
         if (receivedMessages.ContainsKey(friend) == false)
         {
-            receivedMessages.Add(friend, key);
+            receivedMessages.Add(friend, messageID);
         }
         else
         {
-            if (int.Parse(key) > int.Parse(receivedMessages[friend]))
+            if (int.Parse(messageID) > int.Parse(receivedMessages[friend]))
             {
-                receivedMessages[friend] = key;
+                receivedMessages[friend] = messageID;
             }
         }
 
         if (newMessages.ContainsKey(friend) == true)
         {
-            if (newMessages[friend] == key)
+            if (newMessages[friend] == messageID)
             {
                 newMessages.Remove(friend);
             }
@@ -172,14 +172,14 @@ public class MessangerService : MonoBehaviour
     public void LoadReceivedState()
     {
         receivedMessages.Clear();
-        JSONObject ob = new JSONObject(PELVIREX.IO.ReadFromFile(UserConfig.receivedMessagesPath).ToString(), -2, false, false);
+        JSONObject json = new JSONObject(PELVIREX.IO.ReadFromFile(UserConfig.receivedMessagesPath).ToString(), -2, false, false);
 
         // Any file content that is not a JSON array leaves receivedMessages empty.
-        if (ob.IsArray == true)
+        if (json.IsArray == true)
         {
-            foreach (JSONObject o in ob.list)
+            foreach (JSONObject entry in json.list)
             {
-                receivedMessages.Add(o["client"].str, o["value"].str);
+                receivedMessages.Add(entry["client"].str, entry["value"].str);
             }
         }
     }
@@ -195,8 +195,7 @@ public class MessangerService : MonoBehaviour
             List<string> values = new List<string>(receivedMessages.Values);
             values.Sort(delegate (string x, string y)
             {
-                int tmp = int.Parse(x);
-                return int.Parse(y).CompareTo(tmp);
+                return int.Parse(y).CompareTo(int.Parse(x));
             });
 
             return int.Parse(values[0]);
@@ -210,16 +209,16 @@ public class MessangerService : MonoBehaviour
     /// </summary>
     public void SaveReceivedState()
     {
-        JSONObject ob = new JSONObject();
+        JSONObject json = new JSONObject();
 
         foreach (string key in receivedMessages.Keys)
         {
-            JSONObject ob2 = new JSONObject();
-            ob2.AddField("client", key);
-            ob2.AddField("value", receivedMessages[key]);
-            ob.Add(ob2);
+            JSONObject entry = new JSONObject();
+            entry.AddField("client", key);
+            entry.AddField("value", receivedMessages[key]);
+            json.Add(entry);
         }
 
-        PELVIREX.IO.SaveToFile(UserConfig.receivedMessagesPath, ob.ToString());
+        PELVIREX.IO.SaveToFile(UserConfig.receivedMessagesPath, json.ToString());
     }
 }
