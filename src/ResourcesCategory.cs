@@ -13,7 +13,7 @@ public class ResourcesCategory : MonoBehaviour, IClear
 
     public void Initialize(JSONObject obj)
     {
-        List<GameObject> l = new List<GameObject>();
+        List<GameObject> units = new List<GameObject>();
 
         title.text = obj["name"].str;
         // The placeholder is hidden only when a "resources" array is present, even an empty one.
@@ -25,7 +25,7 @@ public class ResourcesCategory : MonoBehaviour, IClear
                 GameObject go = Instantiate(elementPrefab, container);
                 go.SetActive(true);
                 go.GetComponent<ResourceUnit>().Initialize(j);
-                l.Add(go);
+                units.Add(go);
 
                 // Every category registers its units under this one key.
                 Garbage.Instance.AddTrash("resourcesCategories", go.GetComponent<IClear>()); 
@@ -33,9 +33,9 @@ public class ResourcesCategory : MonoBehaviour, IClear
 
             // Sorted ascending by gradeAvg, then each is moved to first sibling, so the highest
             // grade ends on top. List.Sort is unstable, so equal grades may come out in any order.
-            l.Sort((x, y) => x.GetComponent<ResourceUnit>().myObject.gradeAvg.CompareTo(y.GetComponent<ResourceUnit>().myObject.gradeAvg));
+            units.Sort((x, y) => x.GetComponent<ResourceUnit>().myObject.gradeAvg.CompareTo(y.GetComponent<ResourceUnit>().myObject.gradeAvg));
 
-            foreach(GameObject g in l)
+            foreach(GameObject g in units)
             {
                 g.transform.SetAsFirstSibling();
             }

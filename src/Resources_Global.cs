@@ -91,11 +91,11 @@ public class Resources_Global : SubView
         }
     }
 
-    public void InitializeActual(ServerResource r)
+    public void InitializeActual(ServerResource resource)
     {
-        actualResource = r;
-        actualTitle.text = string.Format("{0} [{1}]", r.name, Extensions.GetMemoryFormat(float.Parse(r.size)));
-        actualDescription.text = r.description.Replace("\\n", "\n");
+        actualResource = resource;
+        actualTitle.text = string.Format("{0} [{1}]", resource.name, Extensions.GetMemoryFormat(float.Parse(resource.size)));
+        actualDescription.text = resource.description.Replace("\\n", "\n");
 
         this.actualsImage.enabled = false;
         ForceLayoutsUpdate();

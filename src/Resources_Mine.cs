@@ -333,13 +333,13 @@ public class Resources_Mine : SubView
     {
         if (activeContacts.Count > 0)
         {
-            WWWForm wwwF = new WWWForm();
-            wwwF.AddField("rID", resourceToShare);
+            WWWForm form = new WWWForm();
+            form.AddField("rID", resourceToShare);
             foreach (ClientShort cs in activeContacts)
             {
-                wwwF.AddField("users[]", cs.id);
+                form.AddField("users[]", cs.id);
             }
-			ServerManager.SendForm(wwwF, "http://cloud.example/api/get?method=ShareResource", false, (bool success, object data) =>
+			ServerManager.SendForm(form, "http://cloud.example/api/get?method=ShareResource", false, (bool success, object data) =>
             {
                 if(success)
                 {
@@ -416,36 +416,36 @@ public class Resources_Mine : SubView
         // AddFriendCallback.
         PopUpText.Create("Podaj prywatny klucz", "Klucz...",null, (text) =>
         {
-            WWWForm ParamsList = new WWWForm();
-            ParamsList.AddField("client_key", text);
-            ParamsList.AddField("cid", UserConfig.USER_ID);
+            WWWForm form = new WWWForm();
+            form.AddField("client_key", text);
+            form.AddField("cid", UserConfig.USER_ID);
 
-            ServerManager.SendForm(ParamsList, "http://social.example/api/get?method=AddFriend", false, AddFriendCallback, "cloud");
+            ServerManager.SendForm(form, "http://social.example/api/get?method=AddFriend", false, AddFriendCallback, "cloud");
         });
     }
 
     /// <summary>
-    /// b is transport success. j.code 200 is the server's success code for this call; any other
+    /// success is transport success. answer.code 200 is the server's success code for this call; any other
     /// code shows the server message.
     /// </summary>
-    public void AddFriendCallback(bool b,object o )
+    public void AddFriendCallback(bool success,object data )
     {
-        if (b)
+        if (success)
         {
-            ServerAnswer j = new ServerAnswer(o.ToString());
-            if (j.code == 200)
+            ServerAnswer answer = new ServerAnswer(data.ToString());
+            if (answer.code == 200)
             {
                 ServerStatistics.Instance.AddStatistic("friend_add", string.Empty);
-                FastInfo.Create("Dodano przyjaciela " + j.data["name"].str, Color.white, 2.0f, null);
+                FastInfo.Create("Dodano przyjaciela " + answer.data["name"].str, Color.white, 2.0f, null);
                 // The contacts list is rebuilt so the new friend appears at once.
                 Garbage.Instance.ClearCategory("contacts");
                 LoadContacts();
 
                 // A notification is only sent when the server returns a OneSignal id for the new
                 // friend.
-                if (j.data.HasField("onesignal"))
+                if (answer.data.HasField("onesignal"))
                 {
-                    List<string> oneSignals = new List<string> { j.data["onesignal"].str };
+                    List<string> oneSignals = new List<string> { answer.data["onesignal"].str };
                     Dictionary<string, string> contents = new Dictionary<string, string>();
                     List<string> languages = PELVIREX.Lang.GetAvailableLanguages();
                     for (int i = 0; i < languages.Count; i++)
@@ -463,12 +463,12 @@ public class Resources_Mine : SubView
             }
             else
             {
-                Information.Create("Błąd bazy", j.message, null, Information.InfoType.Info);
+                Information.Create("Błąd bazy", answer.message, null, Information.InfoType.Info);
             }
         }
         else
         {
-            Information.Create("Błąd serwera!", o.ToString(), null, Information.InfoType.Info);
+            Information.Create("Błąd serwera!", data.ToString(), null, Information.InfoType.Info);
         }
     }
 
@@ -484,12 +484,12 @@ public class Resources_Mine : SubView
            {
                if (success)
                {
-                   ServerAnswer j =  new ServerAnswer(data.ToString());
-                   if(j.code == 100)
+                   ServerAnswer answer =  new ServerAnswer(data.ToString());
+                   if(answer.code == 100)
                    {
-                        maxSpace = float.Parse(j.data["maxSpace"].str);
-                        freeSpace = float.Parse(j.data["space"].str);
-                        float spaceFree = float.Parse(j.data["messages_space"].str);
+                        maxSpace = float.Parse(answer.data["maxSpace"].str);
+                        freeSpace = float.Parse(answer.data["space"].str);
+                        float messagesSpace = float.Parse(answer.data["messages_space"].str);
                         // Percent used, for example freeSpace 250 and maxSpace 1000 gives 25%, and
                         // the bar fill is 0.25. freeSpace holds used space here.
                         float percent = (freeSpace / maxSpace) * 100;
@@ -497,7 +497,7 @@ public class Resources_Mine : SubView
                         // messages_space is the part used by messages. The rest of the used space
                         // is shown as resources: 250 used with 40 for messages shows 210 for
                         // resources.
-                        cloudText.text = "Wykorzystano "+percent.ToString("F0")+"% ("+freeSpace.GetMemoryFormat()+") z "+maxSpace.GetMemoryFormat()+". "+(freeSpace - spaceFree).GetMemoryFormat()+" - zasoby, "+spaceFree.GetMemoryFormat()+" - wiadomości.";
+                        cloudText.text = "Wykorzystano "+percent.ToString("F0")+"% ("+freeSpace.GetMemoryFormat()+") z "+maxSpace.GetMemoryFormat()+". "+(freeSpace - messagesSpace).GetMemoryFormat()+" - zasoby, "+messagesSpace.GetMemoryFormat()+" - wiadomości.";
                         cloudBar.fillAmount = (freeSpace / maxSpace);
                    }
                    LoadCloud();
@@ -538,8 +538,7 @@ public class Resources_Mine : SubView
             // actually built.
             localInstObjects.Add(new InstObject(() =>
             {
-                long size = 0;
-                size = cv.GetSize();
+                long size = cv.GetSize();
 
                 GameObject go = Instantiate(resPrefab, localContainer);
                 localContainerList.Add(go);
@@ -755,10 +754,10 @@ public class Resources_Mine : SubView
 		cloudWWW =  ServerManager.SendField ("id", UserConfig.USER_ID.ToString(),"http://cloud.example/api/get?method=GetMyResources",false, (bool success, object data) => {
             if (success)
             {
-                ServerAnswer j = new ServerAnswer(data.ToString());
-                if (j.code == 100 && j.data.IsArray)
+                ServerAnswer answer = new ServerAnswer(data.ToString());
+                if (answer.code == 100 && answer.data.IsArray)
                 {
-                    foreach (JSONObject jo in j.data.list)
+                    foreach (JSONObject jo in answer.data.list)
                     {
                         ServerResource sr = new ServerResource(jo);
                         // tempSpace is summed while the list is read; the factory below builds the
@@ -818,8 +817,7 @@ public class Resources_Mine : SubView
                 JSONObject j = new JSONObject(data.ToString(),-2,false,false);
                 if(j.GetField("Data").IsArray)
                 {
-                    List<JSONObject> list = j.GetField("Data").list;
-                    InstantiateContacts(list);
+                    InstantiateContacts(j.GetField("Data").list);
                 }
             }
             else
@@ -839,7 +837,7 @@ public class Resources_Mine : SubView
     public void InstantiateContacts(List<JSONObject> list)
     {
         contacts.Clear();
-        List<string> onesignalIDs = new List<string>();
+        List<string> avatars = new List<string>();
         if (list != null)
         {
             for (int i = 0; i < list.Count; i++)
@@ -853,17 +851,17 @@ public class Resources_Mine : SubView
                 go.SetActive(true);
                 if (!string.IsNullOrEmpty(j["avatar"].str) && !File.Exists(UserConfig.avatarPath + j["id"].str + ".png"))
                 {
-                    onesignalIDs.Add(j["avatar"].str);
+                    avatars.Add(j["avatar"].str);
                 }
                 go.GetComponent<ContactUnit>().Initialize(j);
                 contacts.Add(go.GetComponent<ContactUnit>());
                 Garbage.Instance.AddTrash("contacts", go.GetComponent<IClear>());         
             }
-            if (onesignalIDs.Count > 0)
+            if (avatars.Count > 0)
             {
                 // Every contact reloads its avatar after the batch download, whether or not the
                 // download succeeded.
-                PELVIREX.ServerManager.Download(onesignalIDs, "http://social.example/files/contacts/", UserConfig.avatarPath, (b) =>
+                PELVIREX.ServerManager.Download(avatars, "http://social.example/files/contacts/", UserConfig.avatarPath, (b) =>
                 {
                     contacts.ForEach((o) =>
                     {
@@ -891,10 +889,10 @@ public class Resources_Mine : SubView
         {
             if (success)
             {
-                ServerAnswer j = new ServerAnswer(data.ToString());
-                if (j.code == 100 && j.data.IsArray)
+                ServerAnswer answer = new ServerAnswer(data.ToString());
+                if (answer.code == 100 && answer.data.IsArray)
                 {
-                    foreach (JSONObject jo in j.data.list)
+                    foreach (JSONObject jo in answer.data.list)
                     {
                         ServerResource sr = new ServerResource(jo);
                         cloudObjects.Add(new InstObject(() =>
@@ -915,10 +913,10 @@ public class Resources_Mine : SubView
 
                                         return;
                                     }
-                                    WWWForm WF = new WWWForm();
-                                    WF.AddField("resourceID", jo["id"].str);
-                                    WF.AddField("userID", UserConfig.USER_ID);
-									ServerManager.SendForm(WF, "http://cloud.example/api/get?method=AcceptShared",false, (success1, data1) =>
+                                    WWWForm form = new WWWForm();
+                                    form.AddField("resourceID", jo["id"].str);
+                                    form.AddField("userID", UserConfig.USER_ID);
+									ServerManager.SendForm(form, "http://cloud.example/api/get?method=AcceptShared",false, (success1, data1) =>
                                     {
                                         if (success1)
                                         {
@@ -933,10 +931,10 @@ public class Resources_Mine : SubView
                             {
                                 PopUpYesNo.Create("Odczucić udostępniamy zasób?", null, () =>
                                 {
-                                    WWWForm WF = new WWWForm();
-                                    WF.AddField("resourceID", jo["id"].str);
-                                    WF.AddField("userID", UserConfig.USER_ID);
-									ServerManager.SendForm(WF, "http://cloud.example/api/get?method=DeclineShared",false, (success1, data1) =>
+                                    WWWForm form = new WWWForm();
+                                    form.AddField("resourceID", jo["id"].str);
+                                    form.AddField("userID", UserConfig.USER_ID);
+									ServerManager.SendForm(form, "http://cloud.example/api/get?method=DeclineShared",false, (success1, data1) =>
                                     {
                                         if (success1)
                                         {
@@ -979,10 +977,10 @@ public class Resources_Mine : SubView
         {
             if (success)
             {
-                ServerAnswer j = new ServerAnswer(data.ToString());
-                if (j.code == 100 && j.data.IsArray)
+                ServerAnswer answer = new ServerAnswer(data.ToString());
+                if (answer.code == 100 && answer.data.IsArray)
                 {
-                    foreach (JSONObject jo in j.data.list)
+                    foreach (JSONObject jo in answer.data.list)
                     {
                         ServerResource sr = new ServerResource(jo);
                         tempSpace += float.Parse(jo["size"].str);
@@ -1183,19 +1181,19 @@ public class Resources_Mine : SubView
     /// Action list for the user's own cloud items. Download and share are blocked for rows marked
     /// over the quota, but delete is always allowed.
     /// </summary>
-    void ChoiceCloud(ServerResource j)
+    void ChoiceCloud(ServerResource resource)
     {
         EnumChoice ecDownload = new EnumChoice("Pobierz", () =>
         {
 
 
-            if (j.overSpace)
+            if (resource.overSpace)
             {
 
                 Information.Create("Uwaga!", "Element przekracza wielkość dostępnego miejsca na chmurze. Usuń niepotrzebne rzeczy lub zwiększ rozmiar chmury.", null, Information.InfoType.Info);
                 return;
             }
-            View_Resources.Instance.DownloadResourceFromServer(j, (b) =>
+            View_Resources.Instance.DownloadResourceFromServer(resource, (b) =>
             {
                 if (b)
                 {
@@ -1207,12 +1205,12 @@ public class Resources_Mine : SubView
         });
 		EnumChoice ecShare = new EnumChoice("Udostępnij", () =>
 		{
-			if (j.overSpace)
+			if (resource.overSpace)
 			{
 				Information.Create("Uwaga!", "Element przekracza wielkość dostępnego miejsca na chmurze. Usuń niepotrzebne rzeczy lub zwiększ rozmiar chmury.", null, Information.InfoType.Info);
 				return;
 			}
-			resourceToShare = j.id;
+			resourceToShare = resource.id;
 			EnableFriends(true);
 
 		});
@@ -1223,7 +1221,7 @@ public class Resources_Mine : SubView
 
                 WWWForm WWWformDelete = new WWWForm();
                 WWWformDelete.AddField("userID", UserConfig.USER_ID);
-                WWWformDelete.AddField("resourceID", j.id);
+                WWWformDelete.AddField("resourceID", resource.id);
                 ServerManager.SendForm(WWWformDelete, "http://cloud.example/api/get?method=DeleteResource", false, (success, data) =>
                 {
                     if (success)

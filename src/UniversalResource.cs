@@ -53,8 +53,7 @@ public class UniversalResource : MonoBehaviour, IClear, IInit, IDynamicList
         DisplayAsList();
         txt.text = title;
         // size must parse as a float in the current culture, or this throws.
-        float s2 = float.Parse(size);
-        sizeText.text = s2.GetMemoryFormat();
+        sizeText.text = float.Parse(size).GetMemoryFormat();
         onClick = clickMethod;
 
         if (s != null)
