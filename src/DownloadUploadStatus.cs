@@ -13,7 +13,7 @@ public class DownloadUploadStatus : MonoBehaviour
 	/// <summary>
 	/// The indicator hides itself once this many LateUpdate calls pass with no Actualize call.
 	/// </summary>
-	private int lastFrameUpdated = 20;
+	private int framesLeft = 20;
 	private bool downloading = true;
     
     public static DownloadUploadStatus Instance
@@ -30,9 +30,9 @@ public class DownloadUploadStatus : MonoBehaviour
 
     private void LateUpdate()
 	{
-		if (lastFrameUpdated > 0)
+		if (framesLeft > 0)
 		{
-			lastFrameUpdated--;
+			framesLeft--;
 		}
 		else
 		{
@@ -67,7 +67,7 @@ public class DownloadUploadStatus : MonoBehaviour
 	public void Actualize(int progress)
 	{
 		gameObject.SetActive(true);
-		lastFrameUpdated = framesForLate;
+		framesLeft = framesForLate;
 		if(progress > 0)
 			statusText.text = string.Format("{0} %", progress);
 		else
@@ -81,7 +81,7 @@ public class DownloadUploadStatus : MonoBehaviour
 	public void Actualize(float progress)
 	{
 		gameObject.SetActive(true);
-		lastFrameUpdated = framesForLate;
+		framesLeft = framesForLate;
 		if (progress > 0)
 			statusText.text = string.Format("{0} %", (progress * 100).ToString("F0"));
 		else

@@ -33,18 +33,18 @@ public class SwordPointer : MonoBehaviour
 
     private void Update()
     {
-        Vector2 v = PELVIREX.VirtualMouse.Position;
+        Vector2 screenPosition = PELVIREX.VirtualMouse.Position;
         // Positions outside the screen are skipped so the sword does not jump to the edge.
-        if (v.x < 0 || v.x >= Screen.width || v.y < 0 || v.y >= Screen.height)
+        if (screenPosition.x < 0 || screenPosition.x >= Screen.width || screenPosition.y < 0 || screenPosition.y >= Screen.height)
             return;
-        Vector3 tmpPosition = Camera.main.ScreenToWorldPoint(PELVIREX.VirtualMouse.Position);
-        difference = tmpPosition - lastPointerPosition;
+        Vector3 pointerPosition = Camera.main.ScreenToWorldPoint(PELVIREX.VirtualMouse.Position);
+        difference = pointerPosition - lastPointerPosition;
         // When the pointer stays still the direction is zero.
         direction = difference.normalized;
         // Z is set to zero so the sword stays on the 2D plane.
-        transform.position = Vector3.Scale(tmpPosition, new Vector3(1, 1, 0));
-        isMooving = lastPointerPosition != tmpPosition; 
-        lastPointerPosition = tmpPosition;
+        transform.position = Vector3.Scale(pointerPosition, new Vector3(1, 1, 0));
+        isMooving = lastPointerPosition != pointerPosition; 
+        lastPointerPosition = pointerPosition;
     }
 
     public void Clear(){
@@ -53,11 +53,11 @@ public class SwordPointer : MonoBehaviour
 
 	void OnTriggerEnter2D(Collider2D collider)
     {
-		ISlashable i = collider.GetComponent<ISlashable>();
+		ISlashable slashable = collider.GetComponent<ISlashable>();
 		// Only a moving pointer slashes, so resting on an object does nothing.
-		if(i!=null && isMooving)
+		if(slashable!=null && isMooving)
         {
-			i.Slash(collider.transform.position);
+			slashable.Slash(collider.transform.position);
 		}
 	}
 
