@@ -67,10 +67,10 @@ public class BackupElement : MonoBehaviour {
         var json = IO.ReadFromFile(Settings.self.SettingsPath);
         if (json != null)
         {
-            JSONObject temp = new JSONObject(json);
-            if (temp.HasField("InputFields"))
+            JSONObject settings = new JSONObject(json);
+            if (settings.HasField("InputFields"))
             {
-                var list = temp["InputFields"].list;
+                var list = settings["InputFields"].list;
                 if (list != null)
                 {
                     foreach (var input in list)
@@ -78,7 +78,7 @@ public class BackupElement : MonoBehaviour {
                         if (input["name"].str == "password")
                         {
                             input["value"].str = Cryptography.Encrypt(pass);
-                            IO.SaveToFile(Settings.self.SettingsPath, temp.ToString());
+                            IO.SaveToFile(Settings.self.SettingsPath, settings.ToString());
                             break;
                         }
                     }
@@ -95,10 +95,10 @@ public class BackupElement : MonoBehaviour {
     void DeleteConfirmed()
     {
         // Deletion errors are only logged; the list is refreshed only when the file was removed.
-        var path2 = Path.Combine(path, title);
+        var backupFile = Path.Combine(path, title);
         try
         {
-            File.Delete(path2);
+            File.Delete(backupFile);
             View_Backups.RefreshView();
         }
         catch (System.Exception e)

@@ -82,10 +82,10 @@ public class BookElement : GridElement, IGridElement, IMovable, IPointerDownHand
             || (!pictogramElement.IsPictogram() && Data.GetCurrentView().references[pictogramElement.GetReferenceID()].Children.Count > 0))
         {
             {
-                Shadow ts = GetComponent<Shadow>();
-                if (ts != null)
+                Shadow shadow = GetComponent<Shadow>();
+                if (shadow != null)
                 {
-                    ts.enabled = true;
+                    shadow.enabled = true;
                 }
             }
         }

@@ -10,7 +10,7 @@ public class ButtonHolder : MonoBehaviour, IPointerUpHandler, IPointerDownHandle
 
     public float deleteTime = 0.5f;
     float timer;
-    bool doIt = false;
+    bool holding = false;
 
     public UnityEvent holdAction;
     public UnityEvent clickAction;
@@ -24,7 +24,7 @@ public class ButtonHolder : MonoBehaviour, IPointerUpHandler, IPointerDownHandle
     // Update is called once per frame
     void Update()
     {
-        if (doIt)
+        if (holding)
         {
             timer -= Time.deltaTime;
             // Resets after firing so one hold triggers holdAction only once.
@@ -34,7 +34,7 @@ public class ButtonHolder : MonoBehaviour, IPointerUpHandler, IPointerDownHandle
                 {
                     holdAction.Invoke();
                 }
-                doIt = false;
+                holding = false;
                 timer = deleteTime;
             }
         }
@@ -42,13 +42,13 @@ public class ButtonHolder : MonoBehaviour, IPointerUpHandler, IPointerDownHandle
     }
     public void OnPointerUp(PointerEventData ped)
     {
-        doIt = false;
+        holding = false;
         timer = deleteTime;
     }
 
     public void OnPointerDown(PointerEventData ped)
     {
-        doIt = true;
+        holding = true;
         timer = deleteTime;
     }
 

@@ -12,12 +12,12 @@ public class CYRORIX_Test : MonoBehaviour
     /// </summary>
     public IEnumerator Test()
     {
-        foreach(TestStep ts in steps)
+        foreach(TestStep step in steps)
         {
-            yield return new WaitForSeconds(ts.waitBefore);
-            yield return ts.IsReady();
-            ts.Invoke();
-            yield return new WaitForSeconds(ts.waitAfter);
+            yield return new WaitForSeconds(step.waitBefore);
+            yield return step.IsReady();
+            step.Invoke();
+            yield return new WaitForSeconds(step.waitAfter);
         }
         Debug.Log("After");
     }

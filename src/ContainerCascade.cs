@@ -61,8 +61,8 @@ public class ContainerCascade : MonoBehaviour
 
 	void ElementClick(object o)
 	{
-		var e = o as GridElement;
-		View_Main.Instance.sentenceBar.AddToBar(e.pictogram);
+		var element = o as GridElement;
+		View_Main.Instance.sentenceBar.AddToBar(element.pictogram);
 	}
 
 	// Load params json from file
@@ -70,10 +70,10 @@ public class ContainerCascade : MonoBehaviour
 	{
 		// There is one settings file per color scheme. The color code is appended to the path,
 		// e.g. "cascade_container0" or "cascade_container1".
-		string p = settingsPath + colorCode;
-		if (File.Exists(p))
+		string file = settingsPath + colorCode;
+		if (File.Exists(file))
 		{
-			jsonParams = new JSONObject(PELVIREX.IO.ReadFromFile(p));
+			jsonParams = new JSONObject(PELVIREX.IO.ReadFromFile(file));
 
 			foreach (var c in containers)
 			{
@@ -161,18 +161,18 @@ public class ContainerCascade : MonoBehaviour
 				continue;
 			}
 
-			var t = (colorCode != 0 ? ColorsController.Instance.extendedNames[i] : ColorsController.Instance.simpleNames[i]);
-			dicLists.Add(t, listPictos[i]);
+			var typeName = (colorCode != 0 ? ColorsController.Instance.extendedNames[i] : ColorsController.Instance.simpleNames[i]);
+			dicLists.Add(typeName, listPictos[i]);
 
 			// Instantiate container and set parent
 			var o = Instantiate(prefabContainer, prefabContainer.transform.parent);
 			o.SetActive(true);
-			var c = o.GetComponent<PELVIREX.GridContainer>();
-			c.content.parent.GetComponent<ScrollRectNested>().parentScrollRect = parentScrollRect;
-			c.content.parent.GetComponent<Image>().color = (colorCode != 0 ? ColorsController.Instance.extendedColors[i] : ColorsController.Instance.simpleColors[i]);
+			var grid = o.GetComponent<PELVIREX.GridContainer>();
+			grid.content.parent.GetComponent<ScrollRectNested>().parentScrollRect = parentScrollRect;
+			grid.content.parent.GetComponent<Image>().color = (colorCode != 0 ? ColorsController.Instance.extendedColors[i] : ColorsController.Instance.simpleColors[i]);
 			// containers and buttons are only emptied by Clear, which Close calls. Calling Open
 			// twice without closing would throw on a duplicate key.
-			containers.Add(t, c);
+			containers.Add(typeName, grid);
 
 			// Set size
 			var rt = o.GetComponent<RectTransform>();
@@ -181,9 +181,9 @@ public class ContainerCascade : MonoBehaviour
 			// Instantiate and set button to activate container
 			o = Instantiate(prefabButton, prefabButton.transform.parent);
 			o.SetActive(true);
-			o.GetComponent<Button>().onClick.AddListener(() => { SetActive(t); });
-			buttons.Add(t, o.GetComponent<Image>());
-			o.GetComponentInChildren<Text>().text = t.LangGet();
+			o.GetComponent<Button>().onClick.AddListener(() => { SetActive(typeName); });
+			buttons.Add(typeName, o.GetComponent<Image>());
+			o.GetComponentInChildren<Text>().text = typeName.LangGet();
 		}
 
 		// Load settings and activate containers
@@ -291,19 +291,19 @@ public class ContainerCascade : MonoBehaviour
 	// Clear all - containers as well as buttons
 	public void Clear()
 	{
-		var l = containers.Values.ToList();
-		for (var i = 0; i < l.Count; i++)
+		var grids = containers.Values.ToList();
+		for (var i = 0; i < grids.Count; i++)
 		{
 			// Each grid is cleared before its object is destroyed.
-			l[i].Clear();
-			Destroy(l[i].gameObject);
+			grids[i].Clear();
+			Destroy(grids[i].gameObject);
 		}
 		containers.Clear();
 
-		var l2 = buttons.Values.ToList();
-		for (var i = 0; i < l2.Count; i++)
+		var buttonImages = buttons.Values.ToList();
+		for (var i = 0; i < buttonImages.Count; i++)
 		{
-			Destroy(l2[i].gameObject);
+			Destroy(buttonImages[i].gameObject);
 		}
 		buttons.Clear();
 		dicLists.Clear();
