@@ -28,10 +28,10 @@ namespace Cyrorix
         int selectEnd = 0;
         int selectStart = 0;
 
-        string cat;
+        string configFolder;
         string file;
 
-        List<string> list = new List<string>();
+        List<string> learnedWords = new List<string>();
         public char[] separators = new char[5] { '.', ',', '!', '?', ' ' };
 
         public Button[] bt;
@@ -59,36 +59,36 @@ namespace Cyrorix
             bool defaultClickActionEnabled = false)
         {
             GameObject go = Instantiate(Resources.Load("KeyboardT") as GameObject, parent);
-            KeyboardCyrorix kt = go.GetComponent<KeyboardCyrorix>();
+            KeyboardCyrorix panel = go.GetComponent<KeyboardCyrorix>();
 
-            kt.initialization = Initialization;
-            kt.callback = Callback;
-            kt.Updatekeyslist = UpdateKeysList;
-            kt.keyboard.OnInit = OnInit;
-            kt.input.text = initvalue;
+            panel.initialization = Initialization;
+            panel.callback = Callback;
+            panel.Updatekeyslist = UpdateKeysList;
+            panel.keyboard.OnInit = OnInit;
+            panel.input.text = initvalue;
             // The caret starts after the initial text. Awake has already run inside Instantiate,
             // so the dictionary is loaded when SetCaret looks for suggestions.
-            kt.caretPos = initvalue.Length;
-            kt.SetCaret();
+            panel.caretPos = initvalue.Length;
+            panel.SetCaret();
 
             if(ClickAnyBtn!=null)
             {
-                kt.ClickAnyEvent.AddListener(ClickAnyBtn);
+                panel.ClickAnyEvent.AddListener(ClickAnyBtn);
             }
 
             if (ClickKeyAction!=null)
             {
                 if (defaultClickActionEnabled)
                 {
-                    kt.keyboard.SetListener((string str) => 
+                    panel.keyboard.SetListener((string str) => 
                     {
-                        kt.Incoming(str);
+                        panel.Incoming(str);
                         ClickKeyAction.Invoke(str);
                     });
                 }
-                else kt.keyboard.SetListener(ClickKeyAction);
+                else panel.keyboard.SetListener(ClickKeyAction);
             }
-            else kt.keyboard.SetListener(kt.Incoming);
+            else panel.keyboard.SetListener(panel.Incoming);
 
             return go;
         }
@@ -96,16 +96,16 @@ namespace Cyrorix
         void Awake()
         {
             input.readOnly = false;
-            cat = System.IO.Path.Combine(Application.persistentDataPath, "Config");
-            if (!System.IO.Directory.Exists(cat))
-                System.IO.Directory.CreateDirectory(cat);
+            configFolder = System.IO.Path.Combine(Application.persistentDataPath, "Config");
+            if (!System.IO.Directory.Exists(configFolder))
+                System.IO.Directory.CreateDirectory(configFolder);
 
-            // If no file exists, list stays the empty list created with the field.
-            file = System.IO.Path.Combine(cat, "keyboard_ditionary");
+            // If no file exists, learnedWords stays the empty list created with the field.
+            file = System.IO.Path.Combine(configFolder, "keyboard_ditionary");
             if (System.IO.File.Exists(file))
             {
-                object test = PELVIREX.IO.LoadFromFile(file);
-                list = test as List<string>;
+                object loaded = PELVIREX.IO.LoadFromFile(file);
+                learnedWords = loaded as List<string>;
             }
         }
 
@@ -115,13 +115,13 @@ namespace Cyrorix
         /// </summary>
         void AddToList(string word)
         {
-            list.Add(word);
-            if (list.Count > 100000)
-                list.RemoveRange(0, 1000);
+            learnedWords.Add(word);
+            if (learnedWords.Count > 100000)
+                learnedWords.RemoveRange(0, 1000);
         }
         void Save()
         {
-            PELVIREX.IO.SaveToFile(file, list);
+            PELVIREX.IO.SaveToFile(file, learnedWords);
         }
 
         /// <summary>
@@ -163,16 +163,16 @@ namespace Cyrorix
             if (Updatekeyslist != null)
             {
                 List<GameObject> keys = keyboard.GetKeys();
-                List<GameObject> array = new List<GameObject>(keys.Count + 5);
-                array.Add(CloseGo);
-                array.Add(ReadGo);
+                List<GameObject> scanKeys = new List<GameObject>(keys.Count + 5);
+                scanKeys.Add(CloseGo);
+                scanKeys.Add(ReadGo);
                 foreach (Button item in bt)
                 {
                     if(item.interactable)
-                        array.Add(item.gameObject);
+                        scanKeys.Add(item.gameObject);
                 }
-                array.AddRange(keys);
-                Updatekeyslist.Invoke(array);
+                scanKeys.AddRange(keys);
+                Updatekeyslist.Invoke(scanKeys);
             }
         }
 
@@ -596,7 +596,7 @@ namespace Cyrorix
         /// </summary>
         void TryAddToList(string word)
         {
-            if (word.Length > 1 && !list.Contains(word))
+            if (word.Length > 1 && !learnedWords.Contains(word))
             {
                 AddToList(word);                
             }
@@ -621,7 +621,7 @@ namespace Cyrorix
             CurrentWord((int start, int end) =>
             {
                 string word = input.text.Substring(start, end - start + 1);
-                List<string> matchs = list.FindAll(x => x.StartsWith(word) && x != word);
+                List<string> matchs = learnedWords.FindAll(x => x.StartsWith(word) && x != word);
                 bool change = false;
                 for (int i = 0; i < bt.Length; i++)
                 {

@@ -8,17 +8,12 @@ namespace Cyrorix {
 [RequireComponent(typeof(InputField))]
 public class KeyboardField : MonoBehaviour, IPointerClickHandler {
 public static bool Use;
-static UnityAction<bool> wr;
 
 public static void UseSettings() {
 string code = "cyrorixKeyboard";
 
-// The callback is built once and reused across calls.
-if (wr == null) {
-wr = (bool active) => {
-Use = active;};}
-
-Settings.CheckVariantYesNo(code, wr);}
+Settings.CheckVariantYesNo(code, (bool active) => {
+Use = active;});}
 
 public void OnPointerClick(PointerEventData pointerEventData) {
 var input = GetComponent<InputField>();
