@@ -36,7 +36,6 @@ public class AdditionalContMW : MonoBehaviourPELVIREX
     }
 
     private static AdditionalContMW instance;
-    private static ObjectMethod axi;
 
     private bool remember;
 

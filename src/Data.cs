@@ -524,7 +524,6 @@ public class Data : MonoBehaviour
 				string cmdViewName = parameters["cmdViewName"] as string;
 
 				Dictionary<int, int> idTranslation = new Dictionary<int, int>();
-				List<Pictogram> allPictogram = pictograms.Values.ToList();
 
 				var jsonPics = new JSONObject(parameters["pics"] as string);
 
@@ -534,8 +533,8 @@ public class Data : MonoBehaviour
 
 					// Imported custom pictograms are grouped under a new child of pictogram 0,
 					// named after the package. The group is removed again if no child was added.
-					int rootImportCustomsld = AddPictogram(0);
-					Pictogram importsCustomRoot = pictograms[rootImportCustomsld];
+					int importsCustomRootID = AddPictogram(0);
+					Pictogram importsCustomRoot = pictograms[importsCustomRootID];
 					importsCustomRoot.SetName(cmdViewName);
 
 					for (int i = 0; i < jsonPics.list.Count; i++)
@@ -543,11 +542,11 @@ public class Data : MonoBehaviour
 						int originpictoID = (int)jsonPics.list[i]["id"].n;
 						if (!idTranslation.ContainsKey(originpictoID))
 						{
-							int ii = importsCustomRoot.AddNewChild(jsonPics.list[i], null, false);
+							int newID = importsCustomRoot.AddNewChild(jsonPics.list[i], null, false);
 
-							Pictogram pictogram = pictograms[ii];
+							Pictogram pictogram = pictograms[newID];
 
-							idTranslation.Add(originpictoID, ii);
+							idTranslation.Add(originpictoID, newID);
 
 							// The imgs array is indexed in parallel with pics, because export adds
 							// exactly one imgs entry per custom pictogram. An empty string marks a
@@ -559,10 +558,10 @@ public class Data : MonoBehaviour
 
 								IO.AddRequest(imgPath, (bytes, ob) =>
 								{
-									Texture2D tt = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-									tt.LoadImage(bytes);
+									Texture2D texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+									texture.LoadImage(bytes);
 
-									ImageEditor.SetImage(pictogram, tt, () =>
+									ImageEditor.SetImage(pictogram, texture, () =>
 									{
 										imgsImported++;
 
@@ -623,7 +622,7 @@ public class Data : MonoBehaviour
 					// This runs synchronously after the loop, before any asynchronous image loads
 					// complete.
 					if (importsCustomRoot.Children.Count == 0)
-						RemovePictogram(rootImportCustomsld);
+						RemovePictogram(importsCustomRootID);
 				}
 				else
 					imgsCreated = true;
@@ -800,7 +799,6 @@ public class Data : MonoBehaviour
 				string drtName = parameters["drtName"] as string;
 
 				Dictionary<int, int> idTranslation = new Dictionary<int, int>();
-				List<Pictogram> allPictogram = pictograms.Values.ToList();
 
 				var jsonPics = new JSONObject(parameters["pics"] as string);
 
@@ -808,8 +806,8 @@ public class Data : MonoBehaviour
 				{
 					int imgsImported = 0;
 
-					int rootImportCustomsld = AddPictogram(0);
-					Pictogram importsCustomRoot = pictograms[rootImportCustomsld];
+					int importsCustomRootID = AddPictogram(0);
+					Pictogram importsCustomRoot = pictograms[importsCustomRootID];
 					importsCustomRoot.SetName(drtName);
 
 					for (int i = 0; i < jsonPics.list.Count; i++)
@@ -817,15 +815,15 @@ public class Data : MonoBehaviour
 						int originpictoID = (int)jsonPics.list[i]["id"].n;
 						if (!idTranslation.ContainsKey(originpictoID))
 						{
-							int ii = importsCustomRoot.AddNewChild(jsonPics.list[i], null, false);
+							int newID = importsCustomRoot.AddNewChild(jsonPics.list[i], null, false);
 
-							Pictogram pictogram = pictograms[ii];
+							Pictogram pictogram = pictograms[newID];
 							// The image reference copied from the package is cleared, so the
 							// pictogram shows only the image that ImageEditor.SetImage later
 							// assigns.
 							pictogram.image = null;
 
-							idTranslation.Add(originpictoID, ii);
+							idTranslation.Add(originpictoID, newID);
 
 							string imgPath = String.IsNullOrEmpty(imgs.list[i].str) ? null : GetImportFilePath(importPath, imgs.list[i].str);
 
@@ -834,10 +832,10 @@ public class Data : MonoBehaviour
 
 								IO.AddRequest(imgPath, (bytes, ob) =>
 								{
-									Texture2D tt = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-									tt.LoadImage(bytes);
+									Texture2D texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+									texture.LoadImage(bytes);
 
-									ImageEditor.SetImage(pictogram, tt, () =>
+									ImageEditor.SetImage(pictogram, texture, () =>
 									{
 										imgsImported++;
 
@@ -886,7 +884,7 @@ public class Data : MonoBehaviour
 					}
 
 					if (importsCustomRoot.Children.Count == 0)
-						RemovePictogram(rootImportCustomsld);
+						RemovePictogram(importsCustomRootID);
 				}
 				else
 					imgsCreated = true;

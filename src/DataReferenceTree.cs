@@ -244,7 +244,6 @@ public class DataReferenceTree
 		{
 			if (kvp.Value.pictogramID != 0 && Data.pictograms.ContainsKey(kvp.Value.pictogramID))
 			{
-				Pictogram simpleUnit = Data.pictograms[kvp.Value.pictogramID];
 				if (!onlyVisibles || kvp.Value.visible)
 					list.Add(kvp.Value);
 			}
