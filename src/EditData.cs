@@ -43,29 +43,29 @@ public class EditData : SubView
 
 	public void ChangePictogramType()
 	{
-		List<object> li = new List<object>();
+		List<object> types = new List<object>();
 
-		GameObject g = Instantiate(UniversalElements.Instance.listVerticalPrefab);
-		g.GetComponent<ListVerticalTextElement>().Initialize("Inny", null, Callback, 0);
-		li.Add(g);
+		GameObject item = Instantiate(UniversalElements.Instance.listVerticalPrefab);
+		item.GetComponent<ListVerticalTextElement>().Initialize("Inny", null, Callback, 0);
+		types.Add(item);
 
-		g = Instantiate(UniversalElements.Instance.listVerticalPrefab);
-		g.GetComponent<ListVerticalTextElement>().Initialize("Rzeczownik", null, Callback, 1);
-		li.Add(g);
+		item = Instantiate(UniversalElements.Instance.listVerticalPrefab);
+		item.GetComponent<ListVerticalTextElement>().Initialize("Rzeczownik", null, Callback, 1);
+		types.Add(item);
 
-		g = Instantiate(UniversalElements.Instance.listVerticalPrefab);
-		g.GetComponent<ListVerticalTextElement>().Initialize("Czasownik", null, Callback, 2);
-		li.Add(g);
+		item = Instantiate(UniversalElements.Instance.listVerticalPrefab);
+		item.GetComponent<ListVerticalTextElement>().Initialize("Czasownik", null, Callback, 2);
+		types.Add(item);
 
-		g = Instantiate(UniversalElements.Instance.listVerticalPrefab);
-		g.GetComponent<ListVerticalTextElement>().Initialize("Przymiotnik", null, Callback, 3);
-		li.Add(g);
+		item = Instantiate(UniversalElements.Instance.listVerticalPrefab);
+		item.GetComponent<ListVerticalTextElement>().Initialize("Przymiotnik", null, Callback, 3);
+		types.Add(item);
 
-		g = Instantiate(UniversalElements.Instance.listVerticalPrefab);
-		g.GetComponent<ListVerticalTextElement>().Initialize("Osoba", null, Callback, 11);
-		li.Add(g);
+		item = Instantiate(UniversalElements.Instance.listVerticalPrefab);
+		item.GetComponent<ListVerticalTextElement>().Initialize("Osoba", null, Callback, 11);
+		types.Add(item);
 
-		PELVIREX.UI.ListController.Create("Wybierz typ", li);
+		PELVIREX.UI.ListController.Create("Wybierz typ", types);
 	}
 
 	void Callback(object o)
@@ -74,8 +74,8 @@ public class EditData : SubView
 		pictogramTypeViews[1].SetActive(false);
 		pictogramTypeViews[2].SetActive(false);
 		// The chosen type code is carried in the list element's data field.
-		int j = (int)Extensions.Convert<ListVerticalTextElement>(o).data;
-		ChangeView(j);
+		int type = (int)Extensions.Convert<ListVerticalTextElement>(o).data;
+		ChangeView(type);
 		Extensions.Convert<ListVerticalTextElement>(o).listController.Clear();
 	}
 
@@ -99,21 +99,21 @@ public class EditData : SubView
 				break;
 			case 2:
 				pictogramTypeViews[1].SetActive(true);
-				int j = 0;
-				foreach (InputField i in verbs)
+				int verbIndex = 0;
+				foreach (InputField field in verbs)
 				{
-					// Form indexes start at 1, so field j maps to form j + 1.
-					i.text = View_EditElement.Instance.currentPictogram.GetConjugation(j + 1);
-					j++;
+					// Form indexes start at 1, so field verbIndex maps to form verbIndex + 1.
+					field.text = View_EditElement.Instance.currentPictogram.GetConjugation(verbIndex + 1);
+					verbIndex++;
 				}
 				break;
 			case 3:
 				pictogramTypeViews[2].SetActive(true);
-				int j2 = 0;
-				foreach (InputField i in adjectives)
+				int adjectiveIndex = 0;
+				foreach (InputField field in adjectives)
 				{
-					i.text = View_EditElement.Instance.currentPictogram.GetAdjectiveForm(j2 + 1);
-					j2++;
+					field.text = View_EditElement.Instance.currentPictogram.GetAdjectiveForm(adjectiveIndex + 1);
+					adjectiveIndex++;
 				}
 				break;
 		}
@@ -134,9 +134,9 @@ public class EditData : SubView
 	public void SaveVerbs()
 	{
 		int j = 0;
-		foreach (InputField i in verbs)
+		foreach (InputField field in verbs)
 		{
-			View_EditElement.Instance.currentPictogram.SetConjugation(j + 1, i.text);
+			View_EditElement.Instance.currentPictogram.SetConjugation(j + 1, field.text);
 			j++;
 		}
         // This flag tells PictogramComposer that word forms have changed.
@@ -146,9 +146,9 @@ public class EditData : SubView
 	public void SaveAdjectives()
 	{
 		int j = 0;
-		foreach (InputField i in adjectives)
+		foreach (InputField field in adjectives)
 		{
-			View_EditElement.Instance.currentPictogram.SetAdjectiveForm(j + 1, i.text);
+			View_EditElement.Instance.currentPictogram.SetAdjectiveForm(j + 1, field.text);
 			j++;
 		}
         PictogramComposer.formsChanged = true;

@@ -28,42 +28,42 @@ public class ElementReplacement : MonoBehaviour, IDragHandler, IBeginDragHandler
 		var results = new List<RaycastResult>();
 		EventSystem.current.RaycastAll(data, results);
 
-		var rectList = new List<IMovable>();
+		var hoverTargets = new List<IMovable>();
 		foreach (var r in results)
 		{
-			IMovable rect = r.gameObject.GetComponent<IMovable>();
-			if (rect != null)
+			IMovable target = r.gameObject.GetComponent<IMovable>();
+			if (target != null)
 			{
 				// A target must share the dragged element's shift ID, be interactable and not be
 				// the dragged element itself.
-				if (rect.GetShiftID() == parent.GetComponent<IMovable>().GetShiftID() && rect.IsInteractable() && r.gameObject != parent)
+				if (target.GetShiftID() == parent.GetComponent<IMovable>().GetShiftID() && target.IsInteractable() && r.gameObject != parent)
 				{
-					rectList.Add(rect);
-					rect.OnHover(parent);
+					hoverTargets.Add(target);
+					target.OnHover(parent);
 				}
 				// Only the topmost IMovable hit counts, even when it is rejected.
 				break;
 			}
 		}
 
-		CompareLists(rectList);
+		CompareLists(hoverTargets);
 	}
 
 	// Deactivate elements which have left the hover area and actiate elements which have entered the hover area
 	void CompareLists(List<IMovable> toCompare)
 	{
-		foreach (var i in currentList)
+		foreach (var target in currentList)
 		{
-			if (!toCompare.Contains(i))
+			if (!toCompare.Contains(target))
 			{
-				i.OnHoverEnd(parent);
+				target.OnHoverEnd(parent);
 			}
 		}
-		foreach (var i in toCompare)
+		foreach (var target in toCompare)
 		{
-			if (!currentList.Contains(i))
+			if (!currentList.Contains(target))
 			{
-				i.OnHoverStart(parent);
+				target.OnHoverStart(parent);
 			}
 		}
 		// A copy is stored so that hover-end and hover-start fire only when the hovered set
@@ -81,11 +81,11 @@ public class ElementReplacement : MonoBehaviour, IDragHandler, IBeginDragHandler
 		}
 		// An added Canvas with sorting order 1 draws the element above its siblings. OnEndDrag
 		// removes it.
-		var c = parent.AddComponent<Canvas>();
-		if (c != null)
+		var canvas = parent.AddComponent<Canvas>();
+		if (canvas != null)
 		{
-			c.overrideSorting = true;
-			c.sortingOrder = 1;
+			canvas.overrideSorting = true;
+			canvas.sortingOrder = 1;
 		}
 	}
 
@@ -98,12 +98,12 @@ public class ElementReplacement : MonoBehaviour, IDragHandler, IBeginDragHandler
 
 		foreach (var r in results)
 		{
-			IMovable rect = r.gameObject.GetComponent<IMovable>();
-			if (rect != null)
+			IMovable target = r.gameObject.GetComponent<IMovable>();
+			if (target != null)
 			{
-				if (rect.GetShiftID() == parent.GetComponent<IMovable>().GetShiftID() && rect.IsInteractable() && r.gameObject != parent)
+				if (target.GetShiftID() == parent.GetComponent<IMovable>().GetShiftID() && target.IsInteractable() && r.gameObject != parent)
 				{
-					rect.OnDrop(parent);
+					target.OnDrop(parent);
 				}
 				break;
 			}

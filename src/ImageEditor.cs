@@ -199,11 +199,11 @@ public class ImageEditor : MonoBehaviour
 		// texture; if there is none, a blank canvas opens.
 		if (ImageUtility.ServerImagesReco(pictogram.GetImage()) && ImageUtility.GetColorMode() == ImageOverrideMode.Black35White)
 		{
-			ImageUtility.GetBlackAndWhiteTexture(pictogram, t =>
+			ImageUtility.GetBlackAndWhiteTexture(pictogram, texture =>
 			{
-				if (t != null)
+				if (texture != null)
 				{
-					PictogramComposer.Open(pictogram.GetName(), t, ChangeImageAndName, false);
+					PictogramComposer.Open(pictogram.GetName(), texture, ChangeImageAndName, false);
 				}
 				else
 					PictogramComposer.Open(pictogram.GetName(), widthForNew, heightForNew, ChangeImageAndName);
@@ -250,9 +250,9 @@ public class ImageEditor : MonoBehaviour
 		else
 		{
 			List<object> dim = obj as List<object>;
-			Vector2int vt = dim[0] as Vector2int;
+			Vector2int size = dim[0] as Vector2int;
 
-			PictogramComposer.Open(dim[1] as string, vt.x, vt.y, self.ChangeImageAndName);
+			PictogramComposer.Open(dim[1] as string, size.x, size.y, self.ChangeImageAndName);
 		}
 	}
 
@@ -304,9 +304,9 @@ public class ImageEditor : MonoBehaviour
 		self.StartCoroutine(self.SetImageFromCameraContinue());
 	}
 
-	public static void SetImageFromCamera(Pictogram simpleunit, BoolMethod Callback)
+	public static void SetImageFromCamera(Pictogram pictogram, BoolMethod Callback)
 	{
-		self.pictogram = simpleunit;
+		self.pictogram = pictogram;
 		self.Callback = Callback;
 		self.StartCoroutine(self.SetImageFromCameraContinue());
 	}
@@ -347,10 +347,10 @@ public class ImageEditor : MonoBehaviour
 		else if (media.Length > 0 && !string.IsNullOrEmpty(media[0]) && File.Exists(media[0]))
 		{
 			// Single
-			Texture2D t = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-			t.LoadImage(File.ReadAllBytes(media[0]));
-			t.Apply();
-			OnImagePicked(t);
+			Texture2D texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+			texture.LoadImage(File.ReadAllBytes(media[0]));
+			texture.Apply();
+			OnImagePicked(texture);
 		}
 		else
 			LogFailedImgPick();
