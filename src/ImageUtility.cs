@@ -143,27 +143,27 @@ public class ImageUtility : MonoBehaviour {
     /// ImageSize.NULL.
     /// </summary>
     public static string GetBestImagePath(string name, ImageSize size, out ImageSize newSize) {
-        string abc = null;
+        string path = null;
         for (; size >= 0; size--) {
-            abc = GetImagePath(name, size);
-            if (File.Exists(abc)) break;
-            else abc = null;
+            path = GetImagePath(name, size);
+            if (File.Exists(path)) break;
+            else path = null;
         }
         newSize = size;
-        return abc;
+        return path;
     }
 
     /// <summary>
     /// Use only from coding
     /// </summary>
     public static string GetBestImagePath(string name, ImageSize size) {
-        string abc = null; 
+        string path = null; 
         for(; size >= 0; size--) {
-            abc = GetImagePath(name, size);
-            if (File.Exists(abc)) break;
-            else abc = null;
+            path = GetImagePath(name, size);
+            if (File.Exists(path)) break;
+            else path = null;
         }
-        return abc;
+        return path;
     }
 
     public static ImageSize AddRequest(string name, BytesObjMethod callback, ImageSize size = ImageSize._1000, object objectForCallback = null, bool highPriority = false) {
@@ -327,8 +327,8 @@ public class ImageUtility : MonoBehaviour {
             if (b) {
                 GameObject renderImOb = Instantiate(UniversalElements.Instance.rectRenderPrefab);
                 RenderCanvas rendCanv = renderImOb.GetComponent<RenderCanvas>();
-                int wh = 1000;
-                rendCanv.Render(RenderCanvas.Dimension.Height, wh, (t) => {
+                int height = 1000;
+                rendCanv.Render(RenderCanvas.Dimension.Height, height, (t) => {
                     callback(t);
                     RemoveImage(o as ulong?);
                 },

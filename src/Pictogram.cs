@@ -311,10 +311,10 @@ using System.Linq;
      {
          // Only custom symbols, or built-in ones with a changes entry, get unlinked. A built-in
          // symbol with no local changes keeps its parent and this returns false.
-         bool out_bool = false ;
+         bool removed = false ;
         if (Data.IsCustom(id))                                      // Własność użytkownika
         {
-            out_bool = RemoveParentApply(parent);
+            removed = RemoveParentApply(parent);
             if (removeIfCustomAndNoParents && Parents.Count == 0)
             {
                 RemovePictogram();
@@ -327,11 +327,11 @@ using System.Linq;
             // The changes entry is dropped once it holds nothing, so empty entries do not pile up
             // in saved data.
             CheckChangesRemove();
-            out_bool = RemoveParentApply(parent);
+            removed = RemoveParentApply(parent);
             Data.Save();
         }
 
-        return out_bool;
+        return removed;
     }
     private bool RemoveParentApply(int parent)
     {
@@ -977,21 +977,21 @@ using System.Linq;
     {
         // Returns a copy of the own sizes even when no image file exists. The alt sizes are used
         // only when imagesizes is null, and the result is null when there is neither.
-        List<int> nl = null;
+        List<int> sizes = null;
         if (imagesizes != null)
         {
-            nl = new List<int>(imagesizes.Count);
+            sizes = new List<int>(imagesizes.Count);
             foreach (int i in imagesizes)
             {
-                nl.Add(i);
+                sizes.Add(i);
             }
         }
         else if (altImagePic != null && Data.pictograms.ContainsKey((int)altImagePic))
         {
-            nl = Data.pictograms[(int)altImagePic].GetImagesizes();
+            sizes = Data.pictograms[(int)altImagePic].GetImagesizes();
         }
 
-        return nl;
+        return sizes;
     }
 
     public void FindImageInChildren()
@@ -1003,15 +1003,15 @@ using System.Linq;
         Queue q = new Queue(Children);
         while (q.Count > 0)
         {
-            int pic = (int)q.Dequeue();
-            if (!string.IsNullOrEmpty(Data.pictograms[pic].GetImage())
-                && !Data.pictograms[pic].IsCustom())
+            int picID = (int)q.Dequeue();
+            if (!string.IsNullOrEmpty(Data.pictograms[picID].GetImage())
+                && !Data.pictograms[picID].IsCustom())
             {
-                altImagePic = pic;
+                altImagePic = picID;
                 return;
             }
 
-            foreach (var item in Data.pictograms[pic].Children)
+            foreach (var item in Data.pictograms[picID].Children)
             {
                 q.Enqueue(item);
             }
