@@ -45,7 +45,7 @@ public class PercentageLoader : MonoBehaviour
         // When current is 0 the previous fill stays as it is.
         if (current > 0 && all > 0)
         {
-            circle.fillAmount = (float)current / (float)all;
+            circle.fillAmount = (float)current / all;
         }
     }
 }

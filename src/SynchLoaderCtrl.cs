@@ -35,8 +35,7 @@ public class SynchLoaderCtrl : MonoBehaviour
         Instance.percentage.text = string.Format("{0}%", all > 0 ? count*100/all : 0);
         if(count > 0 && all > 0)
         {
-            float fill = (float)(count)/(float)(all);
-            Instance.circle.fillAmount = fill;
+            Instance.circle.fillAmount = (float)count / all;
         }
     }
     public static void Stop()
