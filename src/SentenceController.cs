@@ -31,25 +31,25 @@ public class SentenceController : MonoBehaviour
     /// </summary>
     public int lastAddedPictogram = int.MinValue;
 
-    public void AddToBar(Pictogram su)
+    public void AddToBar(Pictogram pictogram)
     {
         VariantsBool multiAdd = Settings.GetVariantsObj("block_multiadding");
 
         // With block_multiadding at 1, the same pictogram added twice in a row is ignored.
-        if(multiAdd.current == 1 && su.GetID() == lastAddedPictogram)
+        if(multiAdd.current == 1 && pictogram.GetID() == lastAddedPictogram)
             return;
 
         // An inactive bar adds nothing; StartCoroutine below cannot run on an inactive GameObject.
         if(gameObject.activeSelf)
         {
-            lastAddedPictogram = su.GetID();
+            lastAddedPictogram = pictogram.GetID();
 
             GameObject go = Instantiate(PictogramTypes.Instance.imageText, container);
             go.transform.localScale = Vector3.one;
-            go.name = su.GetName();
+            go.name = pictogram.GetName();
 
             go.GetComponent<ContainerElement>().respectHierarchy = false;
-            go.GetComponent<ContainerElement>().Init(su, null, OnClickMethod);
+            go.GetComponent<ContainerElement>().Init(pictogram, null, OnClickMethod);
             // Card width equals the bar's height.
             go.AddComponent<LayoutElement>().preferredWidth = scrollRect.GetComponent<RectTransform>().rect.height;
             go.AddComponent<ElementReplacement>().Initialize(container.gameObject, go, 3, true);
@@ -95,8 +95,8 @@ public class SentenceController : MonoBehaviour
     void OnClickMethod(object o)
     {
         // Expects the clicked ContainerElement as o.
-        ContainerElement sp = o as ContainerElement;
-        SpeakerController.Read(sp.pictogram.GetName(), false);
+        ContainerElement element = o as ContainerElement;
+        SpeakerController.Read(element.pictogram.GetName(), false);
     }
 
     public void CheckPlaceholder()
@@ -253,23 +253,23 @@ public class SentenceController : MonoBehaviour
 
     public void AddToFavourites()
     {
-        List<int> l = new List<int>();
+        List<int> pictogramIDs = new List<int>();
 
         foreach(GameObject go in content)
         {
             ContainerElement ce = go.GetComponent<ContainerElement>();
             // A favourite is the list of pictogram ids in bar order.
-            l.Add(ce.pictogram.id);
+            pictogramIDs.Add(ce.pictogram.id);
         }
 
         // An empty bar only shows a warning and saves nothing.
-        if(l.Count > 0)
+        if(pictogramIDs.Count > 0)
         {
             bool contains = false;
 
-            foreach(List<int> li in UserConfig.favourites)
+            foreach(List<int> favourite in UserConfig.favourites)
             {
-                if(li.GetContent() == l.GetContent())
+                if(favourite.GetContent() == pictogramIDs.GetContent())
                 {
                     contains = true;
                     break;
@@ -278,7 +278,7 @@ public class SentenceController : MonoBehaviour
 
             if(!contains)
             {
-                UserConfig.favourites.Add(l);
+                UserConfig.favourites.Add(pictogramIDs);
                 UserConfig.SaveFavourites();
                 Information.Create(Lang.Get("information"), "Dodano do ulubionych!");
             }
@@ -307,15 +307,15 @@ public class SentenceController : MonoBehaviour
     /// </summary>
     public string GetSentence()
     {
-        string x = string.Empty;
-        List<string> k = ProcessSentence();
+        string sentence = string.Empty;
+        List<string> words = ProcessSentence();
 
-        foreach (string s in k)
+        foreach (string s in words)
         {
-            x += " " + s;
+            sentence += " " + s;
         }
 
-        return x;
+        return sentence;
     }
 
 
@@ -394,24 +394,24 @@ public class SentenceController : MonoBehaviour
 
     string PrintType(Pictogram p)
     {
-        string x = string.Empty;
+        string typeName = string.Empty;
         if (p.IsNoun())
         {
-            x = "Noun";
+            typeName = "Noun";
         }
         else if (p.IsVerb())
         {
-            x = "verb";
+            typeName = "verb";
         }
         else if (p.IsAdjective())
         {
-            x = "adjective";
+            typeName = "adjective";
         }
         else
         {
-            x = "none";
+            typeName = "none";
         }
-        return x;
+        return typeName;
     }
 
     /// <summary>

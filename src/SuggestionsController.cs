@@ -29,7 +29,7 @@ public class SuggestionsController : MonoBehaviour {
 	/// <summary>
 	/// Shows the keys as pictograms; values are ignored and ids without a pictogram are skipped.
 	/// </summary>
-	public void Reload(Dictionary<int,int> list)
+	public void Reload(Dictionary<int,int> suggestions)
     {
         // A "show_hints" value of 0 turns suggestions off, and the current ones stay on screen.
         if (PELVIREX.Settings.GetVariantsObj("show_hints").current == 0)
@@ -42,9 +42,9 @@ public class SuggestionsController : MonoBehaviour {
 		// contents.
 		LayoutRebuilder.ForceRebuildLayoutImmediate(container.GetComponent<RectTransform>());
 
-		if (list.Count>0)
+		if (suggestions.Count>0)
         {
-			foreach(int id in list.Keys)
+			foreach(int id in suggestions.Keys)
             {
 				if (Data.pictograms.ContainsKey(id))
                 {
