@@ -30,7 +30,7 @@ public class SpeakerController : MonoBehaviour
     /// <summary>
     /// The wrapper containing data for speaker.
     /// </summary>
-    private static Wrapper wrapp;
+    private static Wrapper wrapper;
     /// <summary>
     /// Determines if the TTS is turned on and can be used (is available).
     /// </summary>
@@ -125,19 +125,19 @@ public class SpeakerController : MonoBehaviour
                 voiceData.Add(v.Name + " (" + v.Culture + ")");
             }
             {
-                PELVIREX.VariantsObj s = PELVIREX.Settings.GetVariantsObj("voices");
-                if (s != null)
+                PELVIREX.VariantsObj voicesSetting = PELVIREX.Settings.GetVariantsObj("voices");
+                if (voicesSetting != null)
                 {
-                    int p = s.current;
+                    int voiceIndex = voicesSetting.current;
                     // A stored index past the current voice list is replaced by the first voice
                     // matching the system language.
-                    if (Crosstales.RTVoice.Speaker.Voices.Count <= p)
+                    if (Crosstales.RTVoice.Speaker.Voices.Count <= voiceIndex)
                     {
-                        p = FindLanguage(TextTranslationModule.Instance.GetCountryCode(Application.systemLanguage.ToString()));
+                        voiceIndex = FindLanguage(TextTranslationModule.Instance.GetCountryCode(Application.systemLanguage.ToString()));
                         Debug.Log("voice speak: " + TextTranslationModule.Instance.GetCountryCode(Application.systemLanguage.ToString()));
                     }
 
-                    PELVIREX.Settings.AddVariantsObj(new PELVIREX.VariantsObj("voices", voiceData, p), "voiceSettings");
+                    PELVIREX.Settings.AddVariantsObj(new PELVIREX.VariantsObj("voices", voiceData, voiceIndex), "voiceSettings");
                     StartCoroutine(SetButtonAndroid());
                 }
                 else
@@ -296,7 +296,7 @@ public class SpeakerController : MonoBehaviour
         if (isReady)
         {
             speakerSettings.Initialize();
-            wrapp = new Wrapper(string.Empty, Crosstales.RTVoice.Speaker.Voices[PELVIREX.Settings.GetVariantsObj("voices").current], speakerSettings.rate, 1f, speakerSettings.volume, aSource, true, string.Empty, true);
+            wrapper = new Wrapper(string.Empty, Crosstales.RTVoice.Speaker.Voices[PELVIREX.Settings.GetVariantsObj("voices").current], speakerSettings.rate, 1f, speakerSettings.volume, aSource, true, string.Empty, true);
         }
         else
         {
@@ -316,32 +316,32 @@ public class SpeakerController : MonoBehaviour
     /// </summary>
     public static float GetSpeakTime(string text)
     {
-        return Crosstales.RTVoice.Speaker.ApproximateSpeechLength(text, wrapp.Rate, 175f, 0.9f);
+        return Crosstales.RTVoice.Speaker.ApproximateSpeechLength(text, wrapper.Rate, 175f, 0.9f);
     }
     //Czyta
-    public static void Read(string ttr, bool stopIfTheSame = true)
+    public static void Read(string text, bool stopIfTheSame = true)
     {
-        int i = 1;
+        int audioMode = 1;
         // A missing "audio" setting counts as sound on (1); any other value shows the muted
         // notice.
         if (PELVIREX.Settings.GetVariantsObj("audio") != null)
         {
-            i = PELVIREX.Settings.GetVariantsObj("audio").current;
+            audioMode = PELVIREX.Settings.GetVariantsObj("audio").current;
         }
-        if (i == 1)
+        if (audioMode == 1)
         {
             if (isReady)
             {
-                if (!String.IsNullOrEmpty(ttr))
+                if (!String.IsNullOrEmpty(text))
                 {
                     if (IsReading())
                     {
-                        if (ttr != wrapp.Text)
+                        if (text != wrapper.Text)
                         {
                             Silencio();
-                            wrapp.Text = ttr;
+                            wrapper.Text = text;
                             isReading = true;
-                            Crosstales.RTVoice.Speaker.SpeakNative(wrapp);
+                            Crosstales.RTVoice.Speaker.SpeakNative(wrapper);
                         }
                         else
                         {
@@ -354,9 +354,9 @@ public class SpeakerController : MonoBehaviour
                         // The flag is set before Silencio, so Silencio stops whatever was playing
                         // before the new text starts.
                         isReading = true;
-                        wrapp.Text = ttr;
+                        wrapper.Text = text;
                         Silencio();
-                        Crosstales.RTVoice.Speaker.SpeakNative(wrapp);
+                        Crosstales.RTVoice.Speaker.SpeakNative(wrapper);
                     }
                 }
                 else
