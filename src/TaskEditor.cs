@@ -81,12 +81,12 @@ public class TaskEditor : SubView {
         list.Add(new TimePickerUnit(startH, 0, 23));
         list.Add(new TimePickerUnit(startM, 0, 59));
 
-        TimePicker.Create(list, (s) =>
+        TimePicker.Create(list, (values) =>
         {
-            startText.text = s[0].ToString("00")+" : "+s[1].ToString("00");
+            startText.text = values[0].ToString("00")+" : "+values[1].ToString("00");
 
-            startH = s[0];
-                startM = s[1];
+            startH = values[0];
+                startM = values[1];
 
         },"Podaj godzinę");
     }
@@ -97,12 +97,12 @@ public class TaskEditor : SubView {
         list.Add(new TimePickerUnit(endH, 0, 23));
         list.Add(new TimePickerUnit(endM, 0, 59));
         
-        TimePicker.Create(list, (s) =>
+        TimePicker.Create(list, (values) =>
         {
-            endText.text = s[0].ToString("00") + " : " + s[1].ToString("00");
+            endText.text = values[0].ToString("00") + " : " + values[1].ToString("00");
 
-            endH = s[0];
-            endM = s[1];
+            endH = values[0];
+            endM = values[1];
 
         }, "Podaj godzinę");
     }

@@ -80,8 +80,8 @@ public class TemplateElement : TaskUnit, IClear, IScrollNested
     }
     public void AddElement()
     {
-        List<PickerCategory> cat = new List<PickerCategory>();
-        cat.Add(new PickerCategory(Data.pictograms.Values.ToList(), "Piktogramy", ColorsController.Instance.picotgramColor));
+        List<PickerCategory> categories = new List<PickerCategory>();
+        categories.Add(new PickerCategory(Data.pictograms.Values.ToList(), "Piktogramy", ColorsController.Instance.picotgramColor));
 
         // Current picks are passed so the picker can show them preselected.
         List<int> previouslyPicked = new List<int>();
@@ -90,21 +90,21 @@ public class TemplateElement : TaskUnit, IClear, IScrollNested
             previouslyPicked.Add(t.pictogram.GetID());
         }
 
-        View_PickElements.Instance.Enable(cat, previouslyPicked, PickCallback, true, false, true, "Wybierz piktogramy", true, true, true, -1);
+        View_PickElements.Instance.Enable(categories, previouslyPicked, PickCallback, true, false, true, "Wybierz piktogramy", true, true, true, -1);
         // The manager stays hidden while the picker is open; PickCallback shows it again.
         View_TaskManager.Instance.Hide();
     }
     void PickCallback(object o)
     {
-        List<int> pictos = o as List<int>;
+        List<int> pickedIDs = o as List<int>;
         // A null or empty pick leaves the template unchanged, but the view is restored either way.
-        if (pictos != null && pictos.Count > 0)
+        if (pickedIDs != null && pickedIDs.Count > 0)
         {
             // The whole step list is replaced, so every step starts as not done.
             myTask.pictograms.Clear();
             pictograms.CompleteClear(true);
 
-            foreach (int p in pictos)
+            foreach (int p in pickedIDs)
             {
                 myTask.pictograms.Add(new TaskPictogram(Data.pictograms[p], false));
                 GameObject newPic = Instantiate(PictogramTypes.Instance.imageText, container);

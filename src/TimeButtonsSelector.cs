@@ -32,7 +32,7 @@ public class TimeButtonsSelector : MonoBehaviour
 {
     private static TimeButtonsSelector instance;
 
-    private List<Button> list = new List<Button>();
+    private List<Button> scanList = new List<Button>();
     public List<Button> globalSelectables = new List<Button>();
     private Button currentButton;
     public Sprite outlineSprite;
@@ -68,7 +68,7 @@ public class TimeButtonsSelector : MonoBehaviour
         // Fires on a keypad Enter, a right click, a left click within 10 pixels of the right
         // screen edge, or every frame while readCurrent is set. In reversed mode the press only
         // advances the highlight.
-        if (list.Count > 0 && (readCurrent || Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetMouseButtonDown(1) || (Input.GetMouseButtonDown(0) && Input.mousePosition.x > Screen.width - 10)))
+        if (scanList.Count > 0 && (readCurrent || Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetMouseButtonDown(1) || (Input.GetMouseButtonDown(0) && Input.mousePosition.x > Screen.width - 10)))
         {
             if (reversedSwitch)
                 moveToNext = true;
@@ -77,7 +77,7 @@ public class TimeButtonsSelector : MonoBehaviour
         }
 
         // A switch_type variant of 3 also treats W, A, S and D as the switch key.
-        if (list.Count > 0 && Settings.GetVariantsObj("switch_type") != null && Settings.GetVariantsObj("switch_type").current == 3)
+        if (scanList.Count > 0 && Settings.GetVariantsObj("switch_type") != null && Settings.GetVariantsObj("switch_type").current == 3)
         {
             if (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(KeyCode.D))
             {
@@ -133,15 +133,15 @@ public class TimeButtonsSelector : MonoBehaviour
 
         if (objects != null && objects.Count > 0)
         {
-            list.AddRange(globalSelectables.Where(selectable => selectable.gameObject.activeInHierarchy));
+            scanList.AddRange(globalSelectables.Where(selectable => selectable.gameObject.activeInHierarchy));
 
             foreach(GameObject g in objects)
             {
                 if(g!=null && g.gameObject.activeInHierarchy && g.GetComponent<Button>() != null)
-                    list.Add(g.GetComponent<Button>());
+                    scanList.Add(g.GetComponent<Button>());
             }
 
-            if (list.Count > 0)
+            if (scanList.Count > 0)
                 StartCoroutine("SelectingCoroutine");
         }
     }
@@ -152,7 +152,7 @@ public class TimeButtonsSelector : MonoBehaviour
     /// </summary>
     IEnumerator SelectingCoroutine()
     {
-        foreach (Button b in list)
+        foreach (Button b in scanList)
         {
             moveToNext = false;
             timer = currentTimer;
@@ -208,7 +208,7 @@ public class TimeButtonsSelector : MonoBehaviour
         if (currentOutline != null)
             currentOutline.Clear();
 
-        list.Clear();
+        scanList.Clear();
         // Stopping by name only reaches coroutines started by the string overload, as
         // StartSelector does.
         StopCoroutine("SelectingCoroutine");

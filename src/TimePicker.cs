@@ -21,7 +21,7 @@ public class TimePicker : MonoBehaviour
         }
     }
 
-    public delegate void IntListMethod(List<int> s);
+    public delegate void IntListMethod(List<int> values);
     public IntListMethod callback;
     public GameObject unit;
 
@@ -69,13 +69,13 @@ public class TimePicker : MonoBehaviour
     {
         if (callback != null)
         {
-            List<int> ints = new List<int>();
+            List<int> values = new List<int>();
             foreach (var item in units)
             {
                 // Throws if a field is left empty or non-numeric when the dialog closes.
-                ints.Add(int.Parse(item.GetComponent<TimePickerUnitPrefab>().digit.text));
+                values.Add(int.Parse(item.GetComponent<TimePickerUnitPrefab>().digit.text));
             }
-            callback(ints);
+            callback(values);
         }
         foreach (var item in units)
         {

@@ -7,13 +7,13 @@ public class TimePickerUnitPrefab : MonoBehaviour
     public InputField digit;
     public Slider slider;
 
-    public void Initialize(TimePickerUnit tpu)
+    public void Initialize(TimePickerUnit unit)
     {
-        mainUnit = tpu;
-        digit.text = tpu.current.ToString();
-        slider.minValue = tpu.min;
-        slider.maxValue = tpu.max;
-        slider.value = tpu.current;
+        mainUnit = unit;
+        digit.text = unit.current.ToString();
+        slider.minValue = unit.min;
+        slider.maxValue = unit.max;
+        slider.value = unit.current;
     }
 
     /// <summary>
