@@ -18,7 +18,7 @@ public class MyKeyboard
         // The modules parent is kept first while the keyboard loads and moved last once the
         // keyboard invokes OnInit.
         UniversalElements.Instance.modulesParent.SetAsFirstSibling();
-        GameObject key=Cyrorix.KeyboardCyrorix.Create(
+        GameObject keyboardObject=Cyrorix.KeyboardCyrorix.Create(
             (string str) => 
             {
                 if (callback != null)
@@ -42,7 +42,7 @@ public class MyKeyboard
             }
             );
         if (currentKeyboard != null) currentKeyboard.Cancel();
-        currentKeyboard = key.GetComponent<KeyboardCyrorix>();
+        currentKeyboard = keyboardObject.GetComponent<KeyboardCyrorix>();
         View_LeftMenu.Instance.SetReturnMethod(() =>
         {
             // Unity treats a destroyed component as == null, so a keyboard already closed is

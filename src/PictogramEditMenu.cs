@@ -8,9 +8,9 @@ public class PictogramEditMenu : MonoBehaviour
     /// <summary>
     /// Set(true) and Set(false) do the same as Enable and Disable.
     /// </summary>
-    public void Set(bool b)
+    public void Set(bool active)
     {
-        gameObject.SetActive(b);
+        gameObject.SetActive(active);
     }
 
     public void Enable()
@@ -23,8 +23,8 @@ public class PictogramEditMenu : MonoBehaviour
         gameObject.SetActive(false);
     }
 
-    public void SetText(string t)
+    public void SetText(string text)
     {
-        title.text = t;
+        title.text = text;
     }
 }

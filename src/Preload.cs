@@ -18,10 +18,10 @@ public class Preload : MonoBehaviour {
 		string packver = PlayerPrefs.GetString ("besafepack", string.Empty);
 		if (packver != bsver)
 		{
-			UnityEngine.TextAsset ttt = Resources.Load ("besafepack") as TextAsset;
-			File.WriteAllBytes (Path.Combine (Application.persistentDataPath, "besafepack.gzip"), ttt.bytes);
-			ttt = Resources.Load ("resources") as TextAsset;
-			File.WriteAllBytes (Path.Combine (Application.persistentDataPath, "resources.gzip"), ttt.bytes);
+			UnityEngine.TextAsset archive = Resources.Load ("besafepack") as TextAsset;
+			File.WriteAllBytes (Path.Combine (Application.persistentDataPath, "besafepack.gzip"), archive.bytes);
+			archive = Resources.Load ("resources") as TextAsset;
+			File.WriteAllBytes (Path.Combine (Application.persistentDataPath, "resources.gzip"), archive.bytes);
 			
 			Archivizer.UnpackArchive (Path.Combine (Application.persistentDataPath, "besafepack.gzip"), Application.persistentDataPath, s => 
 			{

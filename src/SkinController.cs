@@ -31,10 +31,10 @@ public class SkinController : MonoBehaviour
     public static void AddToList(Image img)
     {
         img.color = Instance.skinColor;
-        Outline o = img.GetComponent<Outline>();
-        if (o != null)
+        Outline outline = img.GetComponent<Outline>();
+        if (outline != null)
         {
-            o.enabled = Instance.turnOnOutline;
+            outline.enabled = Instance.turnOnOutline;
         }
         list.Add(img);
     }
@@ -43,11 +43,11 @@ public class SkinController : MonoBehaviour
     /// Recolors listed images but leaves skinColor unchanged, so images registered later still get
     /// the old color.
     /// </summary>
-    public static void ChangeColor(Color c)
+    public static void ChangeColor(Color color)
     {
-        list.ForEach(delegate(Image o)
+        list.ForEach(delegate(Image image)
         {
-            o.color = c;
+            image.color = color;
         });
     }
 }

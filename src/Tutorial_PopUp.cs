@@ -131,13 +131,13 @@ public class Tutorial_PopUp : SubView
         centerImage.Clear(imageCreated);
     }
 
-    public void TakseScreenshot(RectTransform g)
+    public void TakseScreenshot(RectTransform target)
     {
         RenderCanvas rc = Instantiate(UniversalElements.Instance.rectRenderPrefab).GetComponent<RenderCanvas>();
         rc.cam.backgroundColor = new Color32(17, 21, 32, 255);
         // Renders the target at a height of 400 and delivers the texture to the callback
         // asynchronously.
-        rc.Render(RenderCanvas.Dimension.Height, 400, TakeScreenshotCallback, g, true, RenderCanvas.Content.Duplicate, new RenderCanvasOption("Suggestions", RenderCanvasOption.Option.destroyGameObject));
+        rc.Render(RenderCanvas.Dimension.Height, 400, TakeScreenshotCallback, target, true, RenderCanvas.Content.Duplicate, new RenderCanvasOption("Suggestions", RenderCanvasOption.Option.destroyGameObject));
     }
 
     void TakeScreenshotCallback(Texture2D tex)
