@@ -496,11 +496,11 @@ public class UserConfig : MonoBehaviour
                 JSONObject element = new JSONObject();
                 element.AddField("ID", pictogram.id);
                 JSONObject array = new JSONObject();
-                foreach (int cle in pictogram.Suggestions.Keys)
+                foreach (int suggestedID in pictogram.Suggestions.Keys)
                 {
                     JSONObject data = new JSONObject();
-                    data.AddField("ID", cle);
-                    data.AddField("VAL", pictogram.Suggestions[cle]);
+                    data.AddField("ID", suggestedID);
+                    data.AddField("VAL", pictogram.Suggestions[suggestedID]);
                     array.Add(data);
                 }
                 element.AddField("Array", array);
@@ -542,17 +542,17 @@ public class UserConfig : MonoBehaviour
                 // checked against Data.pictograms.
                 if (Data.pictograms.ContainsKey((int)element["ID"].f))
                 {
-                    foreach (JSONObject entrance in element["Array"].list)
+                    foreach (JSONObject entry in element["Array"].list)
                     {
 
-                        int cle = (int)entrance["ID"].f;
-                        if (Data.pictograms[(int)element["ID"].f].Suggestions.ContainsKey(cle))
+                        int suggestedID = (int)entry["ID"].f;
+                        if (Data.pictograms[(int)element["ID"].f].Suggestions.ContainsKey(suggestedID))
                         {
-                            Data.pictograms[(int)element["ID"].f].Suggestions[cle] += (int)entrance["VAL"].f;
+                            Data.pictograms[(int)element["ID"].f].Suggestions[suggestedID] += (int)entry["VAL"].f;
                         }
                         else
                         {
-                            Data.pictograms[(int)element["ID"].f].Suggestions.Add((int)entrance["ID"].f, (int)entrance["VAL"].f);
+                            Data.pictograms[(int)element["ID"].f].Suggestions.Add((int)entry["ID"].f, (int)entry["VAL"].f);
                         }
                     }
                 }
