@@ -29,7 +29,6 @@ namespace PELVIREX
             {
                 this.list = list;
                 this.spacing = spacing;
-                rowsPerScreen = rowsPerScreen;
                 StartCoroutine(InitCo());
             }
         }
