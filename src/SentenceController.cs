@@ -248,6 +248,9 @@ public class SentenceController : MonoBehaviour
             SuggestionsController.Instance.Clear();
         }
 
+        CheckPlaceholder();
+        ProcessSentence();
+
         lastAddedPictogram = int.MinValue;
     }
 

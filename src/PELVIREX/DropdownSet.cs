@@ -102,14 +102,17 @@ namespace PELVIREX
         }
 
         /// <summary>
-        /// Restores the entry value in the UI and the setting.
+        /// Restores the entry value in the UI and the setting; reports a change only when the value
+        /// differs from the one on entry.
         /// </summary>
         public void Cancel()
         {
+            bool changed = entryValue != currentValue;
             currentValue = entryValue;
             buttonText.text = variantsNames[entryValue];
             Callback(entryValue);
-            settings.ValueChanged(key);
+            if (changed)
+                settings.ValueChanged(key);
         }
 
         /// <summary>

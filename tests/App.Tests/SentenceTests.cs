@@ -113,7 +113,10 @@ namespace App.Tests
             Tap("chcieć");
             AppFixture.Run("click Canvas/View_Main/sentencePanel/deleteButton", "wait 0.2");
             Assert.Equal("ja", Sentence());
+            Tap("chcieć");
             Tap("lubić");
+            AppFixture.Run("call " + Bar + " RemoveLast");   // the bar's own RemoveLast shows what is left too
+            Assert.Equal("ja chcę", Sentence());
             AppFixture.Run("call Canvas/View_Main/sentencePanel/deleteButton Down", "wait 1", "call Canvas/View_Main/sentencePanel/deleteButton Up");
             Assert.Empty(View_Main.Instance.sentenceBar.content);
         }

@@ -38,6 +38,12 @@ namespace App.Tests
             return (int)json["Variants"].list.First(v => v["name"].str == name)["current"].f;
         }
 
+        static string StoredPassword()
+        {
+            var json = new JSONObject(File.ReadAllText(Path.Combine(AppFixture.DataDir, "Config", "settings")));
+            return json["InputFields"].list.First(v => v["name"].str == "password")["value"].str;
+        }
+
         [Fact]
         public void SettingsAreKeptOnSaveDroppedOnCancelAndReadBackOnTheNextStart()
         {
@@ -112,6 +118,12 @@ namespace App.Tests
                 AppFixture.Run("click Canvas/View_Settings/Accept", "wait 0.5");
                 Assert.Equal("4321", Settings.GetInputFieldObj("password").GetValue());
                 Assert.Equal(1, PlayerPrefs.GetInt("authorization"));
+
+                string stored = StoredPassword();   // declining with no edit keeps it
+                Assert.NotEqual("", stored);
+                AppFixture.Run("click Canvas/View_Menu/GoToSettings", "wait 0.5", "click Canvas/View_Settings/Decline", "wait 0.5");
+                Assert.Equal(stored, StoredPassword());
+                Assert.Equal("4321", Settings.GetInputFieldObj("password").GetValue());
             }
             finally { PasswordOff(); }
         }
